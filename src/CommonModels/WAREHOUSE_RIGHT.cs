@@ -1,0 +1,21 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Allevik.FrameWorkCore.CommonModels
+{
+    /// <summary>
+    /// One warehouse grant for the user. IS_AUTHORIZATION and IS_DEFAULT are strings, not bools.
+    /// </summary>
+    [Serializable, DataContract]
+    public class WAREHOUSE_RIGHT
+    {
+        [DataMember]
+        public string WH_GID { get; set; }
+        [DataMember]
+        public string WH_ID { get; set; }
+        [DataMember]
+        public string IS_AUTHORIZATION { get; set; }
+        [DataMember]
+        public string IS_DEFAULT { get; set; }
+    }
+}

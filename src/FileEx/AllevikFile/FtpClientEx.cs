@@ -1,0 +1,6 @@
+using Allevik.FrameWorkCore.Log;
+using Renci.SshNet;
+
+namespace Allevik.FrameWorkCore.FileEx.AllevikFile
+{
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Allevik.FrameWorkCore.WebUI.AttributeTool
+{
+    public class ValidateModelAttribute : Attribute
+    {
+        /// <summary>
+        /// Both types are stored as given; neither is checked here against the model or context
+        /// types.
+        /// </summary>
+        public ValidateModelAttribute(Type oraModel, Type dbContext)
+        {
+            OraModel = oraModel;
+            DbContext = dbContext;
+        }
+        public Type OraModel { get; set; }
+
+        public Type DbContext { get; set; }
+    }
+}
