@@ -1,0 +1,42 @@
+using System;
+using Allevik.FrameWorkCore;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.Configuration;
+
+namespace Allevik.Example
+{
+    /// <summary>
+    /// The host's part: load the settings, start the framework, add the MVC route.
+    /// </summary>
+    public class Program
+    {
+        public const string SysId = "demo";
+
+        public static void Main(string[] args)
+        {
+            Build(args).Run();
+        }
+
+        public static WebApplication Build(string[] args)
+        {
+            var (file, urls) = ServerSetting.LoadConfigFile(SysId);
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions
+            {
+                Args = args,
+                ApplicationName = typeof(Program).Assembly.GetName().Name,
+                ContentRootPath = AppContext.BaseDirectory
+            });
+            builder.Configuration.AddJsonFile(file);
+            builder.WebHost.UseUrls(urls);
+            ServerSetting.Initlize(builder.Configuration, SysId);
+            builder.Services.AllevikConfigureServices(null);
+
+            var app = builder.Build();
+            app.AllevikConfigure(app.Environment, () =>
+            {
+                app.UseMvc(r => r.MapRoute("default", "{controller=Home}/{action=Index}/{id?}"));
+            });
+            return app;
+        }
+    }
+}
