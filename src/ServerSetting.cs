@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore
         static DbInfos dbInfos;
 
         static ConfigurationExtension configEx;
-        internal static void Initlize(IConfiguration config, string sysId)
+        public static void Initlize(IConfiguration config, string sysId)
         {
             configEx = new ConfigurationExtension(config);
             appSetting = new AppSetting(configEx);
@@ -37,7 +37,7 @@ namespace Allevik.FrameWorkCore
         /// </summary>
         /// <param name="sysId"></param>
         /// <returns></returns>
-        internal static (string filepath, string localUrls) LoadConfigFile(string sysId)
+        public static (string filepath, string localUrls) LoadConfigFile(string sysId)
         {
             try
             {

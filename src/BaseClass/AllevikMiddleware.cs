@@ -1,7 +1,9 @@
 using Microsoft.AspNetCore.Cors.Infrastructure;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Allevik.FrameWorkCore.BaseClass
@@ -45,9 +47,12 @@ namespace Allevik.FrameWorkCore.BaseClass
         /// Parameters after HttpContext are resolved from request services on every call; an
         /// unregistered ICorsPolicyProvider would throw here.
         /// </summary>
-        public Task Invoke(HttpContext context, ICorsPolicyProvider corsPolicyProvider)
+        public async Task Invoke(HttpContext context, ICorsPolicyProvider corsPolicyProvider)
         {
-            return _next.Invoke(context);
+            context.Request.EnableBuffering();
+            await context.Request.Body.DrainAsync(CancellationToken.None);
+            context.Request.Body.Position = 0;
+            await _next(context);
         }
     }
 }

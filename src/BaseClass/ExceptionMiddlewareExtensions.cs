@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
-using Allevik.FrameWorkCore.AppContext;
 using Allevik.FrameWorkCore.BaseClass.Browser;
 using Allevik.FrameWorkCore.ExceptionEx;
 using Allevik.FrameWorkCore.Log;

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Allevik.FrameWorkCore.AppContext;
 using Allevik.FrameWorkCore.BaseClass.Browser;
 using System.Linq;
 

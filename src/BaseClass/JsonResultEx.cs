@@ -69,7 +69,7 @@ namespace Allevik.FrameWorkCore.BaseClass
                 response.ContentType = "application/json";
             }
 
-            await Task.CompletedTask;
+            await response.WriteAsync(IsSerialize ? JsonConvert.SerializeObject(Value, SerializerSettings as JsonSerializerSettings) : Value?.ToString() ?? "");
         }
     }
 }

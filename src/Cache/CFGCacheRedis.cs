@@ -8,6 +8,7 @@ using Allevik.FrameWorkCore.BaseClass;
 using Allevik.FrameWorkCore.Redis;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.UserSession;
+using UserSessionExtends = Allevik.FrameWorkCore.UserSession;
 
 namespace Allevik.FrameWorkCore.Cache
 {

@@ -1,6 +1,7 @@
 using System;
 using Allevik.FrameWorkCore.Cache.Interface;
 using Allevik.FrameWorkCore.UserSession;
+using UserSessionExtends = Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.BaseClass;
 using Allevik.FrameWorkCore.JsonEx;
 using Allevik.FrameWorkCore.Utility;

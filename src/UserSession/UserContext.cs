@@ -12,7 +12,6 @@ using Allevik.FrameWorkCore.Cookies;
 using Allevik.FrameWorkCore.ExceptionEx;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.Utility;
-using Allevik.FrameWorkCore.UserSession.Allevik.FrameWorkCore.UserSession;
 
 
 namespace Allevik.FrameWorkCore.UserSession

@@ -34,9 +34,8 @@ namespace Allevik.FrameWorkCore.WebUI
         /// <returns></returns>  
         public Task BindModelAsync(ModelBindingContext bindingContext)
         {
-            // Binding is synchronous; Task.Run only wraps it to satisfy the async interface, and
-            // the result is not assigned to bindingContext.Result.
-            return Task.Run(() => BindModel(bindingContext));
+            bindingContext.Result = ModelBindingResult.Success(BindModel(bindingContext));
+            return Task.CompletedTask;
         }
     }
 }

@@ -35,7 +35,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Browser
             }
             catch (Exception ex)
             {
-                var ca = new FrameException(null, $"解析 {userAgentString} 失败!", ex);
+                var ca = new FrameException(null, $"解析 {userAgentString} 失败!", ex, ErrorCode.Default);
                 return null;
             }
         }

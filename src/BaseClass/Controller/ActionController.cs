@@ -306,7 +306,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
                     procName = procName.Replace("@user@", "{" + parameters.Count + "}");
                     parameters.Add(strUser);
                 }
-                dbContext.Database.ExecuteSqlCommand(" CALL " + procName, parameters.ToArray());
+                dbContext.Database.ExecuteSqlRaw(" CALL " + procName, parameters.ToArray());
                 return Json(new SimpleJsonData() { Flag = true, Msg = "" });
             }
         }

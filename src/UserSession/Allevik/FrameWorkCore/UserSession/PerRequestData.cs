@@ -1,7 +1,7 @@
 using System;
 using Allevik.FrameWorkCore.BaseClass;
 
-namespace Allevik.FrameWorkCore.UserSession.Allevik.FrameWorkCore.UserSession
+namespace Allevik.FrameWorkCore.UserSession
 {
     /// <summary>
     /// 用于当前请求的变量
