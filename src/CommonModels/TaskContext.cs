@@ -1,7 +1,6 @@
 using Allevik.FrameWorkCore;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.CommonModels;
-using Allevik.FrameWorkCore.Const;
 using Allevik.FrameWorkCore.UserSession;
 
 namespace Allevik.FrameWorkCore.CommonModels

@@ -7,26 +7,26 @@ namespace Allevik.FrameWorkCore.WCFEx
     /// Keeps one object per call: stored in the current HttpContext items when there is a request,
     /// otherwise in the logical call context.
     /// </summary>
-    public class PerCallContextLifeTimeManager : Microsoft.Practices.Unity.LifetimeManager
+    public class PerCallContextLifeTimeManager : Unity.Lifetime.LifetimeManager, Unity.Lifetime.ITypeLifetimeManager
     {
         /// <summary>
         /// A fresh GUID per manager instance keeps the keys of different registrations from
         /// colliding in the same items bag.
         /// </summary>
         private readonly string _key = string.Format(System.Globalization.CultureInfo.InvariantCulture, "PerCallContextLifeTimeManager_{0}", Guid.NewGuid());
-        public override object GetValue()
+        public override object GetValue(Unity.Lifetime.ILifetimeContainer container = null)
         {
             if (FrameWorkCore.BaseClass.ServiceLocator.HttpContext != null)
             {
-                return FrameWorkCore.BaseClass.ServiceLocator.HttpContext.Items[_key];
+                return FrameWorkCore.BaseClass.ServiceLocator.HttpContext.Items[_key] ?? NoValue;
             }
             else
             {
-                return FrameWorkCore.BaseClass.CallContext.LogicalGetData(_key);
+                return FrameWorkCore.BaseClass.CallContext.LogicalGetData(_key) ?? NoValue;
             }
         }
 
-        public override void SetValue(object newValue)
+        public override void SetValue(object newValue, Unity.Lifetime.ILifetimeContainer container = null)
         {
             if (FrameWorkCore.BaseClass.ServiceLocator.HttpContext != null)
             {
@@ -40,7 +40,7 @@ namespace Allevik.FrameWorkCore.WCFEx
             }
         }
 
-        public override void RemoveValue()
+        public override void RemoveValue(Unity.Lifetime.ILifetimeContainer container = null)
         {
             if (FrameWorkCore.BaseClass.ServiceLocator.HttpContext != null)
             {
@@ -54,6 +54,11 @@ namespace Allevik.FrameWorkCore.WCFEx
                 // call here.
                 FrameWorkCore.BaseClass.CallContext.LogicalSetData(_key, null);
             }
+        }
+
+        protected override Unity.Lifetime.LifetimeManager OnCreateLifetimeManager()
+        {
+            return new PerCallContextLifeTimeManager();
         }
     }
 }

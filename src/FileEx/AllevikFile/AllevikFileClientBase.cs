@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using Allevik.FrameWorkCore.Log;
 
@@ -63,13 +64,13 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             return CombineBasePath(forlder, fileName, FileClientType.AliyunOss);
         }
         /// <summary>
-        /// LocalDir joins with "\" and every other type with "/". An empty folder returns fileName
+        /// LocalDir joins with the system separator and every other type with "/". An empty folder returns fileName
         /// alone, and both empty give "". Ftp also gets a leading separator: ("a", "/b.txt") gives
         /// "/a/b.txt" for Ftp and "a/b.txt" for Oss.
         /// </summary>
         public static string CombineBasePath(string forlder, string fileName, FileClientType clientType)
         {
-            string splitChar = "\\";
+            string splitChar = Path.DirectorySeparatorChar.ToString();
             if(clientType!=FileClientType.LocalDir)
                 splitChar = "/";
 

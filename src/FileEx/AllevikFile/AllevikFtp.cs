@@ -254,7 +254,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 
 
         /// <summary>
-        /// The remote path is split on "/" and the local path on "\".
+        /// The remote path is split on "/" and the local path by Path.GetDirectoryName / GetFileName.
         /// </summary>
         public bool DownLoad(string remoteFullName,string localFullName)
         {
@@ -354,7 +354,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 
         public Tuple<string, string> getLocalFolderByFullPath(string localFullPath)
         {
-            return getFolderByFullPath(localFullPath, "\\");
+            return new Tuple<string, string>(Path.GetDirectoryName(localFullPath) ?? "", Path.GetFileName(localFullPath));
         }
 
         /// <summary>

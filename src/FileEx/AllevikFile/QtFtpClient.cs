@@ -38,7 +38,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             {
                 // Reads capabilities only known after the handshake; at the first read in Connect
                 // none are known yet, so Encoding.Default is used.
-                return (this.ftpClient.Capabilities & FluentFTP.FtpCapability.UTF8) == FluentFTP.FtpCapability.UTF8 ? System.Text.Encoding.UTF8 : System.Text.Encoding.Default;
+                return this.ftpClient.HasFeature(FluentFTP.FtpCapability.UTF8) ? System.Text.Encoding.UTF8 : System.Text.Encoding.Default;
             }
         }
 
@@ -65,9 +65,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 // The root folder, the remote folder and the file name are joined into one
                 // absolute server path.
                 string tem = CombineFtpPath(CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder), fileName);
-                // FileExists joins RootFoler again onto an already rooted path, so the checked
-                // path can differ from the one deleted.
-                if (!FileExists(tem))
+                if (!ftpClient.FileExists(tem))
                 {
                     throw new Exception(string.Format("文件{0}不存在", tem));
                 }
@@ -110,7 +108,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder), remoteName);
-                return ftpClient.DownloadFile(CombineLocalPath(localFolder, remoteName),tem);
+                return ftpClient.DownloadFile(CombineLocalPath(localFolder, remoteName),tem) == FluentFTP.FtpStatus.Success;
             }
             catch (Exception ex)
             {
@@ -133,7 +131,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, dir);
-                if (!DirectoryExists(tem)) { throw new Exception(string.Format("路径:{0}不存在",dir)); }
+                if (!ftpClient.DirectoryExists(tem)) { throw new Exception(string.Format("路径:{0}不存在",dir)); }
 
                 // NameList asks for names only; details then come from the facts parsed out of
                 // each Name.
@@ -193,12 +191,10 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string rFolder = CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder);
-                // Only the last folder level is created, and RootFoler is joined in again both by
-                // the check and by CreateFolder.
-                if (!DirectoryExists(rFolder)) CreateFolder(rFolder);
+                if (!ftpClient.DirectoryExists(rFolder)) ftpClient.CreateDirectory(rFolder);
                 // Overwrite replaces an existing remote file; the final true creates missing
                 // remote directories.
-                return ftpClient.Upload(fileStream, CombineFtpPath(rFolder, remoteName), FluentFTP.FtpExists.Overwrite, true);
+                return ftpClient.Upload(fileStream, CombineFtpPath(rFolder, remoteName), FluentFTP.FtpRemoteExists.Overwrite, true) == FluentFTP.FtpStatus.Success;
                  
             }
             catch (Exception ex)
@@ -215,8 +211,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             {
                 if (!File.Exists(localFilePath)) { throw new Exception("要上传的文件不存在:" + localFilePath); }
                 string rFolder = CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder);
-                if (!DirectoryExists(rFolder)) CreateFolder(rFolder);
-                ftpClient.UploadFile(localFilePath, CombineFtpPath(rFolder, remoteName), FluentFTP.FtpExists.Overwrite, true);
+                if (!ftpClient.DirectoryExists(rFolder)) ftpClient.CreateDirectory(rFolder);
+                ftpClient.UploadFile(localFilePath, CombineFtpPath(rFolder, remoteName), FluentFTP.FtpRemoteExists.Overwrite, true);
                 return true;
             }
             catch (Exception ex)

@@ -58,7 +58,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder), fileName);
-                if (!FileExists(tem))
+                if (!sftpClient.Exists(tem))
                 {
                     throw new Exception(string.Format("文件{0}不存在", tem));
                 }
@@ -126,7 +126,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, dir);
-                if (!DirectoryExists(tem)) { throw new Exception(string.Format("路径:{0}不存在", dir)); }
+                if (!sftpClient.Exists(tem)) { throw new Exception(string.Format("路径:{0}不存在", dir)); }
 
                 var files = sftpClient.ListDirectory(tem);
                 if (files != null)
@@ -162,7 +162,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder);
-                if (!DirectoryExists(tem)) CreateFolder(tem);
+                if (!sftpClient.Exists(tem)) sftpClient.CreateDirectory(tem);
                 // The final true lets an existing remote file be overwritten.
                 sftpClient.UploadFile(fileStream, CombineFtpPath(tem, remoteName),true);
                 return true;

@@ -43,7 +43,6 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                 try
                 {
                     FileEx.FtpInfo ftpInfo = FileEx.FtpInfo.GetDefault();
-                    ftpInfo.RootFoler = AllevikFtp.TempFilePath;
                     AllevikFtp.StaticDelete(ftpInfo, myTimer.filePath);
                 }
                 catch
