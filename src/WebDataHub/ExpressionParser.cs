@@ -1,9 +1,7 @@
 using Microsoft.EntityFrameworkCore.Migrations;
 using Newtonsoft.Json.Linq;
-using Allevik.FrameWorkCore.Data;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.Utility;
-using Allevik.FrameWorkCore.WebDataHub.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -784,7 +782,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 int index = 0;
                 if (!int.TryParse(strindex, out index))
                 {
-                    LogEx.LogError(string.Format("{0} 模板格式配置错误，索引不是数字"));
+                    LogEx.LogError(string.Format("{0} 模板格式配置错误，索引不是数字", responseExpr));
                     return null;
                 }
                 else

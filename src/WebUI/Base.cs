@@ -916,7 +916,7 @@ namespace Allevik.FrameWorkCore.WebUI
         /// </summary>
         /// <param name="resourceName"></param>
         /// <returns></returns>
-        public static string R(string resourceName)
+        public static string R(this string resourceName)
         {
             // A null or empty name returns "" without any lookup.
             if (string.IsNullOrEmpty(resourceName))

@@ -667,7 +667,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 strResult = strResult.Replace("$quickNav$", "");
                 // The action is chosen by whether a model is present: an existing model posts to
                 // EditAction, none posts to AddAction.
-                strResult = strResult.Replace("$formAction$", htmlHelper.ViewData.Model != null ? para.EditAction : para.AddAction);
+                formDom = formDom.Replace("$formAction$", htmlHelper.ViewData.Model != null ? para.EditAction : para.AddAction);
                 formDom = formDom.Replace("$formID$", para.FormId);
                 //Form的元素
                 formDom = formDom.Replace("$formContent$", BuildGroupContent(htmlHelper, listGroup, para.T, para.FormId, para.FormGuid));

@@ -81,7 +81,7 @@ namespace Allevik.FrameWorkCore.WebUI
                         // are both appended, so one pass fills $importID$ in the HTML and the
                         // script alike.
                         importHtml = importHtml.Replace("$importID$", paras.ImportId);
-                        importHtml = importHtml.Replace("$DownLoadText$", Allevik.FrameWorkCore.Internationalization.C.R("下载模板"));
+                        importHtml = importHtml.Replace("$DownLoadText$", C.R("下载模板"));
                         // The default template was already wired into the main download button, so
                         // it is dropped here to avoid a duplicate button; Find returns null when
                         // no template's ImportTemplateID equals the chosen ImportSettingID, and
@@ -113,7 +113,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 importHtml.AppendLine(GetHtml(paras, typeName));
                 importHtml.AppendLine(GetScripts(paras, typeName));
                 importHtml = importHtml.Replace("$importID$", paras.ImportId);
-                importHtml = importHtml.Replace("$DownLoadText$", Allevik.FrameWorkCore.Internationalization.C.R("下载模板"));
+                importHtml = importHtml.Replace("$DownLoadText$", C.R("下载模板"));
             }
             HtmlString htmlOptions = new HtmlString(importHtml.ToString());
 
@@ -216,7 +216,7 @@ namespace Allevik.FrameWorkCore.WebUI
                         var lineHeader = new AuditWidgetDataLineHeader()
                         {
                             PrimaryKey = tableNameAndXIDGroupLogs.Key.PrimaryKey,
-                            TableName = Allevik.FrameWorkCore.Internationalization.C.R(tableNameAndXIDGroupLogs.Key.TableName)
+                            TableName = C.R(tableNameAndXIDGroupLogs.Key.TableName)
                         };
 
                         foreach (var objGroupLogs in tableNameAndXIDGroupLogs)
@@ -239,7 +239,7 @@ namespace Allevik.FrameWorkCore.WebUI
                                 {
                                     NewValue = string.IsNullOrEmpty(objGroupLogs.NewValueFormatted) ? "" : objGroupLogs.NewValueFormatted,
                                     OldValue = string.IsNullOrEmpty(objGroupLogs.OldValueFormatted) ? "" : objGroupLogs.OldValueFormatted,
-                                    PropertyName = Allevik.FrameWorkCore.Internationalization.C.R(objGroupLogs.PropertyName)
+                                    PropertyName = C.R(objGroupLogs.PropertyName)
                                 });
                             }
                         }
@@ -305,7 +305,7 @@ namespace Allevik.FrameWorkCore.WebUI
         /// the language current at that moment.
         /// </summary>
         public static string AuditWidgetHtml = @"<div id='AuditWidget' class='rightContextWidget'>
-                                                    <h3>" + Allevik.FrameWorkCore.Internationalization.C.R("审计") + @"</h3>
+                                                    <h3>" + C.R("审计") + @"</h3>
                                                     <div>
                                                         <div class='rightContextWidgetContent'>
                                                             <div class='auditData'>加载中...</div>
@@ -360,7 +360,7 @@ namespace Allevik.FrameWorkCore.WebUI
                                                         }
                                                         else
                                                         {
-                                                            Allevik.Notification('" + Allevik.FrameWorkCore.Internationalization.C.R("审计加载失败") + @"', data.Msg, Allevik.NotificationType.Error);
+                                                            Allevik.Notification('" + C.R("审计加载失败") + @"', data.Msg, Allevik.NotificationType.Error);
                                                         }
                                                     }
                                                 });

@@ -1,7 +1,5 @@
 using Microsoft.Extensions.Primitives;
 using Allevik.FrameWorkCore.EFEx.DynamicSearch;
-using Allevik.FrameWorkCore.EFEx.DynamicSearch.ModelDependencyInjection;
-using Allevik.FrameWorkCore.EFEx.DynamicSearch.OnlyContract;
 using Allevik.FrameWorkCore.Reflection;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
 using MySql.Data.Types;
@@ -14,7 +12,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.EntityFrameworkCore;
-using Allevik.FrameWorkCore.Helper;
 using System.Linq.Expressions;
 using Devart.Data.Oracle;
 using Microsoft.AspNetCore.Html;
@@ -204,7 +201,7 @@ namespace Allevik.FrameWorkCore.WebUI
             //构建条件
             StringBuilder sb = BuildSqlWhereByRule(ruleSetValues, type);
 
-            string sqlWhere = sb.Replace(@"""", @"'").Replace("==", "=").Replace("!=", "<>").ToString();
+            string sqlWhere = sb.Replace(@"""", @"'").Replace("==NULL", " is null ").Replace("!=NULL", " is not null ").Replace("==", "=").Replace("!=", "<>").ToString();
 
             sqlWhere = Regex.Replace(sqlWhere, @"(?<item>[\w|!]*?).Contains\((?<value>.*?')\)",
                 (Match match) =>

@@ -1,6 +1,4 @@
-using Aspose.Cells;
 using Allevik.FrameWorkCore.FileEx;
-using Allevik.FrameWorkCore.Helpers;
 using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.WebUI.UDF;
 using Microsoft.EntityFrameworkCore;

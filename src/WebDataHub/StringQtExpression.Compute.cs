@@ -1,0 +1,21 @@
+using System.Collections.Generic;
+
+namespace Allevik.FrameWorkCore.WebDataHub
+{
+    public partial class StringQtExpression
+    {
+        /// <summary>
+        /// The text with every variable key replaced by its value, as EncryptQtExpression.replaceVar does.
+        /// </summary>
+        public override string Compute()
+        {
+            string result = OrgExperession;
+            if (VarDic != null && VarDic.Count > 0)
+            {
+                foreach (KeyValuePair<string, object> varDic in VarDic)
+                    result = result.Replace(varDic.Key, varDic.Value.ToString());
+            }
+            return result;
+        }
+    }
+}
