@@ -1396,7 +1396,7 @@ namespace Allevik.FrameWorkCore.FileEx
         /// <param name="t">数据类型</param>
         /// <param name="stream">输出流</param>
         /// <param name="sheetName">sheet名称</param>
-        public static void WriteExportExcelByType<T>(List<T> list, Type t, Stream stream, string sheetName = "")
+        public static void WriteExportExcelByType<T>(List<T> list, Type t, Stream stream, string sheetName)
         {
             WriteExportExcelByType<T>(list, t, stream, SaveFormat.Excel97To2003, sheetName);
         }
