@@ -1,8 +1,6 @@
 using Allevik.FrameWorkCore.Audit.Model;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.Log;
-using Allevik.FrameWorkCore.MasterSlaveElection;
-using Allevik.FrameWorkCore.Model;
 using Allevik.FrameWorkCore.Utility;
 using System;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using Devart.Data.Oracle;
-using Devart.Data.Oracle.Entity;
 using Microsoft.EntityFrameworkCore;
 using Pomelo.EntityFrameworkCore.MySql.Infrastructure;
 using Allevik.FrameWorkCore.BaseClass;
 using Allevik.FrameWorkCore.Cache;
-using Allevik.FrameWorkCore.Distributed;
 using Allevik.FrameWorkCore.EFEx.MasterSlave;
 using System;
 using System.Data.Common;
@@ -50,7 +48,7 @@ namespace Allevik.FrameWorkCore.EFEx
                 else
                 {
                     // Any connection that is neither Oracle nor SQL Server is treated as MySQL.
-                    optionsBuilder.UseMySql(connection, opt => opt.MaxBatchSize(1));
+                    optionsBuilder.UseMySql(connection, ServerVersion.AutoDetect(connection.ConnectionString), opt => opt.MaxBatchSize(1));
 
                 }
 

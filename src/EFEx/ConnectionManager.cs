@@ -3,7 +3,7 @@ using System;
 using System.Configuration;
 using System.Linq;
 using Devart.Data.Oracle;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Data.SqlClient;
 using System.Data.Common;
 using Microsoft.EntityFrameworkCore;

@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Data.Common;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Allevik.FrameWorkCore.EFEx
 {

@@ -95,7 +95,7 @@ namespace Allevik.FrameWorkCore.EFEx
         private int CheckAndExecute(DbContext Context, string sql, int affectRows, object[] parameters)
         {
 
-            var currentRowCount = Context.Database.ExecuteSqlCommand(sql, parameters);
+            var currentRowCount = Context.Database.ExecuteSqlRaw(sql, parameters);
             // The limit applies to each statement separately, not to the total.
             if (currentRowCount > affectRows)
             {

@@ -3,12 +3,12 @@ using System.ComponentModel;
 
 namespace Allevik.FrameWorkCore.EFEx.DynamicSearch
 {
-    public class TypeUtil
+    public static class TypeUtil
     {
         /// <summary>
         /// Returns T for Nullable&lt;T&gt;, so int? gives int; any other type comes back unchanged.
         /// </summary>
-        public static Type GetUnNullableType(Type conversionType)
+        public static Type GetUnNullableType(this Type conversionType)
         {
             if (conversionType.IsGenericType && conversionType.GetGenericTypeDefinition() == typeof(Nullable<>))
             {

@@ -137,7 +137,7 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
         /// <param name="eventData"></param>
         /// <param name="result"></param>
         /// <returns></returns>
-        public virtual InterceptionResult<DbDataReader> ReaderExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result)
+        public override InterceptionResult<DbDataReader> ReaderExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result)
         {
             // The rewrite comes first so that routing tests the text that will actually run.
             ProcessCommand(command);
@@ -153,14 +153,14 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
         /// <param name="result"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        public virtual System.Threading.Tasks.Task<InterceptionResult<DbDataReader>> ReaderExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
+        public override System.Threading.Tasks.ValueTask<InterceptionResult<DbDataReader>> ReaderExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
         {
             ProcessCommand(command);
             ChangeToSlave(command);
 
             // Switching opens connections synchronously, so the async path blocks the calling
             // thread during a switch.
-            return System.Threading.Tasks.Task.FromResult(result);
+            return new System.Threading.Tasks.ValueTask<InterceptionResult<DbDataReader>>(result);
         }
 
         /// <summary>
@@ -185,12 +185,12 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
         /// <param name="result"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        public override System.Threading.Tasks.Task<InterceptionResult<object>> ScalarExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<object> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
+        public override System.Threading.Tasks.ValueTask<InterceptionResult<object>> ScalarExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<object> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
         {
             ProcessCommand(command);
             ChangeToSlave(command);
 
-            return System.Threading.Tasks.Task.FromResult(result);
+            return new System.Threading.Tasks.ValueTask<InterceptionResult<object>>(result);
         }
 
         /// <summary>
@@ -219,13 +219,13 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
         /// <param name="result"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        public override System.Threading.Tasks.Task<InterceptionResult<int>> NonQueryExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<int> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
+        public override System.Threading.Tasks.ValueTask<InterceptionResult<int>> NonQueryExecutingAsync(DbCommand command, CommandEventData eventData, InterceptionResult<int> result, System.Threading.CancellationToken cancellationToken = default(System.Threading.CancellationToken))
         {
             ProcessCommand(command);
 
             ChangeToMaster(command);
 
-            return System.Threading.Tasks.Task.FromResult(result);
+            return new System.Threading.Tasks.ValueTask<InterceptionResult<int>>(result);
         }
         #endregion
 

@@ -2,7 +2,7 @@ using System;
 
 namespace Allevik.FrameWorkCore.EFEx.MasterSlave
 {
-    public class SqlStringHelp
+    public static class SqlStringHelp
     {
         /// <summary>
         /// Only the leading keyword is tested, ignoring case. Text that starts with whitespace, a
@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
             }
         }
 
-        public static bool IsUpdateDeleteSql(string sql)
+        public static bool IsUpdateDeleteSql(this string sql)
         {
             if (IsUpdateSql(sql) || IsDeleteSql(sql))
             {
@@ -34,7 +34,7 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
             }
         }
 
-        public static bool IsUpdateSql(string sql)
+        public static bool IsUpdateSql(this string sql)
         {
             if (sql.StartsWith("update", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -46,7 +46,7 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
             }
         }
 
-        public static bool IsDeleteSql(string sql)
+        public static bool IsDeleteSql(this string sql)
         {
             if (sql.StartsWith("delete", StringComparison.InvariantCultureIgnoreCase))
             {
