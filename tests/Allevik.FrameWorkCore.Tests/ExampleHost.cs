@@ -11,10 +11,14 @@ namespace Allevik.FrameWorkCore.Tests
     /// </summary>
     public static class ExampleHost
     {
-        public const string Url = "http://127.0.0.1:5080";
+        /// <summary>
+        /// The example's url (appsettings.json); ALLEVIK_TEST_PORT moves it, for runs side by side.
+        /// </summary>
+        public static readonly string Url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("ALLEVIK_TEST_PORT") ?? "5080");
         private static readonly Lazy<WebApplication> app = new Lazy<WebApplication>(() =>
         {
             var a = Program.Build(new string[0]);
+            a.Urls.Add(Url);
             a.StartAsync().GetAwaiter().GetResult();
             return a;
         });
