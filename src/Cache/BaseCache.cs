@@ -21,8 +21,8 @@ namespace Allevik.FrameWorkCore.Cache
         private static List<SqlDepencyConfig> _listDepency = new List<SqlDepencyConfig>();
 
         /// <summary>
-        /// Evicted keys have the form prefix, underscore, table name, so cached entries must be
-        /// stored under that same key to be dropped.
+        /// Evicted keys have the form connection name, underscore, table name, the key under
+        /// which GetDepencyData stores the rows.
         /// </summary>
         private const string DepencyCachePrifix = "DepencyCachePrifix";
         public void StartDepencyCache(RemoveCache removeCacheDelegate)
@@ -103,7 +103,7 @@ namespace Allevik.FrameWorkCore.Cache
                                 var remoteChangeId = listVersion.Find(a => a.tableName == table).changeId;
                                 if (localChangeId != remoteChangeId)
                                 {
-                                    _remove(DepencyCachePrifix+"_"+table);
+                                    _remove(sqlConfigItem.ConnectionName + "_" + table);
                                 }
                             }
                         }

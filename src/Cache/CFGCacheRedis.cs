@@ -67,6 +67,8 @@ namespace Allevik.FrameWorkCore.Cache
 
         }
 
+        public string[] GetAllKeys() => RedisProxy.GetAllKeys(NodeName.Default, NodeName.Default);
+
         /// <summary>
         /// 这是标准的方法
         /// </summary>

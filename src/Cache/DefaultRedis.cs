@@ -121,7 +121,7 @@ namespace Allevik.FrameWorkCore.Cache
         /// <returns></returns>
         public static bool RemoveHashKey(string key, string filed)
         {
-            bool getResult = RedisProxy.RemoveKey(NodeName.Default, NodeName.Default, key);
+            bool getResult = RedisProxy.RemoveHashKey(NodeName.Default, NodeName.Default, key, filed);
             return getResult;
         }
 

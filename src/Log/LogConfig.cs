@@ -5,7 +5,7 @@ namespace Allevik.FrameWorkCore.Log
 {
     public class LogConfig
     {
-        private string _filePath = "txtLog\\";
+        private string _filePath = "txtLog" + System.IO.Path.DirectorySeparatorChar;
         private string _level = "INFO";
         private string _bufferSize = "10";
         private string _appenderType;
@@ -211,16 +211,16 @@ namespace Allevik.FrameWorkCore.Log
             string appendName = string.Empty;
             string filePath = "";
             if (string.IsNullOrEmpty(FilePath))
-                filePath = @"txtLog\";
+                filePath = "txtLog" + System.IO.Path.DirectorySeparatorChar;
             else
             {
                 System.IO.DirectoryInfo directionary = new System.IO.DirectoryInfo(FilePath);
                 if (!directionary.Root.Exists)
-                    filePath = @"txtLog\";
+                    filePath = "txtLog" + System.IO.Path.DirectorySeparatorChar;
                 else
                 {
-                    if (!FilePath.EndsWith(@"\"))
-                        FilePath += @"\";
+                    if (!FilePath.EndsWith(System.IO.Path.DirectorySeparatorChar))
+                        FilePath += System.IO.Path.DirectorySeparatorChar;
                     if (string.IsNullOrEmpty(_moduleName))
                     {
                         lock (lockObject)
@@ -234,12 +234,12 @@ namespace Allevik.FrameWorkCore.Log
                         }
                     }
                     if (!string.IsNullOrEmpty(_moduleName))
-                        filePath = FilePath + _moduleName + @"\";
+                        filePath = FilePath + _moduleName + System.IO.Path.DirectorySeparatorChar;
                     else
                         filePath = FilePath;
                 }
             }
-            filePath = filePath + LogName + @"\";
+            filePath = filePath + LogName + System.IO.Path.DirectorySeparatorChar;
             appendName = LogName + "_FileAppender";
             config = FileAppenderTemplate
                .Replace("{FilePath}", filePath)

@@ -351,7 +351,7 @@ namespace Allevik.FrameWorkCore.Log
         /// 记录文本本地文件输出内容
         /// </summary>
         /// <param name="msg"></param>
-        public static void LogErrorLocalFile(string msg, Exception ex)
+        public static void LogErrorLocalFile(string msg, Exception ex = null)
         {
             if (_logtxt != null)
             {
@@ -632,9 +632,9 @@ namespace Allevik.FrameWorkCore.Log
         /// </summary>
         public static void FlushBuffers()
         {
-            // Only appenders in the "NETCoreRepository" repository are flushed; appenders that do
+            // Only appenders in the "GrantRepository" repository are flushed; appenders that do
             // not buffer are skipped.
-            var rep = LogManager.GetRepository("NETCoreRepository");
+            var rep = LogManager.GetRepository("GrantRepository");
             foreach (var p in rep.GetAppenders())
             {
                 AllevikLog4NetAppender q = p as AllevikLog4NetAppender;

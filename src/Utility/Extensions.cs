@@ -1,16 +1,8 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Allevik.FrameWorkCore;
-using Allevik.FrameWorkCore.DataSource.Core.Extensions;
-using Allevik.FrameWorkCore.Document.Word;
 using Allevik.FrameWorkCore.JsonEx;
-using Allevik.FrameWorkCore.Message;
-using Allevik.FrameWorkCore.Model;
 using Allevik.FrameWorkCore.Reflection;
-using Allevik.FrameWorkCore.Resource;
-using Allevik.FrameWorkCore.Resource.Communication;
-using Allevik.FrameWorkCore.Resource.SettingStrategy;
 using Allevik.FrameWorkCore.Utility;
-using Allevik.FrameWorkCore.Utility.Match;
 using Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.WebUI;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
@@ -533,7 +525,7 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
                                         DTOEditAttribute customAttr = ReflectionTool.GetCustomAttributeEx<DTOEditAttribute>(p, nameof(DTOEditAttribute));
                                         if (customAttr != null)
                                         {
-                                            var twPerm = customAttr.GetCharacterType();
+                                            var twPerm = StringUtil.GetCharacterType(customAttr);
                                             //英文数字限制
                                             if (twPerm != CharacterType.Unlimited)
                                             {
