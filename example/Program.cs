@@ -1,6 +1,7 @@
 using System;
 using Allevik.FrameWorkCore;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 
 namespace Allevik.Example
