@@ -28,10 +28,10 @@ namespace Allevik.FrameWorkCore.Tests
         /// <summary>
         /// A client with its own cookie jar that does not follow redirects.
         /// </summary>
-        public static HttpClient Client(bool ajax = false)
+        public static HttpClient Client(bool ajax = false, CookieContainer jar = null)
         {
             _ = App;
-            var c = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = new Uri(Url) };
+            var c = new HttpClient(new HttpClientHandler { CookieContainer = jar ?? new CookieContainer(), AllowAutoRedirect = false }) { BaseAddress = new Uri(Url) };
             if (ajax) c.DefaultRequestHeaders.Add("X-Requested-With", "XMLHttpRequest");
             return c;
         }
