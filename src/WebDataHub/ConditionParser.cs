@@ -53,7 +53,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                                 // "null" matches a missing value, and '' matches an empty one;
                                 // otherwise the comparison ignores case.
                                 if (value == null && cons[1].ToLower() == "null" || (value == "" && cons[1] == "''") ||
-                                    value.ToLower() == cons[1].ToLower())
+                                    value?.ToLower() == cons[1].ToLower())
                                 {
                                     jtoken = null;
                                     itemName = null;
@@ -64,7 +64,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                                 }
                                 break;
                             case "<>":
-                                if (!string.IsNullOrEmpty(value) && (cons[1] == "null" || cons[1] == "''") || value.ToLower() != cons[1].ToLower())
+                                if ((cons[1] == "null" || cons[1] == "''") ? !string.IsNullOrEmpty(value) : value?.ToLower() != cons[1].ToLower())
                                 {
                                     jtoken = null;
                                     itemName = null;

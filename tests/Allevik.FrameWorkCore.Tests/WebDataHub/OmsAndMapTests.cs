@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.Json;
+using Allevik.FrameWorkCore.CommonModels;
+using Allevik.FrameWorkCore.ExceptionEx;
+using Allevik.FrameWorkCore.Utility;
+using Allevik.Stubs;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.WebDataHub
+{
+    public class OmsAndMapTests
+    {
+        private static DTO_LOGIN_USER_INFO User() => new DTO_LOGIN_USER_INFO { UserID = "t8" + Guid.NewGuid().ToString("N"), TTID = "t8", LANG = "zh-CN" };
+
+        [Fact]
+        public void Qt2Api_CachesTokenPerUser_CallsUploadsDownloadsAndLogsOut()
+        {
+            var oms = OmsServer.Start(AllevikFrameWorkCoreConfig.GetApiUrl("OMS"));
+            oms.Map("T8Demo/Sum", v => JsonSerializer.Deserialize<int[]>(v).Sum().ToString());
+            var user = User();
+            var api = new Qt2Api(user);
+            string token = api.GetToken();
+
+            Assert.Equal(token, new Qt2Api(user).GetToken());
+            Assert.NotEqual(token, new Qt2Api(User()).GetToken());
+            Assert.Equal(6, api.Call<int[], int>("T8Demo/Sum", new[] { 1, 2, 3 }));
+            Assert.Equal("3", api.Call<int>("/T8Demo/Sum", "[1,2]"));
+            Assert.Contains("404", Assert.Throws<BusinessException>(() => api.Call<int[], int>("T8Demo/None", new int[0])).Message);
+
+            byte[] content = Encoding.UTF8.GetBytes("货单 t8");
+            FileUploadInfo up = api.UploadFile(new MemoryStream(content), "t8.txt");
+            Assert.Equal("t8.txt", up.FileName);
+            Assert.Equal(content, api.DownLoadFile(new DownFileInfo { FilePath = up.Guid }));
+            Assert.Throws<Exception>(() => api.DownLoadFile(new DownFileInfo { FilePath = "t8-missing" }));
+
+            Assert.True(api.OmsLogOut(token));
+            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int[], int>("T8Demo/Sum", new[] { 1 })).Message);
+        }
+
+        [Fact]
+        public void BaiduApi_GeocodesReverseGeocodesAndConvertsOnTheSettingsAddresses()
+        {
+            BaiduMapServer.Start("http://127.0.0.1:5892");
+            var api = new BaiduApi();
+            string address = "浙江省杭州市西湖区文三路90号";
+
+            BResult found = api.GetLocationByAddress(address);
+            BResult back = api.GetLocationByCoordinate(found.result.location.lat, found.result.location.lng);
+            Assert.Equal(0, back.status);
+            Assert.Equal(address, back.result.formatted_address);
+            Assert.Equal("杭州市", back.result.addressComponent.city);
+
+            BResult cut = api.GetLocationByAddress("中国", "杭州", new string('a', 120));
+            Assert.Equal(new string('a', 95), cut.result.formatted_address);
+
+            BPoint bd = api.ConvertGooglePoint("39.915", "116.404").result.Single();
+            Assert.InRange(double.Parse(bd.x), 116.41, 116.42);
+            Assert.InRange(double.Parse(bd.y), 39.92, 39.93);
+        }
+    }
+}
