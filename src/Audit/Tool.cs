@@ -7,9 +7,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Allevik.FrameWorkCore.Audit.Model;
 using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.EFEx;
-using Allevik.FrameWorkCore.Log;
 using Allevik.FrameWorkCore.UserSession;
-using Allevik.FrameWorkCore.Utility;
 
 namespace Allevik.FrameWorkCore.Audit
 {
@@ -18,8 +16,6 @@ namespace Allevik.FrameWorkCore.Audit
     /// </summary>
     public static class Tool
     {
-        private static object lockObject = new object();
-
         /// <summary>
         /// 审计配置：ToolTest.GetAuditConfigTest 的流程，系统号由 FindSysIdByDb 按库名和 IP 得出
         /// </summary>
@@ -28,76 +24,7 @@ namespace Allevik.FrameWorkCore.Audit
         /// <param name="dbIp">master database ip</param>
         public static List<AuditConfigResult> GetAuditConfig(DTO_LOGIN_USER_INFO user, string dbName, string dbIp)
         {
-            string key = string.Empty;
-            if (user == null)
-            {
-                return new List<AuditConfigResult>();
-            }
-            string sysId = FindSysIdByDb(dbName, dbIp);
-
-            try
-            {
-                if (string.IsNullOrEmpty(sysId))
-                {
-                    return new List<AuditConfigResult>();
-                }
-                if (sysId.ToLower() == "wms")
-                {
-                    dbName = string.Empty;
-                }
-
-                key = user.TTID + "." + dbName + "." + dbIp + ".AuditConfigResult";
-
-                var result = GlobalCache.Get<List<AuditConfigResult>>(key);
-
-                if (result == null)
-                {
-                    var config = new AuditConfigArgs()
-                    {
-                        TtId = user.TTID,
-                        Host = sysId,
-                        DbName = dbName
-                    };
-                    lock (lockObject)
-                    {
-                        result = GlobalCache.Get<List<AuditConfigResult>>(key);
-
-                        if (result == null)
-                        {
-                            Qt2Api qtApi = new Qt2Api(user);
-
-                            result = ReTryTools.ReTry(qtApi.Call<AuditConfigArgs, List<AuditConfigResult>>, "SCMAuditService/GetAuditConfig", config, 6000, 3);
-
-                            result?.ForEach(x =>
-                            {
-                                if (sysId.ToLower() == "wms")
-                                {
-                                    x.DbName = null;
-                                }
-                                else
-                                {
-                                    x.DbName = x.DbName?.ToLower();
-                                }
-                                x.FieldName = x.FieldName?.ToLower();
-                                x.TableName = x.TableName?.ToLower();
-                            });
-
-                            GlobalCache.Set(key, result ?? new List<AuditConfigResult>());
-                        }
-                    }
-                }
-
-                return result ?? new List<AuditConfigResult>();
-            }
-            catch (Exception ex)
-            {
-                LogEx.LogError(ex);
-                if (!string.IsNullOrEmpty(key))
-                {
-                    GlobalCache.Set(key, new List<AuditConfigResult>());
-                }
-                return new List<AuditConfigResult>();
-            }
+            return ToolTest.GetAuditConfigTest(user, dbName, dbIp, out _, FindSysIdByDb(dbName, dbIp)) ?? new List<AuditConfigResult>();
         }
 
         /// <summary>

@@ -18,8 +18,9 @@ namespace Allevik.FrameWorkCore.Audit
         /// <param name="dbName">master database name</param>
         /// <param name="dbIp">master database ip</param>
         /// <param name="pathBranch">branch taken while loading</param>
+        /// <param name="sysId">system id sent as Host (Tool.GetAuditConfig passes the one found by FindSysIdByDb)</param>
         /// <returns></returns>
-        public static List<AuditConfigResult> GetAuditConfigTest(DTO_LOGIN_USER_INFO user, string dbName, string dbIp, out int pathBranch)
+        public static List<AuditConfigResult> GetAuditConfigTest(DTO_LOGIN_USER_INFO user, string dbName, string dbIp, out int pathBranch, string sysId = "Configration")
         {
             // pathBranch reports the path taken: 0 means no user, 1 means a cache hit, 2 means
             // loaded from the service, and 3 means failure.
@@ -29,8 +30,6 @@ namespace Allevik.FrameWorkCore.Audit
             {
                 return new List<AuditConfigResult>();
             }
-            string sysId = "Configration";
-
             try
             {
                 if (string.IsNullOrEmpty(sysId))
