@@ -1,0 +1,155 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using Allevik.FrameWorkCore.FileEx;
+using Allevik.FrameWorkCore.FileEx.AllevikFile;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.Files
+{
+    /// <summary>
+    /// The file store (AllevikFtp) on each back end, against the servers of .ci/services.sh; OSS against its stand-in.
+    /// </summary>
+    public class FileStoreTests
+    {
+        private static readonly string Oss = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "oss");
+
+        public static byte[] Png(int w, int h)
+        {
+            using (var b = new Bitmap(w, h))
+            using (var ms = new MemoryStream())
+            {
+                using (var g = Graphics.FromImage(b)) g.Clear(Color.SteelBlue);
+                b.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
+            }
+        }
+
+        private static ClientInfo Info(string kind)
+        {
+            switch (kind)
+            {
+                case "ftp": return new ClientInfo { Ip = "127.0.0.1:2121", UserName = "ftpuser", PassWord = "ftppwd", RootFoler = "/tmp/allevik/ftp" };
+                case "ftppool": return new ClientInfo { Ip = "127.0.0.1:2121", UserName = "ftpuser", PassWord = "ftppwd", RootFoler = "/tmp/allevik/ftp", UseConnectPool = true };
+                case "ftps": return new ClientInfo { Ip = "127.0.0.1:2990", UserName = "ftpuser", PassWord = "ftppwd", RootFoler = "/tmp/allevik/ftps", ClientType = FileClientType.Ftps, SslTslNone = SslTslNone.Tsl };
+                case "sftp": return new ClientInfo { Ip = "127.0.0.1:2222", UserName = "sftpuser", PassWord = "sftppwd", RootFoler = "/home/sftpuser", ClientType = FileClientType.Sftp };
+                case "sftpkey": return new ClientInfo { Ip = "127.0.0.1:2222", UserName = "sftpuser", PassWord = "sftppwd", RootFoler = "/home/sftpuser", ClientType = FileClientType.Sftp, IsPrivateKeyValid = true, PrivateKeyFile = "/tmp/allevik/sftp_key" };
+                // Type left at Ftp: a host holding "aliyun" picks OSS; the root is the bucket.
+                default: return new ClientInfo { Ip = "oss-t5.aliyuncs.com", UserName = "key", PassWord = "secret", RootFoler = "t5bucket" };
+            }
+        }
+
+        /// <summary>
+        /// Every job of the file store; disk is the folder the server keeps the root in, to show the path is rooted once.
+        /// </summary>
+        [Theory]
+        [InlineData("ftp", "/tmp/allevik/ftp")]
+        [InlineData("ftppool", "/tmp/allevik/ftp")]
+        [InlineData("ftps", "/tmp/allevik/ftps")]
+        [InlineData("sftp", "/home/sftpuser")]
+        [InlineData("sftpkey", "/home/sftpuser")]
+        [InlineData("oss", "oss")]
+        public void StoreJobs(string kind, string disk)
+        {
+            if (disk == "oss") disk = Path.Combine(Oss, "oss-t5.aliyuncs.com", "t5bucket");
+            var info = Info(kind);
+            string folder = "t5" + kind + Guid.NewGuid().ToString("N").Substring(0, 6), png = folder + "/p.png";
+            byte[] data = Png(280, 100);
+            string local = Path.Combine(Path.GetTempPath(), folder, "l.png");
+            using (var ftp = new AllevikFtp(info))
+            {
+                Assert.True(ftp.UpLoad(new MemoryStream(data), "p.png", folder));
+                Assert.True(File.Exists(Path.Combine(disk, folder, "p.png")));
+                Assert.True(ftp.FileExists(png) && ftp.DirectoryExists(folder));
+                using (var t = Image.FromStream(ftp.DownLoad(folder + "/p_t.png")))
+                    Assert.Equal(new Size(140, 50), t.Size);
+                Assert.Equal(data, ftp.DownLoadBytes(png));
+                Assert.True(ftp.DownLoad(png, local));
+                Assert.Equal(data, File.ReadAllBytes(local));
+                Assert.True(ftp.CreateFolder(folder + "/sub"));
+                Assert.Contains(ftp.GetFiles(folder), f => f.Name == "p_t.png");
+                Assert.True(ftp.Delete(folder, "p_t.png"));
+                Assert.False(ftp.FileExists(folder + "/p_t.png"));
+            }
+            AllevikFtp.StaticUpload(info, local, "q.txt", folder, false);
+            Assert.True(AllevikFtp.MoveFile(info, folder + "/q.txt", folder + "/sub/r.txt"));
+            Assert.Equal(data, AllevikFtp.StaticDownLoadBytes(info, folder + "/sub/r.txt"));
+            using (var s = AllevikFtp.StaticDownLoadStream(info, folder + "/sub/r.txt")) Assert.Equal(data.Length, s.Length);
+            AllevikFtp.StaticDelete(info, folder + "/sub/r.txt");
+            AllevikFtp.StaticDelete(info, png);
+            Assert.False(File.Exists(Path.Combine(disk, folder, "p.png")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(disk, folder), "*", SearchOption.AllDirectories));
+            Directory.Delete(Path.GetDirectoryName(local), true);
+        }
+
+        /// <summary>
+        /// DefaultFTP (App.config) picks FTP and its root: an error workbook goes up and is removed as OperExcel and
+        /// CommonUdfButtonJob do it.
+        /// </summary>
+        [Fact]
+        public void DefaultFtpUploadAndDelete()
+        {
+            var info = FtpInfo.GetDefault();
+            Assert.Equal(FileClientType.Ftp, info.ClientType);
+            string local = Path.GetTempFileName(), remote = AllevikFtp.TempFilePath + "/t5" + Guid.NewGuid().ToString("N") + "_Error.xls";
+            File.WriteAllText(local, "x");
+            AllevikFtp.StaticUpload(info, local, remote, "", true);
+            Assert.True(File.Exists("/tmp/allevik/ftp/" + remote));
+            AllevikFtp.StaticDelete(FtpInfo.GetDefault(), remote);
+            Assert.False(File.Exists("/tmp/allevik/ftp/" + remote));
+        }
+
+        /// <summary>
+        /// The type is parsed case-sensitively (else Ftp); port 2048 or an "aliyun" host forces OSS; LocalDir has no client.
+        /// </summary>
+        [Fact]
+        public void BackEndChoice()
+        {
+            Assert.Equal(FileClientType.Sftp, FielClientTypeParser.Parser("Sftp"));
+            Assert.Equal(FileClientType.Ftp, FielClientTypeParser.Parser("sftp"));
+            var info = new ClientInfo { Ip = "127.0.0.1:2048", UserName = "key", PassWord = "secret", RootFoler = "t5bucket", ClientType = FileClientType.Sftp };
+            using (var ftp = new AllevikFtp(info))
+                Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), "b.txt", "t5choice"));
+            Assert.Equal(FileClientType.AliyunOss, info.ClientType);
+            Assert.True(File.Exists(Path.Combine(Oss, "127.0.0.1", "t5bucket", "t5choice", "b.txt")));
+            Assert.Throws<NotSupportedException>(() => new AllevikFtp(new ClientInfo { Ip = "dir", ClientType = FileClientType.LocalDir }));
+        }
+
+        /// <summary>
+        /// Uploads are checked against &lt;UploadFileFilter&gt; of the XML config ("doc" is only in the built-in list).
+        /// </summary>
+        [Theory]
+        [InlineData("A.TXT", true)]
+        [InlineData("a.doc", false)]
+        [InlineData("a.exe", false)]
+        [InlineData("noext", false)]
+        public void UploadFilter(string name, bool allowed)
+        {
+            using (var ftp = new AllevikFtp(Info("oss")))
+            {
+                if (allowed) Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "t5filter"));
+                else Assert.Throws<Exception>(() => ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "t5filter"));
+            }
+        }
+
+        /// <summary>
+        /// SftpHelper, the second SFTP client, with password and key (each call connects and disconnects).
+        /// </summary>
+        [Fact]
+        public void SftpHelperJobs()
+        {
+            var sftp = new SftpHelper("127.0.0.1:2222", "sftpuser", "sftppwd", "/tmp/allevik/sftp_key");
+            string dir = "/home/sftpuser/t5h" + Guid.NewGuid().ToString("N").Substring(0, 6), local = Path.GetTempFileName();
+            sftp.Mkdir(dir);
+            Assert.True(sftp.DirExist(dir) && sftp.PutContent("内容", dir + "/a.txt", System.Text.Encoding.UTF8));
+            Assert.True(sftp.Move(dir + "/a.txt", dir + "/b.txt"));
+            Assert.Equal(new object[] { "b.txt" }, sftp.GetFileList(dir).ToArray());
+            sftp.Get(dir + "/b.txt", local);
+            Assert.Equal("内容", File.ReadAllText(local));
+            Assert.True(sftp.Delete(dir + "/b.txt"));
+            Assert.Empty(sftp.GetFileList(dir, ".txt"));
+        }
+    }
+}
