@@ -1,5 +1,7 @@
 using System;
 using Allevik.FrameWorkCore;
+using Allevik.FrameWorkCore.Extensions;
+using Allevik.FrameWorkCore.Middleware;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
@@ -35,6 +37,17 @@ namespace Allevik.Example
             var app = builder.Build();
             app.AllevikConfigure(app.Environment, () =>
             {
+                // An old address sent on to the login page: Response.End() keeps the rest of the pipeline from running.
+                app.Use((context, next) =>
+                {
+                    if (context.Request.Path.StartsWithSegments("/Account"))
+                    {
+                        context.Response.Redirect("/Login");
+                        context.Response.End();
+                    }
+                    return next();
+                });
+                app.UseMiddleware<ResponseEndMiddleware>();
                 app.UseMvc(r => r.MapRoute("default", "{controller=Home}/{action=Index}/{id?}"));
             });
             return app;

@@ -67,6 +67,7 @@ namespace Allevik.FrameWorkCore.BaseClass
                 // A null policy keeps property names as declared, e.g. UserName rather than
                 // userName.
                 opt.JsonSerializerOptions.PropertyNamingPolicy = null;
+                opt.JsonSerializerOptions.IncludeFields = true;
             });
 
             return services;

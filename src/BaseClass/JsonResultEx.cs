@@ -69,7 +69,7 @@ namespace Allevik.FrameWorkCore.BaseClass
                 response.ContentType = "application/json";
             }
 
-            await response.WriteAsync(IsSerialize ? JsonConvert.SerializeObject(Value, SerializerSettings as JsonSerializerSettings) : Value?.ToString() ?? "");
+            await response.WriteAsync(IsSerialize ? JsonConvert.SerializeObject(Value, SerializerSettings as JsonSerializerSettings ?? new JsonSerializerSettings { DateFormatString = "yyyy-MM-dd HH:mm:ss" }) : Value?.ToString() ?? "");
         }
     }
 }

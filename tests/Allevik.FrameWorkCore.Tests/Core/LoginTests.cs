@@ -1,0 +1,85 @@
+using System;
+using System.Net;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.Core
+{
+    /// <summary>
+    /// Login and session through the example host (LoginSettings: LoginTimeOut 8 h, ActiveTimeOut 1 h).
+    /// </summary>
+    public class LoginTests
+    {
+        private static string NewUser() => "t9" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        [Fact]
+        public void LoginSessionLogout()
+        {
+            string user = NewUser();
+            string ssid = Web.Login(user);
+            Assert.False(string.IsNullOrEmpty(ssid));
+            Assert.Equal("Hello " + user, Web.Get("/", "SSID=" + ssid).Body());
+
+            var logout = Web.Get("/Login/Logout", "SSID=" + ssid);
+            Assert.Equal("", logout.Cookie("SSID"));
+            Assert.Equal(HttpStatusCode.Redirect, Web.Get("/", "SSID=" + ssid).StatusCode);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SecondLoginForcesTheFirstOutOnlyWithSingleLogin(bool single)
+        {
+            string user = NewUser();
+            string first = Web.Login(user, single);
+            string second = Web.Login(user, single);
+            Assert.NotEqual(first, second);
+
+            Assert.Equal("Hello " + user, Web.Get("/", "SSID=" + second).Body());
+            var answer = Web.Get("/", "SSID=" + first, ajax: true).Body();
+            if (single)
+                Assert.Contains("\"resultCode\":2,\"flag\":false,\"msgCode\":null,\"msg\":\"\\u60A8\\u7684\\u8D26\\u53F7", answer); // "您的账号已在其他地方登录": forced out
+            else
+                Assert.Equal("Hello " + user, answer);
+        }
+
+        [Theory]
+        [InlineData("LastAccessDate", 0.9, true)]
+        [InlineData("LastAccessDate", 1.1, false)]
+        [InlineData("LastLoginDate", 7.9, true)]
+        [InlineData("LastLoginDate", 8.1, false)]
+        public void IdleOrOldSessionGoesBackToLogin(string cookie, double hoursAgo, bool stays)
+        {
+            string ssid = Web.Login(NewUser());
+            long ticks = DateTime.Now.AddHours(-hoursAgo).Ticks;
+
+            var response = Web.Get("/Home/Index?a=1", $"SSID={ssid}; {cookie}={ticks}");
+            if (stays)
+            {
+                Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+                return;
+            }
+            Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
+            Assert.Equal("/login?ReturnUrl=%2FHome%2FIndex%3Fa%3D1", response.Headers.Location.OriginalString);
+            Assert.Equal(HttpStatusCode.Redirect, Web.Get("/", "SSID=" + ssid).StatusCode); // the session is cleared
+        }
+
+        /// <summary>
+        /// A request without session but with Refer_Token: UserContextEx.IsLogin asks the login site's CheckLoginForSSO
+        /// (the Login url of the XML settings, port 5080) and takes the user it answers into a new session.
+        /// </summary>
+        [Fact]
+        public void SsoCheckTakesTheUserOfTheLoginSite()
+        {
+            string user = NewUser();
+            string ssid = Web.Login(user);
+
+            var response = Web.Get("/?Refer_Token=" + ssid);
+            Assert.Equal("Hello " + user, response.Body());
+            string taken = response.Cookie("SSID");
+            Assert.NotEqual(ssid, taken);
+            Assert.Equal("Hello " + user, Web.Get("/", "SSID=" + taken).Body());
+
+            Assert.Equal(HttpStatusCode.Redirect, Web.Get("/?Refer_Token=" + Guid.NewGuid()).StatusCode);
+        }
+    }
+}
