@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using Allevik.Example.Models;
 using Allevik.FrameWorkCore;
+using Allevik.FrameWorkCore.BaseClass;
+using AutoMapper;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
@@ -35,6 +39,13 @@ namespace Allevik.Example
             var app = builder.Build();
             app.AllevikConfigure(app.Environment, () =>
             {
+                Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
+                // The labels: language -> key -> text
+                GlobalStart.RegSomthing<DemoDb>(new Dictionary<string, Dictionary<string, string>>
+                {
+                    { "zh-cn", new Dictionary<string, string> { { "NAME", "名称" }, { "REMARK", "备注" } } },
+                    { "en-us", new Dictionary<string, string> { { "NAME", "Name" }, { "REMARK", "Remark" } } }
+                });
                 app.UseMvc(r => r.MapRoute("default", "{controller=Home}/{action=Index}/{id?}"));
             });
             return app;

@@ -20,6 +20,7 @@ namespace Allevik.Example.Models
     {
         [Key]
         public int ID { get; set; }
+        [MaxLength(50)]
         public string NAME { get; set; }
         public int QTY { get; set; }
     }

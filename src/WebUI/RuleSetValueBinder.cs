@@ -16,7 +16,7 @@ namespace Allevik.FrameWorkCore.WebUI
             List<RuleSetValue> result = new List<RuleSetValue>();          
 
             //得到客户端POST上来的隐藏字段名   
-            var value = bindingContext.ActionContext.HttpContext.Request.Form[bindingContext.ModelName + "Value"];
+            var value = bindingContext.ActionContext.HttpContext.Request.Form[(bindingContext.ModelName == "" ? bindingContext.OriginalModelName : bindingContext.ModelName) + "Value"];
 
             // A missing or empty field yields an empty list, never null.
             if (!string.IsNullOrEmpty(value))
