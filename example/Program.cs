@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using Allevik.Example.Models;
 using Allevik.FrameWorkCore;
+using Allevik.FrameWorkCore.BaseClass;
+using AutoMapper;
 using Allevik.FrameWorkCore.Extensions;
 using Allevik.FrameWorkCore.Middleware;
 using Microsoft.AspNetCore.Builder;
@@ -37,6 +41,13 @@ namespace Allevik.Example
             var app = builder.Build();
             app.AllevikConfigure(app.Environment, () =>
             {
+                Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
+                // The labels: language -> key -> text
+                GlobalStart.RegSomthing<DemoDb>(new Dictionary<string, Dictionary<string, string>>
+                {
+                    { "zh-cn", new Dictionary<string, string> { { "NAME", "名称" }, { "REMARK", "备注" } } },
+                    { "en-us", new Dictionary<string, string> { { "NAME", "Name" }, { "REMARK", "Remark" } } }
+                });
                 // An old address sent on to the login page: Response.End() keeps the rest of the pipeline from running.
                 app.Use((context, next) =>
                 {
