@@ -25,7 +25,7 @@ namespace Allevik.Example.Controllers
         [HttpPost]
         public IActionResult Index(string userName, string password, string ReturnUrl, bool singleLogin = false)
         {
-            var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = userName, UserName = userName, UserInfoId = 1 };
+            var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = userName, UserName = userName, UserInfoId = 1, LoginSingleOne = singleLogin };
             if (singleLogin)
                 UserContext.ForcedQuitOthers(user);
             UserContext.SetLoginUser(user, true);

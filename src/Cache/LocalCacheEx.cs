@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Allevik.FrameWorkCore.EFEx;
@@ -216,7 +217,7 @@ namespace Allevik.FrameWorkCore.Cache
 
         public string[] GetAllKeys()
         {
-            throw new NotSupportedException();
+            return Cache.Keys.Select(k => k.ToString()).ToArray();
         }
 
         SessionEx Interface.ICache.Session => _session;

@@ -100,6 +100,10 @@ namespace Allevik.FrameWorkCore.Log
         /// </summary>
         public string CommandText { get; set; }
         /// <summary>
+        /// 触发器（配置的&lt;evaluator&gt;）：达到其级别的日志不等缓冲满，立即启动写入（同log4net缓冲型Appender）
+        /// </summary>
+        public log4net.Core.ITriggeringEventEvaluator Evaluator { get; set; }
+        /// <summary>
         /// 最大写入线程数(5-200)
         /// </summary>
         public int MaxThread { get { if (_maxThread < 5) _maxThread = 5; if (_maxThread > 200) _maxThread = 200; return _maxThread; } set { _maxThread = value; } }
@@ -161,7 +165,7 @@ namespace Allevik.FrameWorkCore.Log
                     // the check thread after the idle gap.
                     if (runingNum < MaxThread)
                     {
-                        if (logQueue.Count >= BufferSize)
+                        if (logQueue.Count >= BufferSize || (Evaluator != null && Evaluator.IsTriggeringEvent(loggingEvent)))
                         {
                             // Incremented under the lock before the thread starts, so concurrent
                             // Append calls see the pending writer. doWrite's finally balances it.

@@ -56,7 +56,10 @@ namespace Allevik.FrameWorkCore.Utility
     /// </summary>
     public class HttpHelper
     {
-        private static readonly HttpClient _client = new HttpClient() { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+        /// <summary>
+        /// 所有调用共用一个客户端，所以不保存Cookie（否则一个调用方的登录Cookie会带给下一个调用方）
+        /// </summary>
+        private static readonly HttpClient _client = new HttpClient(new HttpClientHandler() { UseCookies = false }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
         public HttpResult GetHtml(HttpItem item)
         {

@@ -1,0 +1,158 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading;
+using Allevik.FrameWorkCore.Cache;
+using Allevik.FrameWorkCore.CommonModels;
+using Allevik.FrameWorkCore.Redis;
+using StackExchange.Redis;
+using Xunit;
+
+namespace Allevik.FrameWorkCore.Tests.Cache
+{
+    /// <summary>
+    /// Issue #3 jobs 1-3 and 6: the cache facade, the login store, Redis helpers and the SQL-dependency cache.
+    /// </summary>
+    public class CacheTests
+    {
+        private static readonly Lazy<IDatabase> redis = new Lazy<IDatabase>(() => ConnectionMultiplexer.Connect("127.0.0.1:6379").GetDatabase());
+
+        public class Item
+        {
+            public string Name { get; set; }
+            public int Qty { get; set; }
+        }
+
+        [Theory]
+        [InlineData(null)]
+        [InlineData(T3.Redis)]
+        public void FacadeStoresReadsRemovesAndExpiresOnBothBackEnds(string backEnd)
+        {
+            var cache = backEnd == null ? CacheManager.GetCache() : CacheManager.GetCache(backEnd);
+            Assert.IsType(backEnd == null ? typeof(LocalCacheEx) : typeof(CFGCacheRedis), cache);
+            var k = T3.NewKey("facade");
+            Assert.True(cache.Set(k, new Item { Name = "n", Qty = 3 }));
+            Assert.Equal(3, CacheManager.GetCache(cache.GetType().AssemblyQualifiedName).Get<Item>(k, true).Qty);
+            Assert.True(cache.ContainsKey(k));
+            Assert.Contains(k, cache.GetAllKeys());
+            Assert.True(cache.Add(k + "s", "short", DateTime.Now.AddSeconds(2)));
+            Assert.Equal("short", cache.Get<string>(k + "s", true));
+            if (backEnd != null)
+            {
+                // region "default" prefixes the key; Set without expiry keeps it CacheManager.DefaultTimeSpan
+                var ttl = redis.Value.KeyTimeToLive("default:" + k).Value;
+                Assert.InRange(ttl, CacheManager.DefaultTimeSpan - TimeSpan.FromMinutes(1), CacheManager.DefaultTimeSpan);
+                Assert.Equal("short", (string)redis.Value.StringGet("default:" + k + "s"));
+            }
+            Assert.True(T3.WaitFor(() => !cache.ContainsKey(k + "s"), 6));
+            Assert.Null(cache.Get<string>(k + "s", true));
+            Assert.True(cache.Remove(k));
+            Assert.False(cache.ContainsKey(k));
+            Assert.Null(cache.Get<Item>(k, true));
+        }
+
+        private static HttpResponseMessage Login(HttpClient c, string user, bool single)
+        {
+            return c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string>
+                { { "userName", user }, { "password", "x" }, { "singleLogin", single.ToString() } })).Result;
+        }
+
+        [Fact]
+        public void LoginStoreOnLocalCacheKeepsUserBySsidCookieAndForcesOthersOut()
+        {
+            var user = "t3" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var first = ExampleHost.Client(ajax: true);
+            Assert.Equal(HttpStatusCode.Redirect, Login(first, user, true).StatusCode);
+            Assert.Equal("Hello " + user, first.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
+
+            var second = ExampleHost.Client(ajax: true);
+            Login(second, user, true);
+            Assert.Equal("Hello " + user, second.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
+            var answer = Newtonsoft.Json.Linq.JObject.Parse(first.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
+            Assert.Equal("您的账号已在其他地方登录，已被强制下线", (string)answer["msg"]);
+        }
+
+        [Fact]
+        public void LoginStoreOnRedisKeepsUserBySsidAndForcesOthersOut()
+        {
+            var session = CacheManager.GetCache(T3.Redis).Session;
+            var user = new DTO_LOGIN_USER_INFO { TTID = "t3", UserID = Guid.NewGuid().ToString("N").Substring(0, 10), UserName = "ann", UserInfoId = 7, LoginSingleOne = true };
+            string ssid1 = Guid.NewGuid().ToString("N"), ssid2 = Guid.NewGuid().ToString("N");
+            using (T3.Request(ssid1))
+            {
+                Assert.Equal(ssid1, session.SessionID);
+                session.ForcedQuitOthers(user, "LU");
+                Assert.True(session.SetSession("LU", user));
+            }
+            var ukey = "login_user_model_t3_" + user.UserID + "_7";
+            Assert.Equal(ukey, (string)redis.Value.StringGet("default:" + ssid1 + "LU"));
+            using (T3.Request(ssid1))
+            {
+                Assert.Equal("ann", CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
+            }
+            using (T3.Request(ssid2))
+            {
+                session.ForcedQuitOthers(user, "LU");
+                session.SetSession("LU", user);
+            }
+            using (T3.Request(ssid1))
+            {
+                Assert.Null(CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU"));
+                Assert.NotNull(CacheManager.GetCache(T3.Redis).Get<string>(ssid1 + "LU_forced"));
+            }
+            using (T3.Request(ssid2))
+            {
+                Assert.Equal("ann", CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
+            }
+        }
+
+        [Fact]
+        public void RedisHelpersHashesAndCounters()
+        {
+            var k = T3.NewKey("redis");
+            Assert.True(DefaultRedis.Set(k, "v"));
+            Assert.Equal("v", DefaultRedis.Get(k));
+            DefaultRedis.SetHash(k + "h", new Dictionary<string, Item> { { "a", new Item { Qty = 1 } }, { "b", new Item { Qty = 2 } } });
+            DefaultRedis.SetHash(k + "h", new KeyValuePair<string, Item>("c", new Item { Qty = 3 }));
+            Assert.Equal(2, DefaultRedis.GetHash<Item>(k + "h", "b").Qty);
+            Assert.True(DefaultRedis.RemoveHashKey(k + "h", "a"));
+            Assert.Equal(new[] { "b", "c" }, DefaultRedis.GetHashAll<Item>(k + "h").Keys.OrderBy(x => x));
+            DefaultRedis.HashIncrement(k + "n", "f", 5);
+            DefaultRedis.HashDecrement(k + "n", "f", 2);
+            Assert.Equal(3, DefaultRedis.GetHash<long>(k + "n", "f"));
+            DefaultRedis.StringIncrement(k + "s", 4);
+            DefaultRedis.StringDecrement(k + "s", 1);
+            Assert.Equal(3, DefaultRedis.Get<long>(k + "s"));
+            Assert.True(DefaultRedis.RemoveKey(k + "s"));
+            Assert.False(DefaultRedis.ContainsKey(k + "s"));
+
+            var cache = CacheManager.GetCache(T3.Redis);
+            Assert.Equal(1, cache.Increment(k + "c"));
+            Assert.Equal(2, cache.Increment(k + "c"));
+            Assert.Equal(1, cache.Decrement(k + "c"));
+            Assert.True(cache.ContainsAtomicKey(k + "c"));
+            Assert.Equal(1, cache.GetAtomicKey(k + "c"));
+            Assert.InRange(redis.Value.KeyTimeToLive("Lock:" + k + "c").Value, TimeSpan.FromMinutes(4), TimeSpan.FromMinutes(5));
+        }
+
+        public class DepRow
+        {
+            public int ID { get; set; }
+            public string NAME { get; set; }
+        }
+
+        [Fact]
+        public void SqlDependencyCacheShowsAChangeOfTheWatchedTableOnTheNextRead()
+        {
+            var cache = (LocalCacheEx)CacheManager.GetCache();
+            var id = new Random().Next(1000000);
+            T3.Db("insert into T3_DEP (ID, NAME) values (@id, 'old')", new { id });
+            Assert.Equal("old", cache.GetDepencyData<DepRow>("T3_DEP", "main").Single(r => r.ID == id).NAME);
+            T3.Db("update T3_DEP set NAME = 'new' where ID = @id", new { id });
+            Assert.True(T3.WaitFor(() => cache.GetDepencyData<DepRow>("T3_DEP", "main").Single(r => r.ID == id).NAME == "new", 10));
+            T3.Db("delete from T3_DEP where ID = @id", new { id });
+        }
+    }
+}
