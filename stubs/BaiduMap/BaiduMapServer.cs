@@ -15,10 +15,9 @@ using System.Threading;
 
 namespace Allevik.Stubs
 {
-    public class BaiduMapServer
+    public class BaiduMapServer : LocalHttpServer
     {
         private static readonly ConcurrentDictionary<string, BaiduMapServer> running = new ConcurrentDictionary<string, BaiduMapServer>();
-        private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, double[]> places = new ConcurrentDictionary<string, double[]>();
 
         /// <summary>
@@ -29,21 +28,11 @@ namespace Allevik.Stubs
             return running.GetOrAdd(baseUrl.TrimEnd('/'), url => new BaiduMapServer(url));
         }
 
-        private BaiduMapServer(string baseUrl)
+        private BaiduMapServer(string baseUrl) : base(baseUrl)
         {
-            listener.Prefixes.Add(baseUrl + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => Answer(context));
-                }
-            }) { IsBackground = true }.Start();
         }
 
-        private void Answer(HttpListenerContext context)
+        protected override void Answer(HttpListenerContext context)
         {
             var query = context.Request.QueryString;
             string answer;

@@ -15,10 +15,9 @@ using System.Threading;
 
 namespace Allevik.Stubs
 {
-    public class OmsServer
+    public class OmsServer : LocalHttpServer
     {
         private static readonly ConcurrentDictionary<string, OmsServer> running = new ConcurrentDictionary<string, OmsServer>();
-        private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, string> tokens = new ConcurrentDictionary<string, string>();
         private readonly ConcurrentDictionary<string, Func<string, string>> handlers = new ConcurrentDictionary<string, Func<string, string>>(StringComparer.OrdinalIgnoreCase);
 
@@ -30,20 +29,10 @@ namespace Allevik.Stubs
             return running.GetOrAdd(baseUrl.TrimEnd('/'), url => new OmsServer(url));
         }
 
-        private OmsServer(string baseUrl)
+        private OmsServer(string baseUrl) : base(baseUrl)
         {
             Folder = Path.Combine(Path.GetTempPath(), "allevik-oms", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            listener.Prefixes.Add(baseUrl + "/");
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => Answer(context));
-                }
-            }) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -65,7 +54,7 @@ namespace Allevik.Stubs
             handlers[path.Trim('/')] = handler;
         }
 
-        private void Answer(HttpListenerContext context)
+        protected override void Answer(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath.Trim('/');
             string answer;
