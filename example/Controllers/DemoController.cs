@@ -38,7 +38,8 @@ namespace Allevik.Example.Controllers
         {
             var search = new SearchParameters();
             search.PageInfo.CurrentPage = page;
-            search.PageInfo.TotalCount = 3;
+            search.PageInfo.PageSize = 10;
+            search.PageInfo.TotalCount = 23;
             return Json(new ApiPageResult<Note>(ResultCode.Success, new List<Note> { new Note { Text = "c", Date = new DateTime(2024, 5, 6, 7, 8, 9) } }, search));
         }
 

@@ -23,9 +23,11 @@ namespace Allevik.Example.Controllers
         /// singleLogin: the user's other sessions are forced out.
         /// </summary>
         [HttpPost]
-        public IActionResult Index(string userName, string password, string ReturnUrl, bool singleLogin = false)
+        public IActionResult Index(string userName, string password, string ReturnUrl, bool singleLogin = false, string lang = null)
         {
             var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = userName, UserName = userName, UserInfoId = 1, LoginSingleOne = singleLogin };
+            if (!string.IsNullOrEmpty(lang))
+                user.LANG = lang;
             if (singleLogin)
                 UserContext.ForcedQuitOthers(user);
             UserContext.SetLoginUser(user, true);

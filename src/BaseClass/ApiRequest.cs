@@ -45,7 +45,7 @@ namespace Allevik.FrameWorkCore.BaseClass
             }
             //App传参并不是一次性List<KeyValue>数据结构的Json字符串，而是以KeyValue<string,string>的键值配对传参
             //所以，要重新回调Request形式的请求参数集合来，而不是以Body主体的最外层要求是数组
-            if (string.IsNullOrEmpty(rawData) || request == null)
+            if ((string.IsNullOrEmpty(rawData) || request == null) && context.Request.HasFormContentType)
             {
                 this.Access_Token = (string)context.Request.Form["Access_Token"];
                 this.Refer_Token = (string)context.Request.Form["Refer_Token"];

@@ -25,6 +25,7 @@ namespace Allevik.FrameWorkCore.BaseClass
             this.list = list;
             pageIndex = SearchParameters.PageInfo.CurrentPage;
             total = SearchParameters.PageInfo.TotalCount;
+            pageCount = SearchParameters.PageInfo.PageSize > 0 ? (total + SearchParameters.PageInfo.PageSize - 1) / SearchParameters.PageInfo.PageSize : (total > 0 ? 1 : 0);
 
         }
     }

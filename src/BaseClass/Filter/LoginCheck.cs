@@ -41,6 +41,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Filter
                 return;
             }
             UserContext.SetLastAccessDate();
+            UserContext.SetUserLanguages(UserContext.GetLoginUser().LANG);
         }
 
         /// <summary>
@@ -51,7 +52,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Filter
             var settings = AllevikFrameWorkCoreConfig.GetLoginSettings();
             long now = DateTime.Now.Ticks;
             long lastLogin = UserContext.GetLastLoginDate();
-            long lastAccess = UserContext.GetLastAccessDate();
+            long lastAccess = Math.Max(UserContext.GetLastAccessDate(), lastLogin);
             if ((settings.v1 != -1 && lastLogin != -1 && now - lastLogin > settings.v1)
                 || (settings.v2 != -1 && lastAccess != -1 && now - lastAccess > settings.v2))
             {

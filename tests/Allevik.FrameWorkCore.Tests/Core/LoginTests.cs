@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
+using System.Net.Http;
 using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.Core
@@ -43,16 +45,15 @@ namespace Allevik.FrameWorkCore.Tests.Core
         }
 
         [Theory]
-        [InlineData("LastAccessDate", 0.9, true)]
-        [InlineData("LastAccessDate", 1.1, false)]
-        [InlineData("LastLoginDate", 7.9, true)]
-        [InlineData("LastLoginDate", 8.1, false)]
-        public void IdleOrOldSessionGoesBackToLogin(string cookie, double hoursAgo, bool stays)
+        [InlineData(7.9, 0.9, true)]
+        [InlineData(2, 1.1, false)]
+        [InlineData(8.1, 0.1, false)]
+        public void IdleOrOldSessionGoesBackToLogin(double loginHoursAgo, double accessHoursAgo, bool stays)
         {
             string ssid = Web.Login(NewUser());
-            long ticks = DateTime.Now.AddHours(-hoursAgo).Ticks;
+            Func<double, long> ago = h => DateTime.Now.AddHours(-h).Ticks;
 
-            var response = Web.Get("/Home/Index?a=1", $"SSID={ssid}; {cookie}={ticks}");
+            var response = Web.Get("/Home/Index?a=1", $"SSID={ssid}; LastLoginDate={ago(loginHoursAgo)}; LastAccessDate={ago(accessHoursAgo)}");
             if (stays)
             {
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -61,6 +62,35 @@ namespace Allevik.FrameWorkCore.Tests.Core
             Assert.Equal(HttpStatusCode.Redirect, response.StatusCode);
             Assert.Equal("/login?ReturnUrl=%2FHome%2FIndex%3Fa%3D1", response.Headers.Location.OriginalString);
             Assert.Equal(HttpStatusCode.Redirect, Web.Get("/", "SSID=" + ssid).StatusCode); // the session is cleared
+        }
+
+        /// <summary>
+        /// In a browser (cookie jar): an idle logout leaves the old LastAccessDate, which a new login outdates.
+        /// </summary>
+        [Fact]
+        public void AfterAnIdleLogoutANewLoginReachesThePage()
+        {
+            var jar = new CookieContainer();
+            var c = ExampleHost.Client(jar: jar);
+            string user = NewUser();
+            Func<HttpResponseMessage> login = () => c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string> { ["userName"] = user })).Result;
+            login();
+            jar.Add(new Uri(ExampleHost.Url), new Cookie("LastAccessDate", DateTime.Now.AddHours(-1.1).Ticks.ToString()));
+            jar.Add(new Uri(ExampleHost.Url), new Cookie("LastLoginDate", DateTime.Now.AddHours(-2).Ticks.ToString()));
+            Assert.Equal(HttpStatusCode.Redirect, c.GetAsync("/").Result.StatusCode);
+            login();
+            Assert.Equal("Hello " + user, c.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
+        }
+
+        /// <summary>
+        /// The login filter hands the user's LANG on to the request, so labels are in that language.
+        /// </summary>
+        [Fact]
+        public void LabelsFollowTheLoggedInUsersLanguage()
+        {
+            var c = ExampleHost.Client();
+            c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string> { ["userName"] = NewUser(), ["lang"] = "en-us" })).Wait();
+            Assert.Contains("<span id='lbl_NAME' class='requird-laber'>Name:</span>", c.GetAsync("/Home/Form").Result.Content.ReadAsStringAsync().Result);
         }
 
         /// <summary>
