@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Allevik.FrameWorkCore.Audit;
 using Allevik.FrameWorkCore.ExceptionEx;
 using Allevik.FrameWorkCore.Log;
+using Allevik.FrameWorkCore.EFEx.MasterSlave;
 using System;
 
 namespace Allevik.FrameWorkCore.EFEx
@@ -45,6 +46,7 @@ namespace Allevik.FrameWorkCore.EFEx
             //如果上下文没有事务，则开启隔离级别为can read committed的事务
             if (needOpenTran)
             {
+                MasterSlaveDBManager.ForceSetMaster(Context);
                 using (var tran = Context.Database.BeginTransaction(System.Data.IsolationLevel.ReadCommitted))
                 {
                     try

@@ -34,7 +34,8 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
             if (!SqlStringHelp.IsDMLSql(command.CommandText.ToLower()))
             {
                 //判断是否允许切换到从库
-                if (MasterSlaveDBManager.IsAllowToSlave(command.Connection.DataSource))
+                var onMaster = MasterSlaveDBManager.IsMaster(command.Connection.DataSource);
+                if (MasterSlaveDBManager.IsAllowToSlave(onMaster ? command.Connection.DataSource : MasterSlaveDBManager.GetMasterIP(command.Connection)))
                 {
                     // An ambient System.Transactions transaction that has not committed keeps the
                     // command on its current connection, so reads see that transaction's writes.
@@ -46,8 +47,8 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
                     if (!check)
                     {
                         // A DbTransaction is bound to this connection, and switching would close
-                        // the connection under it.
-                        if (command.Transaction == null)
+                        // the connection under it; a connection already on a replica stays there.
+                        if (command.Transaction == null && onMaster)
                         {
                             MasterSlaveDBManager.SwitchToSlaveConn(command);
                         }

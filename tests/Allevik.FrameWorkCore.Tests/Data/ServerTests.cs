@@ -26,8 +26,11 @@ namespace Allevik.FrameWorkCore.Tests.Data
                 var repo = new CrudRepository<T4_ITEM>(factory);
                 using (new SlaveDbScope())
                 {
-                    Assert.Equal(5, repo.GetAll().Count);
+                    Assert.Equal(new[] { 5, 5, 5 }, new[] { repo.GetAll().Count, repo.GetAll().Count, repo.GetQueryableByQuery(x => true).Count() });
                     Assert.Equal("127.0.0.2", factory.GetDBContext().Database.GetDbConnection().DataSource);
+                    // a failing second statement after a replica read rolls back the first, on the primary
+                    Assert.ThrowsAny<System.Exception>(() => repo.ExecuteSqlCommand(new[] { "UPDATE T4_ITEM SET NAME = 'X' WHERE ID = 1", "INSERT INTO T4_ITEM VALUES (1, 'C1', 'N', 0)" }));
+                    Assert.Equal(new[] { "N1" }, T4.Rows(T4.Primary, "SELECT NAME FROM T4_ITEM WHERE ID = 1"));
                     repo.Insert(new T4_ITEM { ID = 7, CODE = "C7", NAME = "N7" });
                     new UnitOfWork<T4Db>(factory).Commit();
                 }
