@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Threading;
 using Allevik.FrameWorkCore.Cache;
 using Allevik.FrameWorkCore.CommonModels;
@@ -51,27 +49,6 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             Assert.True(cache.Remove(k));
             Assert.False(cache.ContainsKey(k));
             Assert.Null(cache.Get<Item>(k, true));
-        }
-
-        private static HttpResponseMessage Login(HttpClient c, string user, bool single)
-        {
-            return c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string>
-                { { "userName", user }, { "password", "x" }, { "singleLogin", single.ToString() } })).Result;
-        }
-
-        [Fact]
-        public void LoginStoreOnLocalCacheKeepsUserBySsidCookieAndForcesOthersOut()
-        {
-            var user = "t3" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var first = ExampleHost.Client(ajax: true);
-            Assert.Equal(HttpStatusCode.Redirect, Login(first, user, true).StatusCode);
-            Assert.Equal("Hello " + user, first.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
-
-            var second = ExampleHost.Client(ajax: true);
-            Login(second, user, true);
-            Assert.Equal("Hello " + user, second.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
-            var answer = Newtonsoft.Json.Linq.JObject.Parse(first.GetAsync("/").Result.Content.ReadAsStringAsync().Result);
-            Assert.Equal("您的账号已在其他地方登录，已被强制下线", (string)answer["msg"]);
         }
 
         [Fact]

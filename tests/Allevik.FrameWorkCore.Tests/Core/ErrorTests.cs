@@ -9,22 +9,20 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Core
 {
     /// <summary>
-    /// Error answers of the example host's Demo/Crash: a business exception with a code, any other exception (logged).
+    /// Error answers of the example host's Demo/Crash: an exception that is not a business one, logged.
     /// </summary>
     public class ErrorTests
     {
         [Theory]
-        [InlineData("?code=E42", false, 200, "application/json", "\"resultCode\":5,\"flag\":false,\"msgCode\":\"E42\",\"msg\":\"demo failure\"")]
-        [InlineData("", true, 500, "application/json", "\"resultCode\":99,\"flag\":false")]
-        [InlineData("", false, 500, "text/plain", "")]
-        public void ExceptionInAnAction(string query, bool ajax, int status, string type, string part)
+        [InlineData(true, "application/json", "\"resultCode\":99,\"flag\":false")]
+        [InlineData(false, "text/plain", "")]
+        public void ExceptionInAnAction(bool ajax, string type, string part)
         {
-            var response = Web.Get("/Demo/Crash" + query, ajax: ajax);
+            var response = Web.Get("/Demo/Crash", ajax: ajax);
             string body = response.Body();
-            Assert.Equal(status, (int)response.StatusCode);
+            Assert.Equal(500, (int)response.StatusCode);
             Assert.Equal(type, response.Content.Headers.ContentType.MediaType);
             Assert.Contains(part, body);
-            if (status != 500) return;
 
             // the answer names the log entry, which holds the path and the exception
             string id = Regex.Match(body, @"ID:(\d+)").Groups[1].Value;

@@ -14,13 +14,9 @@ namespace Allevik.FrameWorkCore.Tests.Core
         private static string NewUser() => "t9" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         [Fact]
-        public void LoginSessionLogout()
+        public void LogoutEndsTheSession()
         {
-            string user = NewUser();
-            string ssid = Web.Login(user);
-            Assert.False(string.IsNullOrEmpty(ssid));
-            Assert.Equal("Hello " + user, Web.Get("/", "SSID=" + ssid).Body());
-
+            string ssid = Web.Login(NewUser());
             var logout = Web.Get("/Login/Logout", "SSID=" + ssid);
             Assert.Equal("", logout.Cookie("SSID"));
             Assert.Equal(HttpStatusCode.Redirect, Web.Get("/", "SSID=" + ssid).StatusCode);

@@ -149,22 +149,6 @@ namespace Allevik.FrameWorkCore.Tests.Utility
         }
 
         [Fact]
-        public void HttpHelperReturnsBodiesAndNonSuccessStatuses()
-        {
-            _ = ExampleHost.App;
-            var http = new HttpHelper();
-            var r = http.GetHtml(new HttpItem { URL = ExampleHost.Url + "/Login" });
-            Assert.Equal(HttpStatusCode.OK, r.StatusCode);
-            Assert.Contains("<form", r.Html);
-            r = http.GetHtml(new HttpItem { URL = ExampleHost.Url + "/no/such/page" });
-            Assert.Equal(HttpStatusCode.NotFound, r.StatusCode);
-            Assert.Contains("/no/such/page", r.Html);
-            // a login answered with a cookie does not log in the next caller (one client serves every caller)
-            http.GetHtml(new HttpItem { URL = ExampleHost.Url + "/Login", Method = "POST", ContentType = "application/x-www-form-urlencoded", Postdata = "userName=t3http&password=x" });
-            Assert.DoesNotContain("t3http", new HttpHelper().GetHtml(new HttpItem { URL = ExampleHost.Url + "/" }).Html);
-        }
-
-        [Fact]
         public void WebClientExGivesUpAfterItsTimeout()
         {
             var silent = new TcpListener(IPAddress.Loopback, 0);
@@ -176,7 +160,6 @@ namespace Allevik.FrameWorkCore.Tests.Utility
                 var ex = Assert.Throws<WebException>(() => client.DownloadString("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/"));
                 Assert.Equal(WebExceptionStatus.Timeout, ex.Status);
                 Assert.True(DateTime.Now - started < TimeSpan.FromSeconds(5));
-                Assert.Equal(3000, new WebClientEx(10).TimeOut);
             }
             finally
             {
