@@ -41,7 +41,7 @@ namespace Allevik.Example
             var app = builder.Build();
             app.AllevikConfigure(app.Environment, () =>
             {
-                Mapper.Initialize(cfg => cfg.CreateMissingTypeMaps = true);
+                Mapper.Initialize(cfg => { cfg.CreateMissingTypeMaps = true; cfg.ValidateInlineMaps = false; });
                 // The labels: language -> key -> text
                 GlobalStart.RegSomthing<DemoDb>(new Dictionary<string, Dictionary<string, string>>
                 {

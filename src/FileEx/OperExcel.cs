@@ -94,6 +94,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 wsTemp.AutoFitColumns();
             }
 
+            response.Headers["Content-Disposition"] = "attachment; filename*=UTF-8''" + Uri.EscapeDataString(fileName);
             wbTemp.Save(response.Body, SaveFormat.Excel97To2003);
         }
         #endregion
@@ -157,6 +158,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 wsTemp.AutoFitColumns();
             }
 
+            response.Headers["Content-Disposition"] = "attachment; filename*=UTF-8''" + Uri.EscapeDataString(fileName);
             wbTemp.Save(response.Body, SaveFormat.Excel97To2003);
         }
         #endregion
@@ -1031,6 +1033,7 @@ namespace Allevik.FrameWorkCore.FileEx
             }
             #endregion
             #endregion
+            AddSheetWhereString(wsTemp, sheetMaxRow, pt);
 
             wsTemp.AutoFitColumns();
             // The file name is returned only for an active export template, otherwise empty.

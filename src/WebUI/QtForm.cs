@@ -675,6 +675,7 @@ namespace Allevik.FrameWorkCore.WebUI
             }
             else
             {//宏观设置
+                formDom = formDom.Replace("$formAction$", htmlHelper.ViewData.Model != null ? para.EditAction : para.AddAction);
                 formDom = formDom.Replace("$formID$", para.FormId);
                 //Form的元素
                 formDom = formDom.Replace("$formContent$", BuildGroupContent(htmlHelper, null, para.T, para.FormId, para.FormGuid, true));

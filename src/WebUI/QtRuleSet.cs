@@ -144,7 +144,7 @@ namespace Allevik.FrameWorkCore.WebUI
             }
 
             //添加数据行
-            dt.Rows.Add(o);
+            dt.Rows.Add(property.Select(info => info.GetValue(o)).ToArray());
 
             return dt;
         }

@@ -251,7 +251,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                 UdfDisplayForQuerySet set = listUdfQuerySet.FirstOrDefault(func);
                 if (set != null)
                 {
-                    udfDisplayForQueries = cache.Get<List<UdfDisplayForQuery>>(GetDetailCacheKey(set.TTID, set.TYPENAME, set.GUID));
+                    udfDisplayForQueries = cache.Get<List<UdfDisplayForQuery>>(GetDetailCacheKey(set.TTID, set.TYPENAME, set.GUID))?.ToList();
                     return true;
                 }
             }

@@ -98,12 +98,18 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             Assert.Equal("", fileName);
             var dt = OperExcel.ReadExcelToDataSet(path).Tables[0];
             Assert.Equal(new[] { "B-2", "7", "2024-12-31 00:00" }, Row(dt, 1));
+            // A "UD:name;description" table names the sheet; its description follows the data after two empty rows.
+            dt.TableName = "UD:Due;Orders due";
+            OperExcel.WriteExcelFromDataTable(dt, path, out fileName, format);
+            dt = OperExcel.ReadExcelToDataSet(path).Tables["Due"];
+            Assert.Equal("Orders due", dt.Rows[dt.Rows.Count - 1][0]);
 
             // Into the response of the example host (whose body refuses synchronous writes).
             var c = ExampleHost.Client();
             c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "t6" }, { "password", "x" } })).Wait();
             var r = c.GetAsync("/Excel/Orders?code=00123&qty=5").Result;
             Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType.MediaType);
+            Assert.Equal("attachment; filename*=UTF-8''orders.xls", r.Content.Headers.ContentDisposition?.ToString());
             dt = Read(r.Content.ReadAsByteArrayAsync().Result).Tables["Orders"];
             Assert.Equal(new[] { "Code", "Qty" }, Header(dt));
             Assert.Equal(new[] { "00123", "5" }, Row(dt, 0));
@@ -340,7 +346,8 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             for (int i = 0; i < 65536; i++) dt.Rows.Add("n" + i);
             var context = new DefaultHttpContext();
             context.Response.Body = new MemoryStream();
-            OperExcel.ExportDataTableForHttpDownload(dt, "big", context.Response);
+            OperExcel.ExportDataTableForHttpDownload(dt, "大表.xls", context.Response);
+            Assert.Equal("attachment; filename*=UTF-8''%E5%A4%A7%E8%A1%A8.xls", context.Response.Headers["Content-Disposition"]);
             ds = Read(((MemoryStream)context.Response.Body).ToArray());
             Assert.Equal(new[] { "Big-0", "Big-1" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
             Assert.Equal(new[] { "n65535" }, Row(ds.Tables[1], 0));

@@ -12,8 +12,11 @@ using Allevik.FrameWorkCore.CommonModels;
 using Allevik.FrameWorkCore.UserSession;
 using Allevik.FrameWorkCore.Utility;
 using Allevik.FrameWorkCore.WebUI;
+using Allevik.FrameWorkCore.WebUI.AttributeTool;
 using Allevik.FrameWorkCore.WebUI.UDF;
+using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.Mvc.Rendering;
+using Microsoft.AspNetCore.Mvc.ViewFeatures;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -84,6 +87,22 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
 
             Assert.Equal("NAME:长度不能超过50个.;STATUS:X不存在,值必须为新建,完成等.;EMAIL:邮箱格式错误;REMARK:不能为空",
                 string.Join(";", new DemoItemDto { NAME = new string('x', 51), STATUS = "X", EMAIL = "bad" }.ToValidate().Validators.Select(v => v.Field + ":" + v.ErrorMessage)));
+
+            // An inner form of a DTO that leaves out DemoItem's NAME and QTY: it posts to the edit action, its status bar gets the entity key.
+            var inner = ExampleHost.App.Services.GetRequiredService<IHtmlHelper>();
+            ((IViewContextAware)inner).Contextualize(new ViewContext { ViewData = new ViewDataDictionary<InnerItemDto>(new EmptyModelMetadataProvider(), new ModelStateDictionary()) { Model = new InnerItemDto { ID = 5 } } });
+            var form = inner.QtEditForm(new QtFormParameter { T = typeof(InnerItemDto), FormId = "inner", AddAction = "/Home/Add", EditAction = "/Home/Edit" }).ToString();
+            Assert.Contains("<form action=\"/Home/Edit\" id=\"inner\"", form);
+            Assert.Contains("<p>key 5<br />", form);
+        }
+
+        [UdfInnerForm, OraModel(typeof(DemoItem), typeof(DemoDb))]
+        public class InnerItemDto : IConvertStatus
+        {
+            [DTOEdit("", CType = DTOEditAttribute.ControlType.StatusBar, StatusBarConvertClass = typeof(InnerItemDto))]
+            public int ID { get; set; }
+
+            public List<QtBar.StatusBarPara> GetStatusBarParas(string statusType, params object[] keyValue) => new List<QtBar.StatusBarPara> { new QtBar.StatusBarPara { status = "key " + string.Join("|", keyValue) } };
         }
 
         [Fact]
@@ -175,6 +194,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Equal(ids, string.Join(",", RuleRows.AsQueryable().Where(linq).Select(r => r.ID)));
 
             var table = QtRuleSet.BuildDataTableByList(RuleRows);
+            Assert.Equal("2,bcd,3,0,D", string.Join(",", QtRuleSet.BuildDataTableByObject(RuleRows[1], typeof(DemoItemDto)).Rows[0].ItemArray.Take(5)));
             Assert.Equal(ids, string.Join(",", table.Select(QtRuleSet.BuildSqlWhereByRuleForDataTable(read(), typeof(DemoItemDto))).Select(r => (int)r["ID"]).OrderBy(i => i)));
 
             var where = Login("t7rules").PostAsync("/Home/Rules", new FormUrlEncodedContent(new Dictionary<string, string> { { "rulesValue", JsonConvert.SerializeObject(read()) } })).Result.Content.ReadAsStringAsync().Result;
@@ -244,7 +264,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
                 new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "T7Query", GUID = "s", USE_TYPE = 2, ROLE_IDS = "*", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "QTY", IsHidden = 1 }, new UdfDisplayForQuery { PropName = "PRICE" } } }
             });
             Func<string, string> columns = u => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = u }, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("T7Query").Select(q => q.PropName)));
-            Assert.Equal("NAME,QTY", columns("t7q"));
+            Assert.Equal(new[] { "NAME,QTY", "NAME,QTY" }, new[] { columns("t7q"), columns("t7q") });
             Assert.Equal("QTY,PRICE", columns("t7other"));
             Assert.Equal("", As(null, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("T7Query"))));
 
