@@ -61,6 +61,8 @@ namespace Allevik.FrameWorkCore
                 // non-Latin text as-is instead of as numeric escapes.
                 options.TextEncoderSettings = new System.Text.Encodings.Web.TextEncoderSettings(System.Text.Unicode.UnicodeRanges.All);
             });
+            // Code pages such as GBK, for md5(32,gbk,...) and RequestConfig.Encoding
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             services.AddAllevik(options =>
             {
             }, filter);

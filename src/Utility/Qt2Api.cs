@@ -359,10 +359,11 @@ namespace Allevik.FrameWorkCore.Utility
             }
             else
             {
-                // Code 505 reloads the token before throwing; GetToken returns the cached value if
-                // one exists, so the caller must retry to use any new token.
+                // Code 505 drops the cached token and fetches a new one before throwing, so the
+                // caller's retry uses the new token.
                 if (ret.c == "505")
                 {
+                    CacheManager.GetCache().Remove(GetCacheKey());
                     GetToken();
                     throw new BusinessException("状态码:" + ret.c + ";说明:" + ret.msg + ";日志ID:" + ret.rid);
 
@@ -426,6 +427,7 @@ namespace Allevik.FrameWorkCore.Utility
             {
                 if (ret.c == "505")
                 {
+                    CacheManager.GetCache().Remove(GetCacheKey());
                     GetToken();
                     throw new BusinessException("状态码:" + ret.c + ";说明:" + ret.msg);
 

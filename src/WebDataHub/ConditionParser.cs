@@ -226,9 +226,9 @@ namespace Allevik.FrameWorkCore.WebDataHub
                     dr[c.v2.ColumnName] = c.v1;
                 }
                 ds.Rows.Add(dr);
-                // && and || become and/or, and each path is replaced by its column name so the
-                // filter can name it.
-                string newindex = conditions.Replace("&&", " and ").Replace("||", " or ");
+                // && and || become and/or, == becomes =, and each path is replaced by its column
+                // name so the filter can name it.
+                string newindex = conditions.Replace("&&", " and ").Replace("||", " or ").Replace("==", "=");
                 foreach (KeyValuePair<string, string> wc in nedic)
                 {
                     newindex = newindex.Replace(wc.Key, wc.Value);

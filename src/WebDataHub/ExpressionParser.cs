@@ -137,12 +137,14 @@ namespace Allevik.FrameWorkCore.WebDataHub
         /// <returns></returns>
         public static string GetExpValue(string args, RequestContext currRequest, RequestCollenction requests, ref Dictionary<string, object> varConst)
         {
-            // Works one outermost @exp(...) at a time, then recurses until none is left; each pass
-            // calls GetWord on that text.
+            // Works one outermost @exp(...) at a time, then recurses until none is left or a pass
+            // replaces nothing (GetWord leaves e.g. a literal holding "=" or a space as it is).
             string parStr = getExpressionSentence(args);
             if (string.IsNullOrEmpty(parStr))
                 return args;
             string replaceStr = GetWord(parStr, currRequest, requests, ref varConst);
+            if (replaceStr == parStr)
+                return args;
             // Replace swaps every copy of the sentence, so repeated identical expressions are all
             // computed once per pass.
             args = args.Replace(parStr, replaceStr);
@@ -444,7 +446,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 // Each result is stored under a new "@con" key and swapped in, so an outer call
                 // reads the key as its argument and later resolves it through VarDic.
                 var replaceKey = con + Guid.NewGuid().ToString("N");
-                var expvalue = GetStringExp(match.Value, currentRequest, requests, dic);
+                var expvalue = GetStringExp(match.Value, currentRequest, requests, dic) ?? "";
                 if (dic.ContainsKey(replaceKey))
                     dic[replaceKey] = expvalue;
                 else

@@ -11,7 +11,7 @@ using System.Xml;
 namespace Allevik.FrameWorkCore.WebDataHub
 {
     /// <summary>
-    /// Builds text by running an action template once per element of a JSON array; the output
+    /// Builds text by running an action template once per element of a JSON array or XML node set; the output
     /// collects in segmentCache until Compute drains it.
     /// </summary>
     public class ForeachQtExpression : FuncQtExpression
@@ -140,6 +140,13 @@ namespace Allevik.FrameWorkCore.WebDataHub
                 {
                     if (v.v3 != null)
                     {
+                        // Each node's child elements are exposed as "@item.name", as for JSON below.
+                        foreach (XPathNavigator b in v.v3)
+                        {
+                            foreach (XPathNavigator node in b.SelectChildren(XPathNodeType.Element))
+                                VarDic[string.Format("@{0}.{1}", v.v1, node.Name)] = Response.transferrExp(node.Value, CurrentRequest.Request.RequestTemplate);
+                            segmentCache.Append(parserForeachEachAction(v.v2, v.v1, b, ResponseType.Xml));
+                        }
                     }
                     else if (v.v4 != null)
                     {

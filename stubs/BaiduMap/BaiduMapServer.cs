@@ -60,6 +60,8 @@ namespace Allevik.Stubs
         /// </summary>
         private string Geocode(string address)
         {
+            if (address.Trim().Length == 0)
+                return "{\"status\":1,\"message\":\"Internal Service Error:无相关结果\"}";
             byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(address));
             double lng = Math.Round(73 + 62.0 * BitConverter.ToUInt32(hash, 0) / uint.MaxValue, 6);
             double lat = Math.Round(18 + 35.0 * BitConverter.ToUInt32(hash, 4) / uint.MaxValue, 6);
@@ -74,7 +76,9 @@ namespace Allevik.Stubs
         private string Reverse(string location)
         {
             string[] parts = location.Split(',');
-            double lat = double.Parse(parts[0], CultureInfo.InvariantCulture), lng = double.Parse(parts[1], CultureInfo.InvariantCulture);
+            double lat, lng;
+            if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out lat) || !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out lng))
+                return "{\"status\":2,\"message\":\"Parameter Invalid\"}";
             var nearest = places.OrderBy(p => Math.Pow(p.Value[0] - lng, 2) + Math.Pow(p.Value[1] - lat, 2)).FirstOrDefault();
             if (nearest.Key == null || Math.Abs(nearest.Value[0] - lng) + Math.Abs(nearest.Value[1] - lat) > 0.01)
                 return "{\"status\":0,\"result\":{\"location\":{\"lng\":" + lng.ToString(CultureInfo.InvariantCulture) + ",\"lat\":" + lat.ToString(CultureInfo.InvariantCulture) + "},\"formatted_address\":\"\"}}";

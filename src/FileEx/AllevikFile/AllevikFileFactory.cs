@@ -9,7 +9,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
     internal static class AllevikFileFactory
     {
         /// <summary>
-        /// Idle clients per ClientInfo.Key + RootFoler (Key leaves the root folder out).
+        /// Idle clients per ClientInfo.Key, with Ip less the ":port" the client strips, + RootFoler (Key leaves the root folder out).
         /// </summary>
         private static readonly ConcurrentDictionary<string, ConcurrentBag<IAllevikFileClient>> pool = new ConcurrentDictionary<string, ConcurrentBag<IAllevikFileClient>>();
 
@@ -51,7 +51,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 
         private static ConcurrentBag<IAllevikFileClient> getBag(ClientInfo info)
         {
-            return pool.GetOrAdd(info.Key + info.RootFoler, k => new ConcurrentBag<IAllevikFileClient>());
+            return pool.GetOrAdd(info.Key.Replace(info.Ip, info.Ip.Split(':')[0]) + info.RootFoler, k => new ConcurrentBag<IAllevikFileClient>());
         }
     }
 }

@@ -133,8 +133,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, dir);
                 if (!ftpClient.DirectoryExists(tem)) { throw new Exception(string.Format("路径:{0}不存在",dir)); }
 
-                // NameList asks for names only; details then come from the facts parsed out of
-                // each Name.
+                // NameList asks for names only; the type comes from the listing, other details from
+                // the facts parsed out of each Name.
                 var items = ftpClient.GetListing(tem, FluentFTP.FtpListOption.NameList);
                 // An empty or missing listing gives null rather than an empty array; links and
                 // other entry types are dropped.
@@ -157,6 +157,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             string[] facts = item.Name.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             var fileStruct = new FileStruct()
             {
+                IsDirectory = item.Type == FluentFTP.FtpFileSystemObjectType.Directory,
                 Group = item.RawGroup,
                 Owner = item.RawOwner
             };

@@ -41,7 +41,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, path);
-                sftpClient.CreateDirectory(tem);
+                createDirectories(tem);
                 return true;
             }
             catch (Exception ex)
@@ -50,6 +50,19 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 LogEx.LogError(ex1);
                 IsError = true;
                 throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Creates each missing level of path, as FTP and OSS do.
+        /// </summary>
+        private void createDirectories(string path)
+        {
+            string[] names = path.Split('/');
+            for (int i = 1; i <= names.Length; i++)
+            {
+                string level = string.Join("/", names, 0, i);
+                if (level.Length > 0 && !sftpClient.Exists(level)) sftpClient.CreateDirectory(level);
             }
         }
 
@@ -131,9 +144,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 var files = sftpClient.ListDirectory(tem);
                 if (files != null)
                 {
-                    // Symbolic links and special files are dropped; the "." and ".." entries are
-                    // directories and stay in the result.
-                    files = files.Where(a => a.IsDirectory || a.IsRegularFile);
+                    // Symbolic links, special files and the "." and ".." entries are dropped.
+                    files = files.Where(a => (a.IsDirectory || a.IsRegularFile) && a.Name != "." && a.Name != "..");
                     if (files != null) { return files != null ? files.Select(x => new FileStruct()
                     {
                         Name = x.Name.Trim(),
@@ -162,7 +174,7 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             try
             {
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, remoteFolder);
-                if (!sftpClient.Exists(tem)) sftpClient.CreateDirectory(tem);
+                createDirectories(tem);
                 // The final true lets an existing remote file be overwritten.
                 sftpClient.UploadFile(fileStream, CombineFtpPath(tem, remoteName),true);
                 return true;

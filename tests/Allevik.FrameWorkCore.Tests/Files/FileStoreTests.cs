@@ -68,13 +68,15 @@ namespace Allevik.FrameWorkCore.Tests.Files
                 Assert.Equal(data, ftp.DownLoadBytes(png));
                 Assert.True(ftp.DownLoad(png, local));
                 Assert.Equal(data, File.ReadAllBytes(local));
-                Assert.True(ftp.CreateFolder(folder + "/sub"));
-                Assert.Contains(ftp.GetFiles(folder), f => f.Name == "p_t.png");
+                Assert.True(ftp.CreateFolder(folder + "/sub/deep"));
+                // OSS keeps no folders
+                Assert.Equal(new[] { "p.png", "p_t.png", "sub/" }.Take(kind == "oss" ? 2 : 3),
+                    ftp.GetFiles(folder).Select(f => f.Name + (f.IsDirectory ? "/" : "")).OrderBy(n => n, StringComparer.Ordinal));
                 Assert.True(ftp.Delete(folder, "p_t.png"));
                 Assert.False(ftp.FileExists(folder + "/p_t.png"));
             }
-            AllevikFtp.StaticUpload(info, local, "q.txt", folder, false);
-            Assert.True(AllevikFtp.MoveFile(info, folder + "/q.txt", folder + "/sub/r.txt"));
+            AllevikFtp.StaticUpload(info, local, "q.txt", folder + "/u/v", false);
+            Assert.True(AllevikFtp.MoveFile(info, folder + "/u/v/q.txt", folder + "/sub/r.txt"));
             Assert.Equal(data, AllevikFtp.StaticDownLoadBytes(info, folder + "/sub/r.txt"));
             using (var s = AllevikFtp.StaticDownLoadStream(info, folder + "/sub/r.txt")) Assert.Equal(data.Length, s.Length);
             AllevikFtp.StaticDelete(info, folder + "/sub/r.txt");
@@ -82,6 +84,19 @@ namespace Allevik.FrameWorkCore.Tests.Files
             Assert.False(File.Exists(Path.Combine(disk, folder, "p.png")));
             Assert.Empty(Directory.GetFiles(Path.Combine(disk, folder), "*", SearchOption.AllDirectories));
             Directory.Delete(Path.GetDirectoryName(local), true);
+        }
+
+        /// <summary>
+        /// A pooled client goes back under the key it is taken by, also for Ip "host:port": the second store gets the
+        /// first one's open connection, so its TLS setting, which a new connection to port 2121 fails on, is never tried.
+        /// </summary>
+        [Fact]
+        public void PoolReusesConnection()
+        {
+            using (new AllevikFtp(Info("ftppool"))) { }
+            var tls = Info("ftppool");
+            tls.SslTslNone = SslTslNone.Tsl;
+            using (var ftp = new AllevikFtp(tls)) Assert.True(ftp.DirectoryExists(""));
         }
 
         /// <summary>

@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Allevik.FrameWorkCore.WebDataHub;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -95,6 +97,20 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
             Assert.Equal("fine", done.Requests[3].MyResponse.GetJobjStrValue("x"));
         }
 
+        /// <summary>
+        /// A loop over an XML reply, and a GBK body and digest once the framework's start has registered the code pages.
+        /// </summary>
+        [Fact]
+        public void Execute_LoopsOverXmlReply_AndEncodesGbk()
+        {
+            new ServiceCollection().AllevikConfigureServices(null);
+            using var ep = new Endpoint(path => "<r><i><k>a</k><v>1</v></i><i><k>b</k><v>2</v></i></r>");
+            var gbk = Ctx(1, ep.Url + "/gbk", null, "post", "@foreach(i in response[0].r.i)@{@i.k=@i.v;@}@exp(md5(32,gbk,货单))");
+            gbk.Request.Encoding = "gbk";
+            new DataHubManager().Execute(new RequestCollenction { Name = "t14", Requests = new[] { Ctx(0, ep.Url + "/xml"), gbk } }, new Dictionary<string, object>());
+            Assert.Equal("POST /gbk||a=1;b=2;c84cb3dadc4d06fa2154e0d1b5264476", ep.Seen[1]);
+        }
+
         private static RequestCollenction Replies(string json, out RequestContext current)
         {
             current = Ctx(1, "x");
@@ -111,6 +127,8 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("@exp(d_sha(x,response[0].s))", "x_abc")]
         [InlineData("@exp(urlencode(response[0].t))", "a+b%26c")]
         [InlineData("@exp(d_md5(32,utf-8,response[0].s))", "")]
+        [InlineData("@exp(md5(32,utf-8,response[0].x))", "")]
+        [InlineData("@exp(d_base64(utf-8,YWJj=))", "@exp(d_base64(utf-8,YWJj=))")]
         [InlineData("@exp(d_aes(k,CBC,PKCS7,0123456789abcdef,aes(k,CBC,PKCS7,0123456789abcdef,response[0].s)))", "abc")]
         [InlineData("@exp(response[0].s+-+response[0].list[1].k)|@exp(now(0))", "abc-2|{today}")]
         [InlineData("@foreach(i in response[0].list)@{[@i.k:@exp(base64(utf-8,@i.k))]@}", "[1:MQ==][2:Mg==]")]
@@ -119,7 +137,9 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
             var requests = Replies("{\"s\":\"abc\",\"t\":\"a b&c\",\"list\":[{\"k\":1},{\"k\":2}]}", out var current);
             var vars = new Dictionary<string, object> { { "@v", "abc" } };
             string today = DateTime.Now.ToString("yyyy-MM-dd");
-            string result = ExpressionParser.GetArgs(template, current, requests, ref vars);
+            var run = Task.Run(() => ExpressionParser.GetArgs(template, current, requests, ref vars));
+            Assert.True(run.Wait(5000), "no end");
+            string result = run.Result;
             if (today != DateTime.Now.ToString("yyyy-MM-dd")) return;
             Assert.Equal(expected.Replace("{today}", today), result);
         }
@@ -137,7 +157,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("response[0].n>4", true)]
         [InlineData("response[0].n<4", false)]
         [InlineData("response[0].d>2023-12-31", true)]
-        [InlineData("response[0].s='abc' && response[0].n>4", true)]
+        [InlineData("response[0].s=='abc' && response[0].n>4", true)]
         [InlineData("response[0].s='abd' || response[0].n<4", false)]
         [InlineData("response[1].s==abc", false)]
         public void Conditions_DecideOnEarlierReplies(string condition, bool holds)

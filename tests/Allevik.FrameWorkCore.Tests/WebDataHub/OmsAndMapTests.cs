@@ -38,6 +38,10 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
 
             Assert.True(api.OmsLogOut(token));
             Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int[], int>("T8Demo/Sum", new[] { 1 })).Message);
+            Assert.Equal(1, new Qt2Api(user).Call<int[], int>("T8Demo/Sum", new[] { 1 }));
+            Assert.True(api.OmsLogOut(new Qt2Api(user).GetToken()));
+            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int>("T8Demo/Sum", "[1]")).Message);
+            Assert.Equal("1", new Qt2Api(user).Call<int>("T8Demo/Sum", "[1]"));
         }
 
         [Fact]
@@ -59,6 +63,8 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
             BPoint bd = api.ConvertGooglePoint("39.915", "116.404").result.Single();
             Assert.InRange(double.Parse(bd.x), 116.41, 116.42);
             Assert.InRange(double.Parse(bd.y), 39.92, 39.93);
+            Assert.NotEqual(0, api.GetLocationByAddress("").status);
+            Assert.NotEqual(0, api.GetLocationByCoordinate("", "").status);
         }
     }
 }
