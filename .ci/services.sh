@@ -33,7 +33,7 @@ SQL
 done
 # what the example host reads at start: the log tables (src/Log) and the table its SQL-dependency cache watches
 mariadb -h127.0.0.1 -uallevik -pallevik allevik < "$(dirname "$0")/../src/Log/LogTables.mysql.sql"
-mariadb -h127.0.0.1 -uallevik -pallevik allevik -e "CREATE TABLE IF NOT EXISTS T3_DEP (ID INT PRIMARY KEY, NAME VARCHAR(50))"
+mariadb -h127.0.0.1 -uallevik -pallevik allevik -e "CREATE TABLE IF NOT EXISTS CACHE_DEP (ID INT PRIMARY KEY, NAME VARCHAR(50))"
 
 # Redis
 up 127.0.0.1 6379 || { redis-server --bind 127.0.0.1 --port 6379 --save '' --appendonly no --daemonize yes --logfile "$D/redis.log"; wait_port 127.0.0.1 6379; }

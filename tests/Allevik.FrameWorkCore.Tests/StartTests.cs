@@ -7,7 +7,7 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests
 {
     /// <summary>
-    /// Issue #2: the example host starts the framework; the login filter and the error pipeline answer.
+    /// The example host starts the framework; the login filter and the error pipeline answer.
     /// </summary>
     public class StartTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Cache
 {
     /// <summary>
-    /// Issue #3 jobs 1-3 and 6: the cache facade, the login store, Redis helpers and the SQL-dependency cache.
+    /// The cache facade, the login store, Redis helpers and the SQL-dependency cache.
     /// </summary>
     public class CacheTests
     {
@@ -25,12 +25,12 @@ namespace Allevik.FrameWorkCore.Tests.Cache
 
         [Theory]
         [InlineData(null)]
-        [InlineData(T3.Redis)]
+        [InlineData(CacheTestTool.Redis)]
         public void FacadeStoresReadsRemovesAndExpiresOnBothBackEnds(string backEnd)
         {
             var cache = backEnd == null ? CacheManager.GetCache() : CacheManager.GetCache(backEnd);
             Assert.IsType(backEnd == null ? typeof(LocalCacheEx) : typeof(CFGCacheRedis), cache);
-            var k = T3.NewKey("facade");
+            var k = CacheTestTool.NewKey("facade");
             Assert.True(cache.Set(k, new Item { Name = "n", Qty = 3 }));
             Assert.Equal(3, CacheManager.GetCache(cache.GetType().AssemblyQualifiedName).Get<Item>(k, true).Qty);
             Assert.True(cache.ContainsKey(k));
@@ -44,7 +44,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
                 Assert.InRange(ttl, CacheManager.DefaultTimeSpan - TimeSpan.FromMinutes(1), CacheManager.DefaultTimeSpan);
                 Assert.Equal("short", (string)redis.Value.StringGet("default:" + k + "s"));
             }
-            Assert.True(T3.WaitFor(() => !cache.ContainsKey(k + "s"), 6));
+            Assert.True(CacheTestTool.WaitFor(() => !cache.ContainsKey(k + "s"), 6));
             Assert.Null(cache.Get<string>(k + "s", true));
             Assert.True(cache.Remove(k));
             Assert.False(cache.ContainsKey(k));
@@ -54,41 +54,41 @@ namespace Allevik.FrameWorkCore.Tests.Cache
         [Fact]
         public void LoginStoreOnRedisKeepsUserBySsidAndForcesOthersOut()
         {
-            var session = CacheManager.GetCache(T3.Redis).Session;
-            var user = new DTO_LOGIN_USER_INFO { TTID = "t3", UserID = Guid.NewGuid().ToString("N").Substring(0, 10), UserName = "ann", UserInfoId = 7, LoginSingleOne = true };
+            var session = CacheManager.GetCache(CacheTestTool.Redis).Session;
+            var user = new DTO_LOGIN_USER_INFO { TTID = "cache", UserID = Guid.NewGuid().ToString("N").Substring(0, 10), UserName = "ann", UserInfoId = 7, LoginSingleOne = true };
             string ssid1 = Guid.NewGuid().ToString("N"), ssid2 = Guid.NewGuid().ToString("N");
-            using (T3.Request(ssid1))
+            using (CacheTestTool.Request(ssid1))
             {
                 Assert.Equal(ssid1, session.SessionID);
                 session.ForcedQuitOthers(user, "LU");
                 Assert.True(session.SetSession("LU", user));
             }
-            var ukey = "login_user_model_t3_" + user.UserID + "_7";
+            var ukey = "login_user_model_cache_" + user.UserID + "_7";
             Assert.Equal(ukey, (string)redis.Value.StringGet("default:" + ssid1 + "LU"));
-            using (T3.Request(ssid1))
+            using (CacheTestTool.Request(ssid1))
             {
-                Assert.Equal("ann", CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
+                Assert.Equal("ann", CacheManager.GetCache(CacheTestTool.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
             }
-            using (T3.Request(ssid2))
+            using (CacheTestTool.Request(ssid2))
             {
                 session.ForcedQuitOthers(user, "LU");
                 session.SetSession("LU", user);
             }
-            using (T3.Request(ssid1))
+            using (CacheTestTool.Request(ssid1))
             {
-                Assert.Null(CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU"));
-                Assert.NotNull(CacheManager.GetCache(T3.Redis).Get<string>(ssid1 + "LU_forced"));
+                Assert.Null(CacheManager.GetCache(CacheTestTool.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU"));
+                Assert.NotNull(CacheManager.GetCache(CacheTestTool.Redis).Get<string>(ssid1 + "LU_forced"));
             }
-            using (T3.Request(ssid2))
+            using (CacheTestTool.Request(ssid2))
             {
-                Assert.Equal("ann", CacheManager.GetCache(T3.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
+                Assert.Equal("ann", CacheManager.GetCache(CacheTestTool.Redis).Session.GetSession<DTO_LOGIN_USER_INFO>("LU").UserName);
             }
         }
 
         [Fact]
         public void RedisHelpersHashesAndCounters()
         {
-            var k = T3.NewKey("redis");
+            var k = CacheTestTool.NewKey("redis");
             Assert.True(DefaultRedis.Set(k, "v"));
             Assert.Equal("v", DefaultRedis.Get(k));
             DefaultRedis.SetHash(k + "h", new Dictionary<string, Item> { { "a", new Item { Qty = 1 } }, { "b", new Item { Qty = 2 } } });
@@ -105,7 +105,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             Assert.True(DefaultRedis.RemoveKey(k + "s"));
             Assert.False(DefaultRedis.ContainsKey(k + "s"));
 
-            var cache = CacheManager.GetCache(T3.Redis);
+            var cache = CacheManager.GetCache(CacheTestTool.Redis);
             Assert.Equal(1, cache.Increment(k + "c"));
             Assert.Equal(2, cache.Increment(k + "c"));
             Assert.Equal(1, cache.Decrement(k + "c"));
@@ -125,11 +125,11 @@ namespace Allevik.FrameWorkCore.Tests.Cache
         {
             var cache = (LocalCacheEx)CacheManager.GetCache();
             var id = new Random().Next(1000000);
-            T3.Db("insert into T3_DEP (ID, NAME) values (@id, 'old')", new { id });
-            Assert.Equal("old", cache.GetDepencyData<DepRow>("T3_DEP", "main").Single(r => r.ID == id).NAME);
-            T3.Db("update T3_DEP set NAME = 'new' where ID = @id", new { id });
-            Assert.True(T3.WaitFor(() => cache.GetDepencyData<DepRow>("T3_DEP", "main").Single(r => r.ID == id).NAME == "new", 10));
-            T3.Db("delete from T3_DEP where ID = @id", new { id });
+            CacheTestTool.Db("insert into CACHE_DEP (ID, NAME) values (@id, 'old')", new { id });
+            Assert.Equal("old", cache.GetDepencyData<DepRow>("CACHE_DEP", "main").Single(r => r.ID == id).NAME);
+            CacheTestTool.Db("update CACHE_DEP set NAME = 'new' where ID = @id", new { id });
+            Assert.True(CacheTestTool.WaitFor(() => cache.GetDepencyData<DepRow>("CACHE_DEP", "main").Single(r => r.ID == id).NAME == "new", 10));
+            CacheTestTool.Db("delete from CACHE_DEP where ID = @id", new { id });
         }
     }
 }

@@ -5,16 +5,16 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Cache
 {
     /// <summary>
-    /// Issue #3 job 4: the distributed lock, in a process whose default cache is Redis.
+    /// The distributed lock, in a process whose default cache is Redis.
     /// </summary>
-    [Collection("T3 default cache")]
+    [Collection("Redis default cache")]
     public class LockTests
     {
         [Fact]
         public void SecondTakerIsRefusedUntilReleaseOrExpiry()
         {
-            var key = T3.NewKey("lock");
-            using (T3.RedisAsDefault())
+            var key = CacheTestTool.NewKey("lock");
+            using (CacheTestTool.RedisAsDefault())
             using (var one = new AllevikLockManager())
             using (var two = new AllevikLockManager())
             {

@@ -11,7 +11,7 @@ namespace Allevik.FrameWorkCore.Tests.Core
     /// </summary>
     public class LoginTests
     {
-        private static string NewUser() => "t9" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        private static string NewUser() => "user" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         [Fact]
         public void LogoutEndsTheSession()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Allevik.FrameWorkCore.Tests.Core
 {
-    [CollectionDefinition("t9 alone", DisableParallelization = true)]
+    [CollectionDefinition("settings alone", DisableParallelization = true)]
     public class AloneCollection { }
 
     /// <summary>
@@ -64,29 +64,29 @@ namespace Allevik.FrameWorkCore.Tests.Core
     /// Conf.ConfigType LocalPath: appsettings.json names the file that holds the settings. Runs alone: it moves the
     /// base directory and the global settings for a moment.
     /// </summary>
-    [Collection("t9 alone")]
+    [Collection("settings alone")]
     public class LocalPathSettingsTests
     {
         [Fact]
         public void SettingsFromTheLocalPath()
         {
             _ = ExampleHost.App;
-            string dir = Directory.CreateTempSubdirectory("t9conf").FullName + Path.DirectorySeparatorChar;
+            string dir = Directory.CreateTempSubdirectory("conf").FullName + Path.DirectorySeparatorChar;
             string shared = Path.Combine(dir, "shared.json");
             File.WriteAllText(dir + "appsettings.json", "{\"Conf\":{\"ConfigType\":\"LocalPath\",\"ConfigPath\":\"" + shared + "\"}}");
-            File.WriteAllText(shared, "{\"AppInfos\":[{\"SysId\":\"t9\",\"Urls\":\"http://127.0.0.1:5999\"}],"
-                + "\"ConnectionStrings\":[{\"Name\":\"T9Db\",\"ConnectionString\":\"Server=t9\"}],\"AppSetting\":{\"Mode\":\"local\"}}");
+            File.WriteAllText(shared, "{\"AppInfos\":[{\"SysId\":\"shop\",\"Urls\":\"http://127.0.0.1:5999\"}],"
+                + "\"ConnectionStrings\":[{\"Name\":\"ShopDb\",\"ConnectionString\":\"Server=shop\"}],\"AppSetting\":{\"Mode\":\"local\"}}");
             object baseDir = AppContext.GetData("APP_CONTEXT_BASE_DIRECTORY");
             try
             {
                 AppContext.SetData("APP_CONTEXT_BASE_DIRECTORY", dir);
-                var (file, urls) = ServerSetting.LoadConfigFile("T9");
+                var (file, urls) = ServerSetting.LoadConfigFile("Shop");
                 Assert.Equal((shared, "http://127.0.0.1:5999"), (file, urls));
 
-                ServerSetting.Initlize(new ConfigurationBuilder().AddJsonFile(file).Build(), "T9");
-                Assert.Equal("t9", ServerSetting.Current.SysId);
+                ServerSetting.Initlize(new ConfigurationBuilder().AddJsonFile(file).Build(), "Shop");
+                Assert.Equal("shop", ServerSetting.Current.SysId);
                 Assert.Equal("local", ServerSetting.AppSettings["mode"]);
-                Assert.Equal("Server=t9", ServerSetting.GlobalDbInfos["t9db"].ConnectionString);
+                Assert.Equal("Server=shop", ServerSetting.GlobalDbInfos["shopdb"].ConnectionString);
             }
             finally
             {

@@ -27,7 +27,7 @@ namespace Allevik.FrameWorkCore.Tests.Core
         public void WarningIsMailedOncePerMessage()
         {
             var warn = typeof(ExceptionTool).GetMethod("CreateWarning", BindingFlags.NonPublic | BindingFlags.Static);
-            string first = "t9 warning " + Guid.NewGuid().ToString("N"), second = first + " other";
+            string first = "warning " + Guid.NewGuid().ToString("N"), second = first + " other";
             foreach (var message in new[] { first, first, second })
                 warn.Invoke(null, new object[] { message });
 
@@ -68,10 +68,10 @@ namespace Allevik.FrameWorkCore.Tests.Core
         [Fact]
         public void ProtocolMessagesRoundTrip()
         {
-            var message = new MQProtocol<Order>("OrderCreated", new Order { No = "A1", Qty = 2.5m }, "t9") { To = "wms", ExChange = "ex", RouterKey = "order.created", Context = "ctx" };
+            var message = new MQProtocol<Order>("OrderCreated", new Order { No = "A1", Qty = 2.5m }, "erp") { To = "wms", ExChange = "ex", RouterKey = "order.created", Context = "ctx" };
             string json = message.ToString();
             var parsed = MQProtocol<Order>.Parse(json);
-            Assert.Equal((message.Msg_id, "OrderCreated", "A1", 2.5m, "t9", "wms", "order.created"),
+            Assert.Equal((message.Msg_id, "OrderCreated", "A1", 2.5m, "erp", "wms", "order.created"),
                 (parsed.Msg_id, parsed.EventName, parsed.Msg.No, parsed.Msg.Qty, parsed.From, parsed.To, parsed.RouterKey));
             Assert.Equal(json, parsed.ToString());
             Assert.Null(MQProtocol<Order>.Parse(""));

@@ -16,59 +16,59 @@ namespace Allevik.FrameWorkCore.Tests.Data
     /// <summary>
     /// Connections per context, the repositories and the unit of work on MariaDB (127.0.0.1).
     /// </summary>
-    [Collection("t4data")]
+    [Collection("data")]
     public class RepositoryTests
     {
         [Fact]
         public void ContextConnectsByDeployment()
         {
-            T4.Reset(T4.Primary, 3);
-            using (var db = new T4Db())
+            DataTestTool.Reset(DataTestTool.Primary, 3);
+            using (var db = new ItemDb())
             {
                 Assert.Equal(3, db.Items.Count());
             }
-            using (var db = new T4Db(new ConnectionManager().CreateConection("main")))
+            using (var db = new ItemDb(new ConnectionManager().CreateConection("main")))
             {
                 Assert.Equal(3, db.Items.Count());
             }
-            T4.Login(new DTO_LOGIN_USER_INFO
+            DataTestTool.Login(new DTO_LOGIN_USER_INFO
             {
-                TTID = "t4",
-                UserID = "t4",
+                TTID = "pool",
+                UserID = "pool",
                 ListApps = new List<DTO_EX_SYS_INFO> { new DTO_EX_SYS_INFO { SysID = "DEMO", DBIP = "127.0.0.1", DBName = "allevik", DBUser = "allevik", DBPwd = "allevik", DBType = "MYSQL" } }
             });
             try
             {
-                using (var db = new T4PoolDb())
+                using (var db = new ItemPoolDb())
                 {
                     Assert.Equal(3, db.Items.Count());
                 }
             }
             finally
             {
-                T4.Login(null);
+                DataTestTool.Login(null);
             }
         }
 
         [Fact]
         public void RepositoryCrudAndSql()
         {
-            T4.Reset(T4.Primary, 3);
-            using (var factory = new DbContextFactory<T4Db>())
+            DataTestTool.Reset(DataTestTool.Primary, 3);
+            using (var factory = new DbContextFactory<ItemDb>())
             {
-                var repo = new CrudRepository<T4_ITEM>(factory);
-                repo.Insert(new T4_ITEM { ID = 4, CODE = "C4", NAME = "N4", QTY = 4 });
+                var repo = new CrudRepository<DATA_ITEM>(factory);
+                repo.Insert(new DATA_ITEM { ID = 4, CODE = "C4", NAME = "N4", QTY = 4 });
                 repo.GetByID(2).NAME = "changed";
                 repo.Delete(3);
-                new UnitOfWork<T4Db>(factory).Commit();
+                new UnitOfWork<ItemDb>(factory).Commit();
 
                 Assert.Equal(new[] { "C1", "C2", "C4" }, repo.GetByIDs(x => x.CODE, new List<string> { "C1", "C2", "C3", "C4" }, true).Select(x => x.CODE).OrderBy(x => x));
                 Assert.Equal(2, repo.GetByQuery(x => x.NAME == "changed", true, true).Single().ID);
-                Assert.Equal(4, repo.SqlQuery("SELECT * FROM T4_ITEM WHERE QTY = @qty", new { qty = 4 }).Single().ID);
-                Assert.Equal(2, repo.ExecuteSqlCommand("UPDATE T4_ITEM SET QTY = QTY + 10 WHERE ID <= {0}", 2));
-                Assert.Equal(3, new CrudRepositoryBase(factory).GetAll<T4_ITEM>().Count);
+                Assert.Equal(4, repo.SqlQuery("SELECT * FROM DATA_ITEM WHERE QTY = @qty", new { qty = 4 }).Single().ID);
+                Assert.Equal(2, repo.ExecuteSqlCommand("UPDATE DATA_ITEM SET QTY = QTY + 10 WHERE ID <= {0}", 2));
+                Assert.Equal(3, new CrudRepositoryBase(factory).GetAll<DATA_ITEM>().Count);
             }
-            Assert.Equal(new[] { "1|C1|N1|11", "2|C2|changed|12", "4|C4|N4|4" }, T4.Rows(T4.Primary, "SELECT * FROM T4_ITEM ORDER BY ID"));
+            Assert.Equal(new[] { "1|C1|N1|11", "2|C2|changed|12", "4|C4|N4|4" }, DataTestTool.Rows(DataTestTool.Primary, "SELECT * FROM DATA_ITEM ORDER BY ID"));
         }
 
         /// <summary>
@@ -81,12 +81,12 @@ namespace Allevik.FrameWorkCore.Tests.Data
         [InlineData(false, 1, "8,5")]
         public void GetByPageFiltersSortsAndCounts(bool baseRepository, int skipCount, string expected)
         {
-            T4.Reset(T4.Primary, 12);
+            DataTestTool.Reset(DataTestTool.Primary, 12);
             var search = JsonConvert.DeserializeObject<SearchParameters>("{\"PageInfo\":{\"CurrentPage\":2,\"PageSize\":2,\"SkipCount\":" + skipCount
                 + ",\"SortField\":\"QTY,ID\",\"SortDirection\":\"desc\",\"IsGetTotalCount\":true},\"QueryModel\":{\"Items\":[{\"Field\":\"QTY\",\"Method\":1,\"Value\":[1,2]}]}}");
-            using (var factory = new DbContextFactory<T4Db>())
+            using (var factory = new DbContextFactory<ItemDb>())
             {
-                var page = baseRepository ? new CrudRepositoryBase(factory).GetByPage<T4_ITEM>(search, "ID > 2") : new CrudRepository<T4_ITEM>(factory).GetByPage(search, "ID > 2");
+                var page = baseRepository ? new CrudRepositoryBase(factory).GetByPage<DATA_ITEM>(search, "ID > 2") : new CrudRepository<DATA_ITEM>(factory).GetByPage(search, "ID > 2");
                 Assert.Equal(expected, string.Join(",", page.Select(x => x.ID)));
             }
             Assert.Equal(6, search.PageInfo.TotalCount);
@@ -100,12 +100,12 @@ namespace Allevik.FrameWorkCore.Tests.Data
         [InlineData(true)]
         public void GetByPageQuickCount(bool baseRepository)
         {
-            T4.Reset(T4.Primary, 12);
+            DataTestTool.Reset(DataTestTool.Primary, 12);
             var search = new SearchParameters { PageInfo = new PageInfo { PageSize = 1 } };
             search.QueryModel.Items.Add(new EFEx.DynamicSearch.Model.ConditionItem("QTY", EFEx.DynamicSearch.Model.QueryMethod.Equal, 0));
-            using (var factory = new DbContextFactory<T4Db>())
+            using (var factory = new DbContextFactory<ItemDb>())
             {
-                var page = baseRepository ? new CrudRepositoryBase(factory).GetByPage<T4_ITEM_VIEW>(search, "ID>3") : new CrudRepository<T4_ITEM_VIEW>(factory).GetByPage(search, "ID>3");
+                var page = baseRepository ? new CrudRepositoryBase(factory).GetByPage<DATA_ITEM_VIEW>(search, "ID>3") : new CrudRepository<DATA_ITEM_VIEW>(factory).GetByPage(search, "ID>3");
                 Assert.Empty(page);
             }
             Assert.Equal(3, search.PageInfo.TotalCount);
@@ -114,14 +114,14 @@ namespace Allevik.FrameWorkCore.Tests.Data
         [Fact]
         public void ExecuteSqlCommandPastCapRollsBack()
         {
-            T4.Reset(T4.Primary, 3);
-            using (var factory = new DbContextFactory<T4Db>())
+            DataTestTool.Reset(DataTestTool.Primary, 3);
+            using (var factory = new DbContextFactory<ItemDb>())
             {
                 var ex = Assert.Throws<BusinessException>(() => new CrudRepositoryBase(factory).ExecuteSqlCommandControlAffectRows(
-                    new[] { "UPDATE T4_ITEM SET NAME = 'x' WHERE ID = 1", "UPDATE T4_ITEM SET QTY = QTY + 1" }, 2));
+                    new[] { "UPDATE DATA_ITEM SET NAME = 'x' WHERE ID = 1", "UPDATE DATA_ITEM SET QTY = QTY + 1" }, 2));
                 Assert.Equal("禁止使用更新影响行数大于2的SQL", ex.Message);
             }
-            Assert.Equal(new[] { "N1|1" }, T4.Rows(T4.Primary, "SELECT NAME, QTY FROM T4_ITEM WHERE ID = 1"));
+            Assert.Equal(new[] { "N1|1" }, DataTestTool.Rows(DataTestTool.Primary, "SELECT NAME, QTY FROM DATA_ITEM WHERE ID = 1"));
         }
 
         /// <summary>
@@ -130,16 +130,16 @@ namespace Allevik.FrameWorkCore.Tests.Data
         [Fact]
         public void CommitMapsDuplicateKeyAndRollsBack()
         {
-            T4.Reset(T4.Primary, 3);
-            using (var factory = new DbContextFactory<T4Db>())
+            DataTestTool.Reset(DataTestTool.Primary, 3);
+            using (var factory = new DbContextFactory<ItemDb>())
             {
-                var repo = new CrudRepository<T4_ITEM>(factory);
-                repo.Insert(new T4_ITEM { ID = 8, CODE = "C8", NAME = "N8" });
-                repo.Insert(new T4_ITEM { ID = 9, CODE = "C2", NAME = "N9" });
-                var ex = Assert.Throws<BusinessException>(() => new UnitOfWork<T4Db>(factory).Commit());
+                var repo = new CrudRepository<DATA_ITEM>(factory);
+                repo.Insert(new DATA_ITEM { ID = 8, CODE = "C8", NAME = "N8" });
+                repo.Insert(new DATA_ITEM { ID = 9, CODE = "C2", NAME = "N9" });
+                var ex = Assert.Throws<BusinessException>(() => new UnitOfWork<ItemDb>(factory).Commit());
                 Assert.Equal("C2数据重复", ex.Message);
             }
-            Assert.Equal(new[] { "3" }, T4.Rows(T4.Primary, "SELECT COUNT(*) FROM T4_ITEM"));
+            Assert.Equal(new[] { "3" }, DataTestTool.Rows(DataTestTool.Primary, "SELECT COUNT(*) FROM DATA_ITEM"));
         }
 
         /// <summary>
@@ -149,34 +149,34 @@ namespace Allevik.FrameWorkCore.Tests.Data
         [Fact]
         public void CommitAndSqlWriteAudit()
         {
-            T4.Reset(T4.Primary, 3);
-            T4.Exec(T4.Primary, "DELETE l FROM AuditDataLine l JOIN AuditData d ON d.AuditId = l.AuditId WHERE d.Ttid = 't4audit'; DELETE FROM AuditData WHERE Ttid = 't4audit'");
+            DataTestTool.Reset(DataTestTool.Primary, 3);
+            DataTestTool.Exec(DataTestTool.Primary, "DELETE l FROM AuditDataLine l JOIN AuditData d ON d.AuditId = l.AuditId WHERE d.Ttid = 'audited'; DELETE FROM AuditData WHERE Ttid = 'audited'");
             var rules = new List<AuditConfigResult>
             {
-                new AuditConfigResult { SysId = "demo", DbName = "allevik", TableName = "t4_item", FieldName = "name", IsAudit = 1 },
-                new AuditConfigResult { SysId = "demo", DbName = "allevik", TableName = "t4_item", FieldName = "id", IsPrimaryKey = 1 }
+                new AuditConfigResult { SysId = "demo", DbName = "allevik", TableName = "data_item", FieldName = "name", IsAudit = 1 },
+                new AuditConfigResult { SysId = "demo", DbName = "allevik", TableName = "data_item", FieldName = "id", IsPrimaryKey = 1 }
             };
-            CacheManager.GetCache().Set("t4audit.allevik.127.0.0.1.AuditConfigResult", new CacheClass<List<AuditConfigResult>>(rules));
-            T4.Login(new DTO_LOGIN_USER_INFO { TTID = "t4audit", UserID = "u4" });
+            CacheManager.GetCache().Set("audited.allevik.127.0.0.1.AuditConfigResult", new CacheClass<List<AuditConfigResult>>(rules));
+            DataTestTool.Login(new DTO_LOGIN_USER_INFO { TTID = "audited", UserID = "clerk" });
             try
             {
-                using (var factory = new DbContextFactory<T4Db>())
+                using (var factory = new DbContextFactory<ItemDb>())
                 {
-                    var repo = new CrudRepository<T4_ITEM>(factory);
+                    var repo = new CrudRepository<DATA_ITEM>(factory);
                     repo.GetByID(1).NAME = "M1";
                     repo.Delete(2);
-                    new UnitOfWork<T4Db>(factory).Commit();
-                    repo.ExecuteSqlCommand("UPDATE T4_ITEM SET NAME = 'S3' WHERE ID = 3");
-                    Assert.Throws<BusinessException>(() => repo.ExecuteSqlCommandControlAffectRows(new[] { "UPDATE T4_ITEM SET NAME = 'X' WHERE ID = 3", "UPDATE T4_ITEM SET QTY = 5" }, 1));
+                    new UnitOfWork<ItemDb>(factory).Commit();
+                    repo.ExecuteSqlCommand("UPDATE DATA_ITEM SET NAME = 'S3' WHERE ID = 3");
+                    Assert.Throws<BusinessException>(() => repo.ExecuteSqlCommandControlAffectRows(new[] { "UPDATE DATA_ITEM SET NAME = 'X' WHERE ID = 3", "UPDATE DATA_ITEM SET QTY = 5" }, 1));
                 }
             }
             finally
             {
-                T4.Login(null);
+                DataTestTool.Login(null);
             }
-            Assert.Equal(new[] { "T4_ITEM|EntityDeleted|2|0|NAME|N2|", "T4_ITEM|EntityModified|1|0|NAME|N1|M1", "T4_ITEM||3|1|||" },
-                T4.Rows(T4.Primary, "SELECT d.TableName, d.StateName, d.PrimaryKey, d.IsSql, l.PropertyName, l.OldValueFormatted, l.NewValueFormatted"
-                    + " FROM AuditData d LEFT JOIN AuditDataLine l ON l.AuditId = d.AuditId WHERE d.Ttid = 't4audit' ORDER BY d.IsSql, d.StateName"));
+            Assert.Equal(new[] { "DATA_ITEM|EntityDeleted|2|0|NAME|N2|", "DATA_ITEM|EntityModified|1|0|NAME|N1|M1", "DATA_ITEM||3|1|||" },
+                DataTestTool.Rows(DataTestTool.Primary, "SELECT d.TableName, d.StateName, d.PrimaryKey, d.IsSql, l.PropertyName, l.OldValueFormatted, l.NewValueFormatted"
+                    + " FROM AuditData d LEFT JOIN AuditDataLine l ON l.AuditId = d.AuditId WHERE d.Ttid = 'audited' ORDER BY d.IsSql, d.StateName"));
         }
     }
 }

@@ -4,7 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using Allevik.FrameWorkCore.WebUI.AttributeTool;
 
 // Short namespaces: OperExcel names sheets by the type's full name when no resource names it.
-namespace T6
+namespace Sales
 {
     public class Order
     {
@@ -32,15 +32,15 @@ namespace T6
 // by putting its name in place of the main type's name, so neither name may hold the other.
 namespace SCM.WMS7.DTO
 {
-    public class T6AsnHead
+    public class AsnHead
     {
         public string AsnNo { get; set; }
         public string Owner { get; set; }
         public DateTime? Eta { get; set; }
-        public List<T6AsnItem> Items { get; set; }
+        public List<AsnItem> Items { get; set; }
     }
 
-    public class T6AsnItem
+    public class AsnItem
     {
         public string AsnNo { get; set; }
         public string Sku { get; set; }

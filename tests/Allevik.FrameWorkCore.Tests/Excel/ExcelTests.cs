@@ -18,13 +18,13 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Excel
 {
     /// <summary>
-    /// Issue #6: Excel export, import templates, reading and the error workbook through OperExcel (Aspose.Cells stand-in over NPOI).
+    /// Excel export, import templates, reading and the error workbook through OperExcel (Aspose.Cells stand-in over NPOI).
     /// </summary>
     public class ExcelTests
     {
         internal static string TempFile(string ext)
         {
-            return Path.Combine(Path.GetTempPath(), "t6_" + Guid.NewGuid().ToString("N") + ext);
+            return Path.Combine(Path.GetTempPath(), "excel_" + Guid.NewGuid().ToString("N") + ext);
         }
 
         internal static DataSet Read(byte[] bytes, string ext = ".xls")
@@ -59,7 +59,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
         internal static DTO_LOGIN_USER_INFO Login()
         {
             _ = ExampleHost.App;
-            var user = new DTO_LOGIN_USER_INFO { TTID = "t6", WHID = "t6wh", DomainName = "t6dom", UserID = "t6user" };
+            var user = new DTO_LOGIN_USER_INFO { TTID = "exporter", WHID = "wh1", DomainName = "dom1", UserID = "exporter" };
             UserContext.SetLogicalLoginUser(user);
             return user;
         }
@@ -106,7 +106,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
 
             // Into the response of the example host (whose body refuses synchronous writes).
             var c = ExampleHost.Client();
-            c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "t6" }, { "password", "x" } })).Wait();
+            c.PostAsync("/Login", new FormUrlEncodedContent(new Dictionary<string, string> { { "userName", "exporter" }, { "password", "x" } })).Wait();
             var r = c.GetAsync("/Excel/Orders?code=00123&qty=5").Result;
             Assert.Equal("application/vnd.ms-excel", r.Content.Headers.ContentType.MediaType);
             Assert.Equal("attachment; filename*=UTF-8''orders.xls", r.Content.Headers.ContentDisposition?.ToString());
@@ -115,12 +115,12 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             Assert.Equal(new[] { "00123", "5" }, Row(dt, 0));
         }
 
-        internal static List<T6.Order> OrderList()
+        internal static List<Sales.Order> OrderList()
         {
-            return new List<T6.Order>
+            return new List<Sales.Order>
             {
-                new T6.Order { Code = "007", Qty = 3, Due = new DateTime(2024, 12, 31, 8, 30, 0), Memo = "m", Lines = new List<T6.OrderLine> { new T6.OrderLine { Sku = "S1", Price = 1.5m } } },
-                new T6.Order { Code = "A2", Qty = 12, Lines = new List<T6.OrderLine> { new T6.OrderLine { Sku = "S2", Price = 2m }, new T6.OrderLine { Sku = "S3", Price = 3m } } }
+                new Sales.Order { Code = "007", Qty = 3, Due = new DateTime(2024, 12, 31, 8, 30, 0), Memo = "m", Lines = new List<Sales.OrderLine> { new Sales.OrderLine { Sku = "S1", Price = 1.5m } } },
+                new Sales.Order { Code = "A2", Qty = 12, Lines = new List<Sales.OrderLine> { new Sales.OrderLine { Sku = "S2", Price = 2m }, new Sales.OrderLine { Sku = "S3", Price = 3m } } }
             };
         }
 
@@ -173,14 +173,14 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             var user = Login();
             var list = OrderList();
             // By the DTO type: the DTOQuery columns in SortID order, Alias as title, hidden ones left out.
-            var t = Read(Write(s => OperExcel.WriteExportExcelByType(list, typeof(T6.Order), s))).Tables[0];
-            Assert.Equal("T6.Order", t.TableName);
+            var t = Read(Write(s => OperExcel.WriteExportExcelByType(list, typeof(Sales.Order), s))).Tables[0];
+            Assert.Equal("Sales.Order", t.TableName);
             Assert.Equal(new[] { "单号", "Qty", "Due" }, Header(t));
             Assert.Equal(new[] { "007", "3", "2024-12-31 08:30" }, Row(t, 0));
             Assert.Equal(new[] { "A2", "12", "" }, Row(t, 1));
 
             // By the export TemplateSet cached for the tenant: its displayed fields in LINE_ID order, and its file name.
-            var typeName = "T6.Order,Allevik.FrameWorkCore.Tests";
+            var typeName = "Sales.Order,Allevik.FrameWorkCore.Tests";
             ImportAndExportCache.SetExportAndImportCache(user.TTID, new TemplateSet
             {
                 SYS_NAME = "demo", SYS_MODULE_VALUE = typeName, DOMAIN_NAME = user.DomainName, TYPE_PSC = "20", IS_ACTIVE = "Y", FILE_NAME = "订单导出",
@@ -210,7 +210,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             Assert.Equal(new[] { "007", "3" }, Row(t, 0));
         }
 
-        private const string AsnType = "SCM.WMS7.DTO.T6AsnHead,Allevik.FrameWorkCore.Tests";
+        private const string AsnType = "SCM.WMS7.DTO.AsnHead,Allevik.FrameWorkCore.Tests";
 
         /// <summary>
         /// Import settings of the ASN head and its items, out of order; Eta is not imported and the items' AsnNo repeats the head's field id.
@@ -219,13 +219,13 @@ namespace Allevik.FrameWorkCore.Tests.Excel
         {
             Func<string, string, string, int, string, QtImportSetting> s = (sub, id, name, seq, sheet) => new QtImportSetting
             {
-                ImportType = "T6AsnHead", ImportSubType = sub, ImportFieldID = id, ImportFieldName = name, ImportSeqNo = seq, ImportSheetName = sheet,
+                ImportType = "AsnHead", ImportSubType = sub, ImportFieldID = id, ImportFieldName = name, ImportSeqNo = seq, ImportSheetName = sheet,
                 IsImport = "Y", IsImportMust = "N", IsImportKeyField = "N", IsImportPrimaryField = "N", IsMultSheet = "Y"
             };
             var list = new List<QtImportSetting>
             {
-                s("T6AsnItem", "Sku", "物料", 4, "明细"), s("T6AsnHead", "AsnNo", "入库单号", 1, "入库单"), s("T6AsnHead", "Owner", "货主", 2, "入库单"),
-                s("T6AsnHead", "Eta", "预计到达", 3, "入库单"), s("T6AsnItem", "AsnNo", "单号", 5, "明细"), s("T6AsnItem", "Qty", "数量", 6, "明细")
+                s("AsnItem", "Sku", "物料", 4, "明细"), s("AsnHead", "AsnNo", "入库单号", 1, "入库单"), s("AsnHead", "Owner", "货主", 2, "入库单"),
+                s("AsnHead", "Eta", "预计到达", 3, "入库单"), s("AsnItem", "AsnNo", "单号", 5, "明细"), s("AsnItem", "Qty", "数量", 6, "明细")
             };
             list[0].IsImportMust = list[1].IsImportMust = list[1].IsImportKeyField = "Y";
             list[1].IsImportPrimaryField = primary;
@@ -252,8 +252,8 @@ namespace Allevik.FrameWorkCore.Tests.Excel
         public void ImportTemplatesHaveCommentsRedRequiredHeadersAndTextColumns()
         {
             // From the DTO type (read by NPOI itself): a sheet for the type and one for its child list.
-            var book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelByType(typeof(T6.Order), s))));
-            Assert.Equal(new[] { "T6.Order", "T6.OrderLine" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
+            var book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelByType(typeof(Sales.Order), s))));
+            Assert.Equal(new[] { "Sales.Order", "Sales.OrderLine" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
             var sheet = book.GetSheetAt(0);
             Assert.Equal(new[] { "订单号", "Qty", "Due" }, Texts(sheet, 0));
             Assert.Equal("字符,唯一", Texts(sheet, 1)[0]);
@@ -272,7 +272,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             Assert.Equal("0", Note(sheet, 0, 1));
 
             // From a TemplateSet: its sheet, its fields in LINE_ID order, hidden ones removed.
-            var order = typeof(T6.Order).AssemblyQualifiedName;
+            var order = typeof(Sales.Order).AssemblyQualifiedName;
             var template = new TemplateSet
             {
                 TemplateSetDetailList = new List<TemplateSetDetail>
@@ -282,7 +282,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
                     new TemplateSetDetail { LINE_ID = "1", FIELD_NAME = "Code", IS_MUST_INPUT = "Y", IMPORT_SHEET_NAME = "订单", SYS_MODULE_VALUE = order }
                 }
             };
-            book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelByTemplate(typeof(T6.Order), "T6.Order,Allevik.FrameWorkCore.Tests", s, template))));
+            book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelByTemplate(typeof(Sales.Order), "Sales.Order,Allevik.FrameWorkCore.Tests", s, template))));
             sheet = book.GetSheet("订单");
             Assert.Equal(new[] { "Code", "Qty" }, Texts(sheet, 0));
             Assert.Equal(new[] { "字符", "0" }, new[] { Note(sheet, 0, 0), Note(sheet, 0, 1) });
@@ -290,7 +290,7 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             Assert.False(Red(book, sheet, 1));
 
             // From import settings: one sheet per sub-type, titles from the settings, required ones red.
-            book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.T6AsnHead), AsnType, s, AsnSettings("Y")))));
+            book = new HSSFWorkbook(new MemoryStream(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.AsnHead), AsnType, s, AsnSettings("Y")))));
             Assert.Equal(new[] { "入库单", "明细" }, new[] { book.GetSheetName(0), book.GetSheetName(1) });
             sheet = book.GetSheetAt(1);
             Assert.Equal(new[] { "物料", "单号", "数量" }, Texts(sheet, 0));
@@ -307,14 +307,14 @@ namespace Allevik.FrameWorkCore.Tests.Excel
         {
             // Sorted by ImportSeqNo, not-imported and repeated field ids left out; a key field of the head repeats on
             // the item sheet unless an imported primary field exists.
-            var ds = Read(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.T6AsnHead), AsnType, s, AsnSettings(primary))));
+            var ds = Read(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.AsnHead), AsnType, s, AsnSettings(primary))));
             Assert.Equal(new[] { "入库单号", "货主" }, Header(ds.Tables["入库单"]));
             Assert.Equal(itemColumns, Header(ds.Tables["明细"]));
 
             // Not multi-sheet (as the first setting says): every sub-type's fields on the first setting's sheet.
             var single = AsnSettings(primary);
             single[1].IsMultSheet = "N";
-            ds = Read(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.T6AsnHead), AsnType, s, single)));
+            ds = Read(Write(s => OperExcel.WriteImportExcelBySetting(typeof(SCM.WMS7.DTO.AsnHead), AsnType, s, single)));
             Assert.Equal(new[] { "入库单" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
             Assert.Equal(new[] { "入库单号", "货主", "物料", "数量" }, Header(ds.Tables[0]));
         }
@@ -322,9 +322,9 @@ namespace Allevik.FrameWorkCore.Tests.Excel
         [Fact]
         public void ExportsPageLongListsIntoSheets()
         {
-            var rows = Enumerable.Range(0, 60001).Select(i => new T6.OrderLine { Sku = "K" + i }).ToList();
-            var ds = Read(Write(s => OperExcel.WriteExportExcelByType(rows, typeof(T6.OrderLine), s)));
-            Assert.Equal(new[] { "T6.OrderLine-1", "T6.OrderLine-2" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
+            var rows = Enumerable.Range(0, 60001).Select(i => new Sales.OrderLine { Sku = "K" + i }).ToList();
+            var ds = Read(Write(s => OperExcel.WriteExportExcelByType(rows, typeof(Sales.OrderLine), s)));
+            Assert.Equal(new[] { "Sales.OrderLine-1", "Sales.OrderLine-2" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
             Assert.Equal(60000, ds.Tables[0].Rows.Count);
             Assert.Equal("K60000", ds.Tables[1].Rows[0][0]);
 
@@ -332,11 +332,11 @@ namespace Allevik.FrameWorkCore.Tests.Excel
             var table = new List<object> { new Hashtable { { "B", 2 }, { "A", 1 } }, new Hashtable { { "A", "a1" }, { "B", "b1" } } };
             var both = new List<ComboxClass<List<object>, Type>>
             {
-                new ComboxClass<List<object>, Type> { v1 = rows.Cast<object>().ToList(), v2 = typeof(T6.OrderLine) },
+                new ComboxClass<List<object>, Type> { v1 = rows.Cast<object>().ToList(), v2 = typeof(Sales.OrderLine) },
                 new ComboxClass<List<object>, Type> { v1 = table, v2 = typeof(Hashtable) }
             };
             ds = Read(Write(s => OperExcel.WriteExportExcelByType(both, s, SaveFormat.Excel97To2003)));
-            Assert.Equal(new[] { "T6.OrderLine-1", "T6.OrderLine-2", "System.Collections.Hashtable" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
+            Assert.Equal(new[] { "Sales.OrderLine-1", "Sales.OrderLine-2", "System.Collections.Hashtable" }, ds.Tables.Cast<DataTable>().Select(t => t.TableName));
             Assert.Equal(new[] { "A", "B" }, Header(ds.Tables[2]));
             Assert.Equal(new[] { "a1", "b1" }, Row(ds.Tables[2], 0));
 

@@ -14,12 +14,12 @@ namespace Allevik.FrameWorkCore.Tests.Files
     /// </summary>
     public class CallAndWcfTests
     {
-        public class T5Unit
+        public class CallUnit
         {
         }
 
         [ServiceContract]
-        public interface IT5Echo
+        public interface IEcho
         {
             [OperationContract]
             string Echo(string s);
@@ -29,19 +29,19 @@ namespace Allevik.FrameWorkCore.Tests.Files
         public void PerCallLifetime()
         {
             var container = new UnityContainer();
-            container.RegisterType<T5Unit>(new PerCallContextLifeTimeManager());
-            Func<T5Unit> call = () =>
+            container.RegisterType<CallUnit>(new PerCallContextLifeTimeManager());
+            Func<CallUnit> call = () =>
             {
-                var a = container.Resolve<T5Unit>();
+                var a = container.Resolve<CallUnit>();
                 Assert.NotNull(a);
-                Assert.Same(a, container.Resolve<T5Unit>());
+                Assert.Same(a, container.Resolve<CallUnit>());
                 return a;
             };
             // Each task is a logical call of its own.
             Assert.NotSame(Task.Run(call).Result, Task.Run(call).Result);
             // Within a request the instance is kept in its HttpContext.
             var accessor = ExampleHost.App.Services.GetRequiredService<IHttpContextAccessor>();
-            Func<HttpContext, T5Unit> request = ctx => { accessor.HttpContext = ctx; return call(); };
+            Func<HttpContext, CallUnit> request = ctx => { accessor.HttpContext = ctx; return call(); };
             var one = new DefaultHttpContext();
             Assert.Same(Task.Run(() => request(one)).Result, Task.Run(() => request(one)).Result);
             Assert.NotSame(Task.Run(() => request(one)).Result, Task.Run(() => request(new DefaultHttpContext())).Result);
@@ -51,16 +51,16 @@ namespace Allevik.FrameWorkCore.Tests.Files
         public void WcfPathsAndClose()
         {
             var paths = new WCFPathList();
-            Assert.True(paths.IsExists("IT5Echo"));
-            Assert.False(paths.IsExists("IT5None"));
+            Assert.True(paths.IsExists("IEcho"));
+            Assert.False(paths.IsExists("INone"));
             Assert.Equal(new TimeSpan(0, 2, 30), FindService.timeout);
-            string url = "http://127.0.0.1:5080/t5echo.svc";
-            var opened = new ChannelFactory<IT5Echo>(new BasicHttpBinding(), new EndpointAddress(url));
+            string url = "http://127.0.0.1:5080/echo.svc";
+            var opened = new ChannelFactory<IEcho>(new BasicHttpBinding(), new EndpointAddress(url));
             opened.Open();
-            new ServiceInfo<IT5Echo>(opened, url).Close();
+            new ServiceInfo<IEcho>(opened, url).Close();
             Assert.Equal(CommunicationState.Opened, opened.State);
-            var created = new ChannelFactory<IT5Echo>(new BasicHttpBinding(), new EndpointAddress(url));
-            new ServiceInfo<IT5Echo>(created, url).Close();
+            var created = new ChannelFactory<IEcho>(new BasicHttpBinding(), new EndpointAddress(url));
+            new ServiceInfo<IEcho>(created, url).Close();
             Assert.Equal(CommunicationState.Closed, created.State);
         }
     }

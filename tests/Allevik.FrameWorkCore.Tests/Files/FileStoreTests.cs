@@ -37,7 +37,7 @@ namespace Allevik.FrameWorkCore.Tests.Files
                 case "sftp": return new ClientInfo { Ip = "127.0.0.1:2222", UserName = "sftpuser", PassWord = "sftppwd", RootFoler = "/home/sftpuser", ClientType = FileClientType.Sftp };
                 case "sftpkey": return new ClientInfo { Ip = "127.0.0.1:2222", UserName = "sftpuser", PassWord = "sftppwd", RootFoler = "/home/sftpuser", ClientType = FileClientType.Sftp, IsPrivateKeyValid = true, PrivateKeyFile = "/tmp/allevik/sftp_key" };
                 // Type left at Ftp: a host holding "aliyun" picks OSS; the root is the bucket.
-                default: return new ClientInfo { Ip = "oss-t5.aliyuncs.com", UserName = "key", PassWord = "secret", RootFoler = "t5bucket" };
+                default: return new ClientInfo { Ip = "oss-test.aliyuncs.com", UserName = "key", PassWord = "secret", RootFoler = "bucket" };
             }
         }
 
@@ -53,9 +53,9 @@ namespace Allevik.FrameWorkCore.Tests.Files
         [InlineData("oss", "oss")]
         public void StoreJobs(string kind, string disk)
         {
-            if (disk == "oss") disk = Path.Combine(Oss, "oss-t5.aliyuncs.com", "t5bucket");
+            if (disk == "oss") disk = Path.Combine(Oss, "oss-test.aliyuncs.com", "bucket");
             var info = Info(kind);
-            string folder = "t5" + kind + Guid.NewGuid().ToString("N").Substring(0, 6), png = folder + "/p.png";
+            string folder = "store" + kind + Guid.NewGuid().ToString("N").Substring(0, 6), png = folder + "/p.png";
             byte[] data = Png(280, 100);
             string local = Path.Combine(Path.GetTempPath(), folder, "l.png");
             using (var ftp = new AllevikFtp(info))
@@ -108,7 +108,7 @@ namespace Allevik.FrameWorkCore.Tests.Files
         {
             var info = FtpInfo.GetDefault();
             Assert.Equal(FileClientType.Ftp, info.ClientType);
-            string local = Path.GetTempFileName(), remote = AllevikFtp.TempFilePath + "/t5" + Guid.NewGuid().ToString("N") + "_Error.xls";
+            string local = Path.GetTempFileName(), remote = AllevikFtp.TempFilePath + "/store" + Guid.NewGuid().ToString("N") + "_Error.xls";
             File.WriteAllText(local, "x");
             AllevikFtp.StaticUpload(info, local, remote, "", true);
             Assert.True(File.Exists("/tmp/allevik/ftp/" + remote));
@@ -124,11 +124,11 @@ namespace Allevik.FrameWorkCore.Tests.Files
         {
             Assert.Equal(FileClientType.Sftp, FielClientTypeParser.Parser("Sftp"));
             Assert.Equal(FileClientType.Ftp, FielClientTypeParser.Parser("sftp"));
-            var info = new ClientInfo { Ip = "127.0.0.1:2048", UserName = "key", PassWord = "secret", RootFoler = "t5bucket", ClientType = FileClientType.Sftp };
+            var info = new ClientInfo { Ip = "127.0.0.1:2048", UserName = "key", PassWord = "secret", RootFoler = "bucket", ClientType = FileClientType.Sftp };
             using (var ftp = new AllevikFtp(info))
-                Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), "b.txt", "t5choice"));
+                Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), "b.txt", "choice"));
             Assert.Equal(FileClientType.AliyunOss, info.ClientType);
-            Assert.True(File.Exists(Path.Combine(Oss, "127.0.0.1", "t5bucket", "t5choice", "b.txt")));
+            Assert.True(File.Exists(Path.Combine(Oss, "127.0.0.1", "bucket", "choice", "b.txt")));
             Assert.Throws<NotSupportedException>(() => new AllevikFtp(new ClientInfo { Ip = "dir", ClientType = FileClientType.LocalDir }));
         }
 
@@ -144,8 +144,8 @@ namespace Allevik.FrameWorkCore.Tests.Files
         {
             using (var ftp = new AllevikFtp(Info("oss")))
             {
-                if (allowed) Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "t5filter"));
-                else Assert.Throws<Exception>(() => ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "t5filter"));
+                if (allowed) Assert.True(ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "filter"));
+                else Assert.Throws<Exception>(() => ftp.UpLoad(new MemoryStream(new byte[] { 1 }), name, "filter"));
             }
         }
 
@@ -156,7 +156,7 @@ namespace Allevik.FrameWorkCore.Tests.Files
         public void SftpHelperJobs()
         {
             var sftp = new SftpHelper("127.0.0.1:2222", "sftpuser", "sftppwd", "/tmp/allevik/sftp_key");
-            string dir = "/home/sftpuser/t5h" + Guid.NewGuid().ToString("N").Substring(0, 6), local = Path.GetTempFileName();
+            string dir = "/home/sftpuser/key" + Guid.NewGuid().ToString("N").Substring(0, 6), local = Path.GetTempFileName();
             sftp.Mkdir(dir);
             Assert.True(sftp.DirExist(dir) && sftp.PutContent("内容", dir + "/a.txt", System.Text.Encoding.UTF8));
             Assert.True(sftp.Move(dir + "/a.txt", dir + "/b.txt"));

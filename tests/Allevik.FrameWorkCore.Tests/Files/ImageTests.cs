@@ -31,7 +31,7 @@ namespace Allevik.FrameWorkCore.Tests.Files
                 code.Save(ms, ImageFormat.Png);
                 Assert.Equal(code.Size, SizeOf(ms));
             }
-            string dir = Path.Combine(Path.GetTempPath(), "t5img" + Guid.NewGuid().ToString("N")), from = Path.Combine(dir, "a.png");
+            string dir = Path.Combine(Path.GetTempPath(), "img" + Guid.NewGuid().ToString("N")), from = Path.Combine(dir, "a.png");
             Directory.CreateDirectory(dir);
             File.WriteAllBytes(from, FileStoreTests.Png(280, 100));
             OperImage.CompressByRate(from, Path.Combine(dir, "r.jpg"), 50, 0);

@@ -33,32 +33,32 @@ namespace Allevik.FrameWorkCore.Tests.Files
         [Fact]
         public void SendMailByConfig()
         {
-            string id = Guid.NewGuid().ToString("N").Substring(0, 8), subject = "导出错误 t5 " + id;
-            var file = new Attachment(new MemoryStream(Encoding.UTF8.GetBytes("t5 attachment")), "t5.txt");
-            Assert.True(new SendEmailEx().SendMail(subject, "<b>正文</b>", $"t5a{id}@example.com;t5b{id}@example.com",
-                new List<Attachment> { file }, $"t5c{id}@example.com"));
-            string mail = Received("t5a" + id);
+            string id = Guid.NewGuid().ToString("N").Substring(0, 8), subject = "导出错误 " + id;
+            var file = new Attachment(new MemoryStream(Encoding.UTF8.GetBytes("mail attachment")), "mail.txt");
+            Assert.True(new SendEmailEx().SendMail(subject, "<b>正文</b>", $"to1{id}@example.com;to2{id}@example.com",
+                new List<Attachment> { file }, $"cc{id}@example.com"));
+            string mail = Received("to1" + id);
             Assert.Matches($"(?m)^From: .*allevik@example.com", mail);
-            Assert.Matches($"(?m)^To: .*t5a{id}@example.com.*t5b{id}@example.com", mail);
-            Assert.Matches($"(?m)^Cc: .*t5c{id}@example.com", mail);
+            Assert.Matches($"(?m)^To: .*to1{id}@example.com.*to2{id}@example.com", mail);
+            Assert.Matches($"(?m)^Cc: .*cc{id}@example.com", mail);
             string decoded = string.Concat(Regex.Matches(mail, @"=\?utf-8\?B\?([^?]*)\?=", RegexOptions.IgnoreCase)
                 .Select(m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Groups[1].Value))));
             Assert.Contains(subject, decoded);
-            Assert.Contains("t5.txt", mail);
-            Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("t5 attachment")), mail);
+            Assert.Contains("mail.txt", mail);
+            Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("mail attachment")), mail);
 
             // No recipient: the mail goes to TopErrorTo.
-            Assert.True(new SendEmailEx().SendMail("t5 top " + id, "x"));
-            Assert.Contains("X-RcptTo: admin@example.com", Received("t5 top " + id));
+            Assert.True(new SendEmailEx().SendMail("top " + id, "x"));
+            Assert.Contains("X-RcptTo: admin@example.com", Received("top " + id));
         }
 
         [Fact]
         public void SendMailByEntity()
         {
             string id = Guid.NewGuid().ToString("N").Substring(0, 8);
-            var mail = new MailEntity { MailFrom = "t5@example.com", MailSmtp = "127.0.0.1", MailSmtpPort = 2525, MailTo = $"t5d{id}@example.com", MailTitle = "t5", MailContent = "x" };
+            var mail = new MailEntity { MailFrom = "sender@example.com", MailSmtp = "127.0.0.1", MailSmtpPort = 2525, MailTo = $"to{id}@example.com", MailTitle = "title", MailContent = "x" };
             Assert.True(new SendEmailEx().SendMail(mail));
-            Assert.Matches("(?m)^From: .*t5@example.com", Received("t5d" + id));
+            Assert.Matches("(?m)^From: .*sender@example.com", Received("to" + id));
             // A failure is logged and answered with false.
             mail.MailSmtpPort = 1;
             Assert.False(new SendEmailEx().SendMail(mail, 2000));

@@ -9,7 +9,7 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Log
 {
     /// <summary>
-    /// Issue #3 job 5. The example config writes every log both to the text files and to MariaDB
+    /// The example config writes every log both to the text files and to MariaDB
     /// (DoubleWrite, WriteDatabase, DBType mysql); an insert that fails goes to the Localfile text log.
     /// </summary>
     public class LogTests
@@ -34,8 +34,8 @@ namespace Allevik.FrameWorkCore.Tests.Log
         [Fact]
         public async Task LogsGoToTextFilesAndDatabaseTablesWithTheCallsTransactionId()
         {
-            T3.Db(File.ReadAllText(T3.RepoFile(Path.Combine("src", "Log", "LogTables.mysql.sql"))));
-            var m = "t3log-" + Guid.NewGuid().ToString("N");
+            CacheTestTool.Db(File.ReadAllText(CacheTestTool.RepoFile(Path.Combine("src", "Log", "LogTables.mysql.sql"))));
+            var m = "log-" + Guid.NewGuid().ToString("N");
             LogEx.InitTransactionId(true);
             var tid = LogEx.GetTransactionId();
             LogEx.LogInfo(m + "-info");
@@ -45,15 +45,15 @@ namespace Allevik.FrameWorkCore.Tests.Log
             LogEx.LogWarning(m + "-warn");
             LogEx.LogError(m + "-error");
             LogEx.LogBusiness(m + "-biz");
-            LogEx.LogRequest(m + "-req", "/t3");
+            LogEx.LogRequest(m + "-req", "/log");
             LogEx.LogWCF(m + "-wcf");
             LogEx.FlushBuffers();
 
-            Assert.True(T3.WaitFor(() => T3.DbScalar<int>("select (select count(*) from LOG_INFO where CONTENT like @m)"
+            Assert.True(CacheTestTool.WaitFor(() => CacheTestTool.DbScalar<int>("select (select count(*) from LOG_INFO where CONTENT like @m)"
                 + " + (select count(*) from LOG_BUSINESS where CONTENT = concat(@m0, '-biz') and TRANSACTION_ID = @tid)"
-                + " + (select count(*) from LOG_REQUEST where CONTENT = concat(@m0, '-req') and REQ_PATH = '/t3' and TRANSACTION_ID = @tid)"
+                + " + (select count(*) from LOG_REQUEST where CONTENT = concat(@m0, '-req') and REQ_PATH = '/log' and TRANSACTION_ID = @tid)"
                 + " + (select count(*) from LOG_WCF where CONTENT = concat(@m0, '-wcf') and TRANSACTION_ID = @tid)", new { tid, m0 = m, m = m + "%" }) == 7));
-            Assert.Equal(4, T3.DbScalar<int>("select count(*) from LOG_INFO where TRANSACTION_ID = @tid and CONTENT like @m", new { tid, m = m + "%" }));
+            Assert.Equal(4, CacheTestTool.DbScalar<int>("select count(*) from LOG_INFO where TRANSACTION_ID = @tid and CONTENT like @m", new { tid, m = m + "%" }));
 
             var text = LogText("Default");
             foreach (var s in new[] { "-info", "-debug", "-warn", "-error" }) Assert.Contains(m + s, text);
@@ -68,14 +68,14 @@ namespace Allevik.FrameWorkCore.Tests.Log
         [Fact]
         public void WithTheDatabaseDownLogsFallBackToTheTextFile()
         {
-            var m = "t3fallback-" + Guid.NewGuid().ToString("N");
+            var m = "fallback-" + Guid.NewGuid().ToString("N");
             var appender = new AllevikLog4NetAppender
             {
-                Name = "T3_Default", ConnectionType = "MySql.Data.MySqlClient.MySqlConnection, MySql.Data", BufferSize = 1,
+                Name = "LogFallback", ConnectionType = "MySql.Data.MySqlClient.MySqlConnection, MySql.Data", BufferSize = 1,
                 ConnectionString = "Server=127.0.0.1;Port=1;Database=allevik;Uid=allevik;Pwd=allevik;Connection Timeout=2"
             };
             appender.DoAppend(new log4net.Core.LoggingEvent(typeof(LogTests), null, "Default", log4net.Core.Level.Info, new LogEntity { Content = m }, null));
-            Assert.True(T3.WaitFor(() => LogText("Localfile").Contains(m)));
+            Assert.True(CacheTestTool.WaitFor(() => LogText("Localfile").Contains(m)));
         }
     }
 }

@@ -11,7 +11,7 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Utility
 {
     /// <summary>
-    /// Issue #3 job 9: the helpers callers use directly.
+    /// The helpers callers use directly.
     /// </summary>
     public class UtilityTests
     {

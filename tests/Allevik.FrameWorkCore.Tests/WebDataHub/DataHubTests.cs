@@ -57,7 +57,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         }
 
         [Fact]
-        public void Execute_RunsChainInSeqOrder_SkipsFalseCondition_UsesVariablesAndEarlierReplies()
+        public void ExecuteRunsChainInSeqOrderSkipsFalseConditionUsesVariablesAndEarlierReplies()
         {
             using var ep = new Endpoint(path => path switch
             {
@@ -68,7 +68,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
             string u = ep.Url;
             var chain = new RequestCollenction
             {
-                Name = "t8",
+                Name = "hub",
                 Requests = new[]
                 {
                     Ctx(3, u + "/done?no=@exp(response[2].r.no)", "response[0].token='t-1' && response[2].r.code='OK'"),
@@ -101,20 +101,20 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         /// A loop over an XML reply, and a GBK body and digest once the framework's start has registered the code pages.
         /// </summary>
         [Fact]
-        public void Execute_LoopsOverXmlReply_AndEncodesGbk()
+        public void ExecuteLoopsOverXmlReplyAndEncodesGbk()
         {
             new ServiceCollection().AllevikConfigureServices(null);
             using var ep = new Endpoint(path => "<r><i><k>a</k><v>1</v></i><i><k>b</k><v>2</v></i></r>");
             var gbk = Ctx(1, ep.Url + "/gbk", null, "post", "@foreach(i in response[0].r.i)@{@i.k=@i.v;@}@exp(md5(32,gbk,货单))");
             gbk.Request.Encoding = "gbk";
-            new DataHubManager().Execute(new RequestCollenction { Name = "t14", Requests = new[] { Ctx(0, ep.Url + "/xml"), gbk } }, new Dictionary<string, object>());
+            new DataHubManager().Execute(new RequestCollenction { Name = "gbk", Requests = new[] { Ctx(0, ep.Url + "/xml"), gbk } }, new Dictionary<string, object>());
             Assert.Equal("POST /gbk||a=1;b=2;c84cb3dadc4d06fa2154e0d1b5264476", ep.Seen[1]);
         }
 
         private static RequestCollenction Replies(string json, out RequestContext current)
         {
             current = Ctx(1, "x");
-            return new RequestCollenction { Name = "t8", Requests = new[] { new RequestContext { Seq = 0, MyResponse = new Response(json) }, current } };
+            return new RequestCollenction { Name = "hub", Requests = new[] { new RequestContext { Seq = 0, MyResponse = new Response(json) }, current } };
         }
 
         [Theory]
@@ -132,7 +132,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("@exp(d_aes(k,CBC,PKCS7,0123456789abcdef,aes(k,CBC,PKCS7,0123456789abcdef,response[0].s)))", "abc")]
         [InlineData("@exp(response[0].s+-+response[0].list[1].k)|@exp(now(0))", "abc-2|{today}")]
         [InlineData("@foreach(i in response[0].list)@{[@i.k:@exp(base64(utf-8,@i.k))]@}", "[1:MQ==][2:Mg==]")]
-        public void GetArgs_ComputesTheExpressionFunctions(string template, string expected)
+        public void GetArgsComputesTheExpressionFunctions(string template, string expected)
         {
             var requests = Replies("{\"s\":\"abc\",\"t\":\"a b&c\",\"list\":[{\"k\":1},{\"k\":2}]}", out var current);
             var vars = new Dictionary<string, object> { { "@v", "abc" } };
@@ -160,7 +160,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("response[0].s=='abc' && response[0].n>4", true)]
         [InlineData("response[0].s='abd' || response[0].n<4", false)]
         [InlineData("response[1].s==abc", false)]
-        public void Conditions_DecideOnEarlierReplies(string condition, bool holds)
+        public void ConditionsDecideOnEarlierReplies(string condition, bool holds)
         {
             var requests = Replies("{\"s\":\"abc\",\"e\":\"\",\"n\":5,\"d\":\"2024-01-02\"}", out var current);
             bool result = condition.Contains("&&") || condition.Contains("||")

@@ -13,39 +13,39 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
 {
     public class OmsAndMapTests
     {
-        private static DTO_LOGIN_USER_INFO User() => new DTO_LOGIN_USER_INFO { UserID = "t8" + Guid.NewGuid().ToString("N"), TTID = "t8", LANG = "zh-CN" };
+        private static DTO_LOGIN_USER_INFO User() => new DTO_LOGIN_USER_INFO { UserID = "oms" + Guid.NewGuid().ToString("N"), TTID = "oms", LANG = "zh-CN" };
 
         [Fact]
-        public void Qt2Api_CachesTokenPerUser_CallsUploadsDownloadsAndLogsOut()
+        public void Qt2ApiCachesTokenPerUserCallsUploadsDownloadsAndLogsOut()
         {
             var oms = OmsServer.Start(AllevikFrameWorkCoreConfig.GetApiUrl("OMS"));
-            oms.Map("T8Demo/Sum", v => JsonSerializer.Deserialize<int[]>(v).Sum().ToString());
+            oms.Map("Calc/Sum", v => JsonSerializer.Deserialize<int[]>(v).Sum().ToString());
             var user = User();
             var api = new Qt2Api(user);
             string token = api.GetToken();
 
             Assert.Equal(token, new Qt2Api(user).GetToken());
             Assert.NotEqual(token, new Qt2Api(User()).GetToken());
-            Assert.Equal(6, api.Call<int[], int>("T8Demo/Sum", new[] { 1, 2, 3 }));
-            Assert.Equal("3", api.Call<int>("/T8Demo/Sum", "[1,2]"));
-            Assert.Contains("404", Assert.Throws<BusinessException>(() => api.Call<int[], int>("T8Demo/None", new int[0])).Message);
+            Assert.Equal(6, api.Call<int[], int>("Calc/Sum", new[] { 1, 2, 3 }));
+            Assert.Equal("3", api.Call<int>("/Calc/Sum", "[1,2]"));
+            Assert.Contains("404", Assert.Throws<BusinessException>(() => api.Call<int[], int>("Calc/None", new int[0])).Message);
 
-            byte[] content = Encoding.UTF8.GetBytes("货单 t8");
-            FileUploadInfo up = api.UploadFile(new MemoryStream(content), "t8.txt");
-            Assert.Equal("t8.txt", up.FileName);
+            byte[] content = Encoding.UTF8.GetBytes("货单 x");
+            FileUploadInfo up = api.UploadFile(new MemoryStream(content), "bill.txt");
+            Assert.Equal("bill.txt", up.FileName);
             Assert.Equal(content, api.DownLoadFile(new DownFileInfo { FilePath = up.Guid }));
-            Assert.Throws<Exception>(() => api.DownLoadFile(new DownFileInfo { FilePath = "t8-missing" }));
+            Assert.Throws<Exception>(() => api.DownLoadFile(new DownFileInfo { FilePath = "missing" }));
 
             Assert.True(api.OmsLogOut(token));
-            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int[], int>("T8Demo/Sum", new[] { 1 })).Message);
-            Assert.Equal(1, new Qt2Api(user).Call<int[], int>("T8Demo/Sum", new[] { 1 }));
+            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int[], int>("Calc/Sum", new[] { 1 })).Message);
+            Assert.Equal(1, new Qt2Api(user).Call<int[], int>("Calc/Sum", new[] { 1 }));
             Assert.True(api.OmsLogOut(new Qt2Api(user).GetToken()));
-            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int>("T8Demo/Sum", "[1]")).Message);
-            Assert.Equal("1", new Qt2Api(user).Call<int>("T8Demo/Sum", "[1]"));
+            Assert.Contains("505", Assert.Throws<BusinessException>(() => new Qt2Api(user).Call<int>("Calc/Sum", "[1]")).Message);
+            Assert.Equal("1", new Qt2Api(user).Call<int>("Calc/Sum", "[1]"));
         }
 
         [Fact]
-        public void BaiduApi_GeocodesReverseGeocodesAndConvertsOnTheSettingsAddresses()
+        public void BaiduApiGeocodesReverseGeocodesAndConvertsOnTheSettingsAddresses()
         {
             BaiduMapServer.Start("http://127.0.0.1:5892");
             var api = new BaiduApi();

@@ -26,7 +26,7 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.WebUI
 {
     /// <summary>
-    /// Issue #7: the Razor helpers in the example's view (Views/Home/Form.cshtml), rule sets, labels, UDF settings and the UDF controller.
+    /// The Razor helpers in the example's view (Views/Home/Form.cshtml), rule sets, labels, UDF settings and the UDF controller.
     /// One class: the tests share tenant "1"'s UDF caches.
     /// </summary>
     public class WebUITests
@@ -57,7 +57,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         [Fact]
         public void EditFormRendersLabelsValidationDecimalsAndTheFormAction()
         {
-            var c = Login("t7form");
+            var c = Login("formuser");
             var add = Get(c, "/Home/Form");
             Assert.Contains("<form action=\"/Home/Add\" id=\"demoForm\"", add);
             Assert.Contains("<li propName=\"NAME\" class=\"\" cnName=\"名称\" style=\"\"><span id='lbl_NAME' class='requird-laber'>名称:</span><input type=\"text\" id=\"NAME\" name=\"NAME\" value=\"\"", add);
@@ -108,10 +108,10 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         [Fact]
         public void ButtonGroupFollowsTheRolesAndUdfButtonsCarryTheEntityKey()
         {
-            Assert.DoesNotContain("btnSave", Get(Login("t7norole"), "/Home/Form?id=3"));
+            Assert.DoesNotContain("btnSave", Get(Login("norole"), "/Home/Form?id=3"));
 
-            var c = Login("t7roles");
-            new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "t7roles", UserInfoId = 1 }.SetListButtonRoles(new[] { "btnSave", "btnPrint" }
+            var c = Login("roleuser");
+            new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "roleuser", UserInfoId = 1 }.SetListButtonRoles(new[] { "btnSave", "btnPrint" }
                 .Select(n => new ButtonRole { SysID = "demo", ControllerName = "Home", ViewName = "Form", Name = n }).ToList());
             CacheManager.GetCache().Set("1_UdfButton", new List<UdfButton> { new UdfButton { Name = "btnPrint", Text = "Print", InvokeType = "JOB", JobClass = "J", SysID = "demo", TypeName = DemoItemType } }, DateTime.Now.AddHours(1));
             var html = Get(c, "/Home/Form?id=3");
@@ -145,7 +145,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.StartsWith("<div title=\"\" class=\"img_bar_line_light\"><i></i><p>新建<br />2024-01-02<br />10:00:00</p></div><div class=\"img_bar_line\"><i></i><p>完成</p></div><input type=\"hidden\" name=\"ST\" id=\"ST\" value=\"D\" />", bar);
             Assert.Contains("kendoProgressBar({", h.QtProgressBar("pb", "percent", 40).ToString());
 
-            var auditor = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "t7audit", ListApps = new List<DTO_EX_SYS_INFO> { new DTO_EX_SYS_INFO { SysID = "audit" } } };
+            var auditor = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "auditor", ListApps = new List<DTO_EX_SYS_INFO> { new DTO_EX_SYS_INFO { SysID = "audit" } } };
             Assert.Contains("url: '/Home/Audit'", As(auditor, "zh-cn", () => h.QtAuditWidget(new AuditWidgetParamters { SourceUrl = "/Home/Audit" }).ToString()));
             Assert.Equal("", As(null, "zh-cn", () => h.QtAuditWidget(new AuditWidgetParamters { SourceUrl = "/Home/Audit" }).ToString()));
             var at = new DateTime(2024, 1, 2, 3, 4, 0);
@@ -197,13 +197,13 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Equal("2,bcd,3,0,D", string.Join(",", QtRuleSet.BuildDataTableByObject(RuleRows[1], typeof(DemoItemDto)).Rows[0].ItemArray.Take(5)));
             Assert.Equal(ids, string.Join(",", table.Select(QtRuleSet.BuildSqlWhereByRuleForDataTable(read(), typeof(DemoItemDto))).Select(r => (int)r["ID"]).OrderBy(i => i)));
 
-            var where = Login("t7rules").PostAsync("/Home/Rules", new FormUrlEncodedContent(new Dictionary<string, string> { { "rulesValue", JsonConvert.SerializeObject(read()) } })).Result.Content.ReadAsStringAsync().Result;
+            var where = Login("ruleuser").PostAsync("/Home/Rules", new FormUrlEncodedContent(new Dictionary<string, string> { { "rulesValue", JsonConvert.SerializeObject(read()) } })).Result.Content.ReadAsStringAsync().Result;
             using (var db = new DemoDb())
             {
-                db.Database.ExecuteSqlRaw("CREATE TABLE IF NOT EXISTS T7_RULE (ID INT PRIMARY KEY, NAME VARCHAR(50), QTY INT, STATUS VARCHAR(10))");
+                db.Database.ExecuteSqlRaw("CREATE TABLE IF NOT EXISTS RULE_ITEM (ID INT PRIMARY KEY, NAME VARCHAR(50), QTY INT, STATUS VARCHAR(10))");
                 foreach (var r in RuleRows)
-                    db.Database.ExecuteSqlRaw("REPLACE INTO T7_RULE (ID, NAME, QTY, STATUS) VALUES ({0}, {1}, {2}, {3})", r.ID, r.NAME, r.QTY, r.STATUS);
-                Assert.Equal(ids, string.Join(",", db.Database.SqlQueryRaw<int>("SELECT ID AS Value FROM T7_RULE WHERE " + where + " ORDER BY ID").ToList()));
+                    db.Database.ExecuteSqlRaw("REPLACE INTO RULE_ITEM (ID, NAME, QTY, STATUS) VALUES ({0}, {1}, {2}, {3})", r.ID, r.NAME, r.QTY, r.STATUS);
+                Assert.Equal(ids, string.Join(",", db.Database.SqlQueryRaw<int>("SELECT ID AS Value FROM RULE_ITEM WHERE " + where + " ORDER BY ID").ToList()));
             }
         }
 
@@ -231,7 +231,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         [Fact]
         public void UdfSettingsCachesShapeTheFormAndTheQueryColumns()
         {
-            var c = Login("t7udf");
+            var c = Login("udfuser");
             UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { new UdfDisplayForEditSet { TTID = "1", TYPENAME = DemoItemType, ROLE_IDS = "*", ListUdfEdit = new List<UdfDisplayForEdit> {
                 new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "EMAIL", IsHidden = 1 }, new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "QTY", IsReadonly = 1, GroupName = "基本信息" },
                 new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "PRICE", IsRequired = 2, GroupName = "价格" } } } });
@@ -260,18 +260,18 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
 
             UdfDisplayForQuerySet.SetUdfQueryInCache(new List<UdfDisplayForQuerySet>
             {
-                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "T7Query", GUID = "p", USE_TYPE = 1, USER_ID = "t7q", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "NAME" } } },
-                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "T7Query", GUID = "s", USE_TYPE = 2, ROLE_IDS = "*", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "QTY", IsHidden = 1 }, new UdfDisplayForQuery { PropName = "PRICE" } } }
+                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "p", USE_TYPE = 1, USER_ID = "queryuser", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "NAME" } } },
+                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "s", USE_TYPE = 2, ROLE_IDS = "*", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "QTY", IsHidden = 1 }, new UdfDisplayForQuery { PropName = "PRICE" } } }
             });
-            Func<string, string> columns = u => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = u }, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("T7Query").Select(q => q.PropName)));
-            Assert.Equal(new[] { "NAME,QTY", "NAME,QTY" }, new[] { columns("t7q"), columns("t7q") });
-            Assert.Equal("QTY,PRICE", columns("t7other"));
-            Assert.Equal("", As(null, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("T7Query"))));
+            Func<string, string> columns = u => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = u }, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("DemoQuery").Select(q => q.PropName)));
+            Assert.Equal(new[] { "NAME,QTY", "NAME,QTY" }, new[] { columns("queryuser"), columns("queryuser") });
+            Assert.Equal("QTY,PRICE", columns("otheruser"));
+            Assert.Equal("", As(null, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("DemoQuery"))));
 
-            var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "t7menu" };
-            As(user, "zh-cn", () => { MenuButtonSet.SetMenuButtonCache("demo", "t7grid", new List<MenuButtonSort> { new MenuButtonSort { Name = "btnSave", NewSort = 2, IsTop = true } }); return 0; });
-            Assert.Equal("btnSave2", As(user, "zh-cn", () => MenuButtonSet.GetMenuButtonCache("demo", "t7grid").Select(m => m.Name + m.NewSort).Single()));
-            Assert.Null(As(null, "zh-cn", () => MenuButtonSet.GetMenuButtonCache("demo", "t7grid")));
+            var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "menuuser" };
+            As(user, "zh-cn", () => { MenuButtonSet.SetMenuButtonCache("demo", "demogrid", new List<MenuButtonSort> { new MenuButtonSort { Name = "btnSave", NewSort = 2, IsTop = true } }); return 0; });
+            Assert.Equal("btnSave2", As(user, "zh-cn", () => MenuButtonSet.GetMenuButtonCache("demo", "demogrid").Select(m => m.Name + m.NewSort).Single()));
+            Assert.Null(As(null, "zh-cn", () => MenuButtonSet.GetMenuButtonCache("demo", "demogrid")));
         }
 
         /// <summary>
@@ -281,19 +281,19 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         [Fact]
         public void UdfControllerKeepsTemplatesAndCallsJobsTemplatesAndProcedures()
         {
-            var c = Login("t7udfc");
+            var c = Login("udfcaller");
             Func<DateTime, string> day = d => d.ToString("yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
             var range = day(DateTime.Today.AddDays(-3)) + " 08:00~" + day(DateTime.Today) + " 18:30";
-            var saved = Post(c, "/DemoUdf/SaveUdfSearchTemplate", new Dictionary<string, string> { { "GridId", "t7grid" }, { "TemplateName", "last days" }, { "IsOffset", "Y" },
+            var saved = Post(c, "/DemoUdf/SaveUdfSearchTemplate", new Dictionary<string, string> { { "GridId", "demogrid" }, { "TemplateName", "last days" }, { "IsOffset", "Y" },
                 { "Values[0].Key", "CREATED" }, { "Values[0].Op", "between" }, { "Values[0].Value", range }, { "Values[1].Key", "NAME" }, { "Values[1].Value", "abc" } });
             Assert.True((bool)saved["Flag"]);
             var guid = (string)saved["Msg"]["Guid"];
-            var list = JObject.Parse(Get(c, "/DemoUdf/GetUdfSearchTemplateList?gridId=t7grid"))["values"];
+            var list = JObject.Parse(Get(c, "/DemoUdf/GetUdfSearchTemplateList?gridId=demogrid"))["values"];
             Assert.Equal("last days", (string)list.Single(t => (string)t["Guid"] == guid)["TemplateName"]);
             Assert.Equal(new[] { "-3T08:00~0T18:30", "abc" }, list.Single(t => (string)t["Guid"] == guid)["Values"].Select(v => (string)v["Value"]));
             Assert.Equal(new[] { range, "abc" }, JObject.Parse(Get(c, "/DemoUdf/GetUdfSearchTemplate?guid=" + guid))["values"].Select(v => (string)v["Value"]));
             Assert.True((bool)JObject.Parse(Get(c, "/DemoUdf/DeleteUdfSearchTemplate?guid=" + guid))["Flag"]);
-            Assert.DoesNotContain(guid, Get(c, "/DemoUdf/GetUdfSearchTemplateList?gridId=t7grid"));
+            Assert.DoesNotContain(guid, Get(c, "/DemoUdf/GetUdfSearchTemplateList?gridId=demogrid"));
 
             var job = typeof(DemoPrintJob).AssemblyQualifiedName;
             var done = Post(c, "/DemoUdf/CallJob", new Dictionary<string, string> { { "id", "7001,7002" }, { "jobName", job }, { "buttonId", "btnPrint" } });
@@ -310,11 +310,11 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             {
                 db.Database.ExecuteSqlRaw("CREATE TABLE IF NOT EXISTS DEMO_ITEM (ID INT PRIMARY KEY, NAME VARCHAR(50), QTY INT)");
                 db.Database.ExecuteSqlRaw("DELETE FROM DEMO_ITEM WHERE ID = {0}", 7001);
-                db.Database.ExecuteSqlRaw("CREATE OR REPLACE PROCEDURE T7_SET_NAME(p_id VARCHAR(50), p_user VARCHAR(50)) REPLACE INTO DEMO_ITEM (ID, NAME, QTY) VALUES (p_id, p_user, 0)");
+                db.Database.ExecuteSqlRaw("CREATE OR REPLACE PROCEDURE SET_ITEM_NAME(p_id VARCHAR(50), p_user VARCHAR(50)) REPLACE INTO DEMO_ITEM (ID, NAME, QTY) VALUES (p_id, p_user, 0)");
             }
-            Assert.True((bool)Post(c, "/DemoUdf/CallProc", new Dictionary<string, string> { { "id", "7001" }, { "procName", "T7_SET_NAME(@pkid@,@user@)" } })["Flag"]);
+            Assert.True((bool)Post(c, "/DemoUdf/CallProc", new Dictionary<string, string> { { "id", "7001" }, { "procName", "SET_ITEM_NAME(@pkid@,@user@)" } })["Flag"]);
             using (var db = new DemoDb())
-                Assert.Equal("t7udfc", db.DemoItems.AsNoTracking().Single(i => i.ID == 7001).NAME);
+                Assert.Equal("udfcaller", db.DemoItems.AsNoTracking().Single(i => i.ID == 7001).NAME);
         }
 
         /// <summary>

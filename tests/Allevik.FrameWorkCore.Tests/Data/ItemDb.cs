@@ -16,34 +16,34 @@ using Xunit;
 namespace Allevik.FrameWorkCore.Tests.Data
 {
     /// <summary>
-    /// The tests' database as a host writes one: Global, ConnectionStrings "T4Db" of appsettings.json.
+    /// The tests' database as a host writes one: Global, ConnectionStrings "ItemDb" of appsettings.json.
     /// </summary>
-    public class T4Db : AllevikDbContext
+    public class ItemDb : AllevikDbContext
     {
-        public T4Db() { }
+        public ItemDb() { }
 
-        public T4Db(DbConnection connection) : base(connection) { }
+        public ItemDb(DbConnection connection) : base(connection) { }
 
         protected override DeploymentType DeploymentType => DeploymentType.Global;
 
-        public virtual DbSet<T4_ITEM> Items { get; set; }
+        public virtual DbSet<DATA_ITEM> Items { get; set; }
     }
 
     /// <summary>
     /// Pool: the connection comes from the logged-in user's ListApps entry for this SysId.
     /// </summary>
-    public class T4PoolDb : AllevikDbContext
+    public class ItemPoolDb : AllevikDbContext
     {
         protected override DeploymentType DeploymentType => DeploymentType.Pool;
 
-        public virtual DbSet<T4_ITEM> Items { get; set; }
+        public virtual DbSet<DATA_ITEM> Items { get; set; }
     }
 
     /// <summary>
     /// Named as its table: the audit rules match the entity's class name.
     /// </summary>
-    [Table("T4_ITEM")]
-    public class T4_ITEM
+    [Table("DATA_ITEM")]
+    public class DATA_ITEM
     {
         [Key]
         public int ID { get; set; }
@@ -53,30 +53,30 @@ namespace Allevik.FrameWorkCore.Tests.Data
     }
 
     /// <summary>
-    /// A view model whose counts may be taken on T4_ITEM (the quick count).
+    /// A view model whose counts may be taken on DATA_ITEM (the quick count).
     /// </summary>
-    [ViewOraModel(typeof(T4_ITEM))]
-    public class T4_ITEM_VIEW
+    [ViewOraModel(typeof(DATA_ITEM))]
+    public class DATA_ITEM_VIEW
     {
         public int ID { get; set; }
     }
 
-    [CollectionDefinition("t4data")]
-    public class T4Collection { }
+    [CollectionDefinition("data")]
+    public class DataCollection { }
 
     /// <summary>
     /// Table setup and checks with plain MySql.Data, on the primary (127.0.0.1) or the replica (127.0.0.2).
     /// </summary>
-    public static class T4
+    public static class DataTestTool
     {
         public const string Primary = "Server=127.0.0.1;Port=3306;Database=allevik;Uid=allevik;Pwd=allevik";
         public const string Replica = "Server=127.0.0.2;Port=3306;Database=allevik;Uid=allevik;Pwd=allevik";
 
-        static T4()
+        static DataTestTool()
         {
             _ = ExampleHost.App;
-            const string table = "CREATE TABLE IF NOT EXISTS T4_ITEM (ID int NOT NULL AUTO_INCREMENT PRIMARY KEY, CODE varchar(20) NOT NULL,"
-                + " NAME varchar(50), QTY int NOT NULL, UNIQUE KEY UX_T4_ITEM_CODE (CODE))";
+            const string table = "CREATE TABLE IF NOT EXISTS DATA_ITEM (ID int NOT NULL AUTO_INCREMENT PRIMARY KEY, CODE varchar(20) NOT NULL,"
+                + " NAME varchar(50), QTY int NOT NULL, UNIQUE KEY UX_DATA_ITEM_CODE (CODE))";
             Exec(Replica, table);
             Exec(Primary, table);
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
@@ -90,7 +90,7 @@ namespace Allevik.FrameWorkCore.Tests.Data
         /// </summary>
         public static void Reset(string cs, int n)
         {
-            Exec(cs, "DELETE FROM T4_ITEM; " + string.Concat(Enumerable.Range(1, n).Select(i => $"INSERT INTO T4_ITEM VALUES ({i}, 'C{i}', 'N{i}', {i % 3});")));
+            Exec(cs, "DELETE FROM DATA_ITEM; " + string.Concat(Enumerable.Range(1, n).Select(i => $"INSERT INTO DATA_ITEM VALUES ({i}, 'C{i}', 'N{i}', {i % 3});")));
         }
 
         public static void Exec(string cs, string sql)

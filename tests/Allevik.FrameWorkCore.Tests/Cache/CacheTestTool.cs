@@ -16,13 +16,13 @@ namespace Allevik.FrameWorkCore.Tests.Cache
     /// <summary>
     /// Tests that switch the process-wide default cache run alone, after the parallel ones.
     /// </summary>
-    [CollectionDefinition("T3 default cache", DisableParallelization = true)]
-    public class T3DefaultCacheCollection { }
+    [CollectionDefinition("Redis default cache", DisableParallelization = true)]
+    public class RedisDefaultCacheCollection { }
 
     /// <summary>
-    /// Shared helpers of the area #3 tests (keys and tables prefixed "t3"/"T3_").
+    /// Shared helpers of the cache tests (keys prefixed "cache:", tables "CACHE_").
     /// </summary>
-    public static class T3
+    public static class CacheTestTool
     {
         public const string Redis = "Allevik.FrameWorkCore.Cache.CFGCacheRedis, Allevik.FrameWorkCore";
 
@@ -33,7 +33,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
         [ModuleInitializer]
         internal static void CreateWatchedTable()
         {
-            try { Db("create table if not exists T3_DEP (ID int primary key, NAME varchar(50))"); }
+            try { Db("create table if not exists CACHE_DEP (ID int primary key, NAME varchar(50))"); }
             catch (Exception) { }
         }
 
@@ -53,7 +53,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             }
         }
 
-        public static string NewKey(string what) => "t3:" + what + ":" + Guid.NewGuid().ToString("N");
+        public static string NewKey(string what) => "cache:" + what + ":" + Guid.NewGuid().ToString("N");
 
         /// <summary>
         /// Polls until the condition holds, at most the given seconds.
