@@ -1,5 +1,4 @@
 using Allevik.FrameWorkCore.EFEx;
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
