@@ -59,7 +59,7 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult() : base()
         {
-            this.resultCode = 99;            
+            this.resultCode = -1;            
             this.transactionId = LogEx.GetTransactionId();
             var token = UserContext.GetToken();
             if (string.IsNullOrEmpty(token))
@@ -78,7 +78,7 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult() : base()
         {
-            this.resultCode = 99;
+            this.resultCode = -1;
             var token = UserContext.GetToken();
             if (string.IsNullOrEmpty(token))
             {
