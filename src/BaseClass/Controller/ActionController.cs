@@ -250,7 +250,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
                     throw new Exception("链接库不存在！");
                 }
 
-                var udfJob = Activator.CreateInstance(cls) as CommonUdfButtonJobDLL;
+                var udfJob = typeof(CommonUdfButtonJobDLL).IsAssignableFrom(cls) ? Activator.CreateInstance(cls) as CommonUdfButtonJobDLL : null;
                 if (udfJob == null)
                 {
                     throw new Exception("此打印不支持模板下载！");
