@@ -27,7 +27,11 @@ namespace Allevik.FrameWorkCore.BaseClass
             catch (Exception ex)
             {
                 LogEx.LogError(new Exception($"{typeof(ExceptionHandlerMiddleWare).FullName}出现异常：", ex));
-                // The error is logged and swallowed, and the response is left as it stands.
+                // The error is logged and, if the response has not started, reported as a server error.
+                if (!context.Response.HasStarted)
+                {
+                    context.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                }
                 return Task.CompletedTask;
             }
         }
