@@ -95,8 +95,7 @@ namespace Allevik.FrameWorkCore.Cache
                 // the lock and remove its prefix.
                 System.Threading.Thread.Sleep(1000);
                 // After one minute of polling, false tells the caller not to read the cache.
-                // GetAllDatasFromCache then returns whatever it read before the call, which is
-                // null on this path.
+                // GetAllDatasFromCache then reads the rows from the database instead.
                 if (DateTime.Now > timeOut)
                 {
                     LogEx.LogError("isWaitRunningTask 初始化缓存等待超时" + cachePrefix);
@@ -193,19 +192,28 @@ namespace Allevik.FrameWorkCore.Cache
                     // Composite keys are joined with "-". For example {"Tom","M"} becomes "Tom-M",
                     // so a value that itself contains "-" can match two different keys.
                     var pkStrings = pkValues.Select(a => string.Join("-", a)).ToList();
-                    var p =
-                        ls.Select(obj => new
+                    foreach (var pkString in pkStrings)
+                    {
+                        var p =
+                            ls.Select(obj => new
+                            {
+                                obj,
+                                objPKs = string.Join("-",
+                                    cmp.PKColumn.Select(m => ReflectionTool.GetPropertyValue(m, obj).ToString()))
+                            })
+                                .Where(a => a.objPKs == pkString).Select(a => a.obj)
+                                .FirstOrDefault();
+                        // Each requested key stores its own row under the prefix plus that key.
+                        // A key whose row no longer exists has its entry removed.
+                        if (p != null)
                         {
-                            obj,
-                            objPKs = string.Join("-",
-                                cmp.PKColumn.Select(m => ReflectionTool.GetPropertyValue(m, obj).ToString()))
-                        })
-                            .Where(a => pkStrings.Contains(a.objPKs)).Select(a => a.obj)
-                            .FirstOrDefault();
-                    // Only the first row that matches any of the given keys is stored. It goes
-                    // under the prefix plus every requested key joined by "-", so with one key
-                    // this is that row's own key.
-                    cmp.SaveCache(cache, cachePrefix + string.Join("-", pkStrings), p);
+                            cmp.SaveCache(cache, cachePrefix + pkString, p);
+                        }
+                        else
+                        {
+                            cmp.RemoveCache(cache, cachePrefix + pkString);
+                        }
+                    }
                 }
                 else//存储主键缓存，全量变更
                 {
@@ -343,18 +351,18 @@ namespace Allevik.FrameWorkCore.Cache
                     if (isWaitOther)
                     {
                         data = cmp.GetCacheData<List<TDestination>>(cache, cachePrefix);
-                        if (data == null)//如果等待后依旧取不到则直接取数据库
+                    }
+                    if (data == null)//如果等待后依旧取不到则直接取数据库
+                    {
+                        var obj = cmp.GetFromDB();
+                        // When T and TDestination are the same type, the rows are returned as
+                        // they are with no mapping.
+                        if (typeof(T) == typeof(TDestination))
                         {
-                            var obj = cmp.GetFromDB();
-                            // When T and TDestination are the same type, the rows are returned as
-                            // they are with no mapping.
-                            if (typeof(T) == typeof(TDestination))
-                            {
-                                return obj as List<TDestination>;
-                            }
-                            //数据类型转换
-                            data = Mapper.Map<List<T>, List<TDestination>>(obj);
+                            return obj as List<TDestination>;
                         }
+                        //数据类型转换
+                        data = Mapper.Map<List<T>, List<TDestination>>(obj);
                     }
                 }
                 return data;
@@ -382,12 +390,13 @@ namespace Allevik.FrameWorkCore.Cache
                     {
                         data = cmp.GetCacheData<List<TDestination>>(cache, cachePrefix);
                         // An empty list is stored so the next request for this group finds an
-                        // entry. This call still returns null.
+                        // entry. This call returns an empty list as well.
                         if (data == null) //再未取到的情况下，保存空集合相应下次请求
                         {
                             // The empty list is stored under the group key without being added to
                             // the group key list, so the next full load does not clear it.
                             cmp.SaveCache(cache, cachePrefix, new List<T>());
+                            data = new List<TDestination>();
                         }
                     }
                 }
