@@ -49,9 +49,9 @@ namespace Allevik.FrameWorkCore.Cache
         /// <returns></returns>
         public T Get<T>(string key, bool disableCacheLevel2)
         {
-            // A missing key gives null. If T is a value type, the cast then throws instead of
-            // returning default.
-            return (T)Cache.Get(key);
+            // A missing key gives null, which is returned as default.
+            var value = Cache.Get(key);
+            return value == null ? default(T) : (T)value;
         }
 
         public T Get<T>(string key)
