@@ -153,7 +153,7 @@ namespace Allevik.FrameWorkCore.CommonModels
             var list = cache.Get<Dictionary<string, bool>>("ListButtonRoles_Validate_" + GetRoleKey());
             // The dictionary is rebuilt with a case-insensitive comparer because the copy read
             // from the cache may not keep the comparer it was stored with.
-            Dictionary<string, bool> dict =new Dictionary<string, bool>(list, StringComparer.OrdinalIgnoreCase);
+            Dictionary<string, bool> dict =new Dictionary<string, bool>(list ?? new Dictionary<string, bool>(), StringComparer.OrdinalIgnoreCase);
 
             return dict;
         }
@@ -374,9 +374,8 @@ namespace Allevik.FrameWorkCore.CommonModels
         public List<UdfDisplayForQuery> GetUdfDisplayForQueries()
         {
             var cache = CacheManager.GetCache();
-            // The getter reads the per-user key "UdfForQuery_..." while the setter below writes
-            // the tenant key "..._UdfForQuery"; the two keys differ.
-            var list = cache.Get<List<UdfDisplayForQuery>>("UdfForQuery_" + GetUserCacheKey());
+            // The getter reads the same tenant key "..._UdfForQuery" that the setter below writes.
+            var list = cache.Get<List<UdfDisplayForQuery>>(TTID + "_UdfForQuery");
 
             return list;
         }
