@@ -178,7 +178,7 @@ namespace Allevik.FrameWorkCore.EFEx
         {
             if (database.GetDbConnection().ToString().ToUpper().Contains("ORACLE"))
             {
-                dbModelBuilder.HasDefaultSchema(string.Empty);
+                dbModelBuilder.HasDefaultSchema(null);
             }
         }
     }
