@@ -376,9 +376,10 @@ namespace Allevik.FrameWorkCore.EFEx
         public virtual void Update<T>(T entity) where T : class, new()
         {
             // With automatic change detection on, tracked entities are picked up at save and
-            // nothing is done here. With it off, the entity is attached and marked Modified so
-            // every column is written.
-            if (!Context.ChangeTracker.AutoDetectChangesEnabled)
+            // nothing is done here. With it off, or for a detached entity, the entity is attached
+            // and marked Modified so every column is written.
+            if (!Context.ChangeTracker.AutoDetectChangesEnabled
+                || Context.Entry<T>(entity).State == EntityState.Detached)
             {
                 Context.Set<T>().Attach(entity);
                 Context.Entry<T>(entity).State = EntityState.Modified;
