@@ -47,6 +47,10 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
                 {
                     foreach (DbSlaveConfig item in _slaveConn)
                     {
+                        if (item.ConnectionString == null)
+                        {
+                            continue;
+                        }
                         var badSlaveList = item.Slaves.Where(a => !a.IsUP);
                         foreach (var slave in badSlaveList)
                         {
@@ -187,7 +191,7 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
                             var dict = AllevikFrameWorkCoreConfig.GetDbSlaveConfigInXml();
 
                             LogEx.LogInfoByTransactionId("获取到从库信息：" + dict.ToJson(), ConstTransactionId);
-                            _slaveConn = new List<DbSlaveConfig>();
+                            var list = new List<DbSlaveConfig>();
 
                             foreach (KeyValuePair<string, List<string>> item in dict)
                             {
@@ -203,9 +207,10 @@ namespace Allevik.FrameWorkCore.EFEx.MasterSlave
                                 {
                                     config.Slaves.Add(new DbSlave() { IsUP = true, SlaveIP = slaveIP.ToString() });
                                 }
-                                _slaveConn.Add(config);
+                                list.Add(config);
                             }
 
+                            _slaveConn = list;
                             LogEx.LogInfoByTransactionId("初始化完成：" + _slaveConn.ToJson(), ConstTransactionId);
 
                             //每分钟检测宕机的从库队列，检测并从新加入可用连接
