@@ -12,6 +12,6 @@ namespace Allevik.FrameWorkCore.EFEx
         Create = 1,
         Update = 2,
         Delete = 3,
-        None = 3,
+        None = 0,
     }
 }
