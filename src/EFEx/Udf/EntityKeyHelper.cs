@@ -14,7 +14,7 @@ namespace Allevik.FrameWorkCore.EFEx.Udf
     {
         /// <summary>
         /// Cache of key names per root entity type. It is a plain Dictionary shared by the
-        /// singleton, with no locking.
+        /// singleton, guarded by locking on itself.
         /// </summary>
         private readonly Dictionary<Type, string[]> _dict = new Dictionary<Type, string[]>();
 
@@ -47,7 +47,10 @@ namespace Allevik.FrameWorkCore.EFEx.Udf
             // not read back here.
             var keys = context.Model.FindEntityType(typeof(T)).FindPrimaryKey().Properties.Select(x => x.Name).ToArray();
 
-            _dict[type] = keys;
+            lock (_dict)
+            {
+                _dict[type] = keys;
+            }
 
             return keys;
         }
@@ -69,16 +72,19 @@ namespace Allevik.FrameWorkCore.EFEx.Udf
                 entityType = entityType.BaseType;
             }
 
-            _dict.TryGetValue(entityType, out var keys);
+            lock (_dict)
+            {
+                _dict.TryGetValue(entityType, out var keys);
 
-            if (keys != null)
+                if (keys != null)
+                    return keys;
+
+                keys = context.Model.FindEntityType(entityType).FindPrimaryKey().Properties.Select(x => x.Name).ToArray();
+                // Stored under the lock, so no other caller can add the same type in between.
+                _dict.Add(entityType, keys);
+
                 return keys;
-
-            keys = context.Model.FindEntityType(entityType).FindPrimaryKey().Properties.Select(x => x.Name).ToArray();
-            // Add throws if another caller stored the same type in the meantime.
-            _dict.Add(entityType, keys);
-
-            return keys;
+            }
         }
 
         /// <summary>
