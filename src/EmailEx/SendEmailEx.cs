@@ -140,7 +140,8 @@ namespace Allevik.FrameWorkCore.EmailEx
                         {
                             for (int i = 0; i < strArray.Length; i++)
                             {
-                                mailMessage.To.Add(strArray.GetValue(i).ToString());
+                                if (!string.IsNullOrWhiteSpace(strArray.GetValue(i).ToString()))
+                                    mailMessage.To.Add(strArray.GetValue(i).ToString());
                             }
                         }
                         else
@@ -156,7 +157,8 @@ namespace Allevik.FrameWorkCore.EmailEx
                         {
                             for (int i = 0; i < strArray.Length; i++)
                             {
-                                mailMessage.CC.Add(strArray.GetValue(i).ToString());
+                                if (!string.IsNullOrWhiteSpace(strArray.GetValue(i).ToString()))
+                                    mailMessage.CC.Add(strArray.GetValue(i).ToString());
                             }
                         }
                         else
