@@ -106,8 +106,9 @@ namespace Aliyun.OSS
             var summaries = files
                 .Select(f => new { Path = f, Key = Path.GetRelativePath(dir, f).Replace(Path.DirectorySeparatorChar, '/') })
                 .Where(f => f.Key.StartsWith(listObjectsRequest.Prefix ?? "", StringComparison.Ordinal))
+                .Where(f => listObjectsRequest.Marker == null || string.CompareOrdinal(f.Key, listObjectsRequest.Marker) > 0)
                 .OrderBy(f => f.Key, StringComparer.Ordinal)
-                .Take(listObjectsRequest.MaxKeys)
+                .Take(listObjectsRequest.MaxKeys + 1)
                 .Select(f => new OssObjectSummary()
                 {
                     Key = f.Key,
@@ -115,7 +116,17 @@ namespace Aliyun.OSS
                     LastModified = File.GetLastWriteTime(f.Path)
                 })
                 .ToList();
-            return new ObjectListing() { ObjectSummaries = summaries };
+            // One key past MaxKeys tells that more follow; the page ends at MaxKeys and its last
+            // key is the marker of the next.
+            bool isTruncated = summaries.Count > listObjectsRequest.MaxKeys;
+            if (isTruncated)
+                summaries.RemoveAt(summaries.Count - 1);
+            return new ObjectListing()
+            {
+                ObjectSummaries = summaries,
+                IsTruncated = isTruncated,
+                NextMarker = isTruncated ? summaries[summaries.Count - 1].Key : null
+            };
         }
     }
 
@@ -149,11 +160,17 @@ namespace Aliyun.OSS
         /// 100 unless set.
         /// </summary>
         public int MaxKeys { get; set; } = 100;
+        /// <summary>
+        /// Only keys after this one are listed.
+        /// </summary>
+        public string Marker { get; set; }
     }
 
     public class ObjectListing
     {
         public IEnumerable<OssObjectSummary> ObjectSummaries { get; set; }
+        public bool IsTruncated { get; set; }
+        public string NextMarker { get; set; }
     }
 
     public class OssObjectSummary

@@ -156,27 +156,32 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             {
                 var folders = new System.Collections.Generic.List<FileStruct>();
                 ObjectListing result = null;
+                var prefix = getPath(dir);
                 var request = new ListObjectsRequest(this.ClientInfo.RootFoler)
                 {
-                    Prefix = getPath(dir) + "/",
+                    Prefix = prefix.Length == 0 ? string.Empty : prefix + "/",
                     MaxKeys = 1000
                 };
-                result = ossClient.ListObjects(request);
-
-                foreach (var folder in result.ObjectSummaries)
+                do
                 {
-                    // A key whose last segment has a dot after its first character counts as a
-                    // file and keeps only that segment as its name; any other key counts as a
-                    // directory and keeps its full key.
-                    var isDirTuple = isDir(folder.Key.Trim());
-                    folders.Add(new FileStruct()
+                    result = ossClient.ListObjects(request);
+
+                    foreach (var folder in result.ObjectSummaries)
                     {
-                        Name = isDirTuple.v2,
-                        IsDirectory = isDirTuple.v1,
-                        Owner = folder.Owner.DisplayName.Trim(),
-                        CreateTime = folder.LastModified
-                    });
-                }
+                        // A key whose last segment has a dot after its first character counts as a
+                        // file and keeps only that segment as its name; any other key counts as a
+                        // directory and keeps its full key.
+                        var isDirTuple = isDir(folder.Key.Trim());
+                        folders.Add(new FileStruct()
+                        {
+                            Name = isDirTuple.v2,
+                            IsDirectory = isDirTuple.v1,
+                            Owner = folder.Owner.DisplayName.Trim(),
+                            CreateTime = folder.LastModified
+                        });
+                    }
+                    request.Marker = result.NextMarker;
+                } while (result.IsTruncated);
                 return folders.ToArray();
             }
             catch (OssException oEx)
