@@ -698,9 +698,9 @@ namespace Allevik.FrameWorkCore.FileEx
 
                         if (ReflectionTool.GetCustomAttributeEx<NotImportAttribute>(infosExce[i3], "NotImportAttribute") != null)
                         {
-                            // This adds a property index, not a column index (ij), so the deleted
-                            // column may not be the one skipped.
-                            delIndex.Add(i3);
+                            // An empty column is reserved at ij and deleted at the end.
+                            delIndex.Add(ij);
+                            ij++;
                             continue;
                         }
                         //根据导入模板类型和表名得到字段名
