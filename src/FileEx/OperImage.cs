@@ -414,9 +414,9 @@ namespace Allevik.FrameWorkCore.FileEx
             }
             Double newWidth = fromImage.Width, newHeight = fromImage.Height;
 
-            // Landscape and square images scale by width, portrait by height: 700x350 gives
+            // The side that overflows the box the most sets the scale: 700x350 gives
             // 140x70, 300x600 gives 50x100.
-            if (fromImage.Width > fromImage.Height || fromImage.Width == fromImage.Height)
+            if (fromImage.Width / targetWidth >= fromImage.Height / targetHeight)
             {
 
                 if (fromImage.Width > targetWidth)
