@@ -243,9 +243,8 @@ namespace Allevik.FrameWorkCore.Log
                 {
 
                     // Another writer may already have drained the queue. This early return skips
-                    // doWrite, so the runingNum incremented by the caller is not decremented on
-                    // this path.
-                    if (logQueue.Count < 1) return;
+                    // doWrite, so the runingNum incremented by the caller is decremented here.
+                    if (logQueue.Count < 1) { runingNum--; return; }
                     logs = logQueue.ToArray();
                     logQueue.Clear();
                 }
@@ -294,10 +293,11 @@ namespace Allevik.FrameWorkCore.Log
                         for (int i = 0; i < logs.Length; i++)
                         {
                             logEventLst.Add(logs[i]);
-                            // Flushes every 50 events and once more at the last element, so 120
-                            // queued events go out as batches of 50, 50 and 20. The list is
-                            // cleared after each flush whether or not it succeeded.
-                            if (logEventLst.Count == 50 || i == logs.Length - 1)
+                            // Flushes every 50 events, before the logger name changes and once
+                            // more at the last element, so 120 queued events of one logger go out
+                            // as batches of 50, 50 and 20. The list is cleared after each flush
+                            // whether or not it succeeded.
+                            if (logEventLst.Count == 50 || i == logs.Length - 1 || logs[i + 1].LoggerName != logs[i].LoggerName)
                             {
                                 if (!MySqlInsertBatchValues(logEventLst, conn))
                                 {
