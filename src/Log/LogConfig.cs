@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore.Log
         public string DbType { get; set; }
         public string ConnectionString { get; set; }
         public bool WriteDatabase { get; set; }
-        public string LevelEvaluator { get; set; }
+        public string LevelEvaluator { get { return _levelEvaluator; } set { _levelEvaluator = value; } }
 
         public string FilePath
         {
@@ -165,7 +165,7 @@ namespace Allevik.FrameWorkCore.Log
                     break;
             }
 
-            if (AppenderType.ToLower().IndexOf("AllevikLog4NetAppender".ToLower()) > -1)
+            if (!string.IsNullOrEmpty(AppenderType) && AppenderType.ToLower().IndexOf("AllevikLog4NetAppender".ToLower()) > -1)
             {
                 appendName = LogName + "_AllevikLog4NetAppender";
                 config = AllevikLog4NetAppenderTemplate
