@@ -216,7 +216,7 @@ namespace Allevik.FrameWorkCore.Log
             if (!_logWCF.IsInfoEnabled)
                 return;
             LogWCF logtxt = GetLogWCF(GetSubMsg(info));
-            _logWCF.Debug(logtxt);
+            _logWCF.Info(logtxt);
         }
         /// <summary>
         ///  保存文本
