@@ -112,7 +112,7 @@ namespace Allevik.FrameWorkCore.SqlClientEx
                 SqlDataReader sdr = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 return sdr;
             }
-            catch (DataException e)
+            catch (System.Exception e)
             {
                 conn.Close();
                 throw e;
