@@ -32,16 +32,18 @@ namespace Allevik.FrameWorkCore.Utility
 
             if (string.IsNullOrEmpty(curl)) return null;
             string src = curl;
-            // Joins shell line continuations, a backslash followed by CRLF; a continuation at
+            // Joins shell line continuations, a backslash followed by CRLF or LF; a continuation at
             // index 0 is not joined.
             if (curl.ToLower().IndexOf("\\\r\n")>0)
             {
                 src = curl.Replace("\\\r\n", "");
 
             }
+            if (src.IndexOf("\\\n")>0) src = src.Replace("\\\n", "");
             string []arr1=src.Split(headKeys,StringSplitOptions.RemoveEmptyEntries);
             if (arr1==null || arr1.Length<1) throw new Exception("CURL格式错误,headKeys拆分出来的内容长度为0");
-            string[] curls= arr1[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+            string[] heads = arr1[0].Split(dataKeys, StringSplitOptions.None);
+            string[] curls= heads[0].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
 
             if (curls==null || curls.Length<1) throw new Exception("CURL格式错误 url解析长度为0");
             var request = new QtRequest();            
@@ -50,6 +52,12 @@ namespace Allevik.FrameWorkCore.Utility
             {
                 request.Method= curls[0].Trim("\"' ".ToCharArray());
                 request.Url= curls[1].Trim("\"' ".ToCharArray());
+            }
+            if (arr1.Length == 1 && heads.Length > 1)
+            {
+                var body = heads[1];
+                if (body.EndsWith(" --compressed")) body = body.Substring(0, body.Length - " --compressed".Length);
+                request.Body = body.Trim("\"' ".ToCharArray());
             }
             for (int i = 1; i < arr1.Length; i++)
             {
@@ -63,9 +71,9 @@ namespace Allevik.FrameWorkCore.Utility
                     {
                         var header = arr2[0].Trim("\"' ".ToCharArray());
                         int ndx = header.IndexOf(":");
-                        // A segment without ":" makes IndexOf return -1, and Substring then
-                        // throws.
-                        var skey = header.Substring(0, ndx);
+                        // A segment without ":" makes IndexOf return -1 and is not read as a
+                        // header.
+                        var skey = ndx > 0 ? header.Substring(0, ndx) : null;
                         if (!string.IsNullOrEmpty(skey))
                         {
                             if (request.Headers == null) request.Headers = new Dictionary<string, string>();
@@ -85,7 +93,7 @@ namespace Allevik.FrameWorkCore.Utility
                 {
                     var header = arr1[i].Trim("\"' ".ToCharArray());
                     int ndx = header.IndexOf(":");
-                    var skey = header.Substring(0, ndx);
+                    var skey = ndx > 0 ? header.Substring(0, ndx) : null;
                     if (!string.IsNullOrEmpty(skey))
                     {
                         if (request.Headers == null) request.Headers = new Dictionary<string, string>();
