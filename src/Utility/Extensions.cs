@@ -131,10 +131,10 @@ namespace Allevik.FrameWorkCore.Utility
                 var inputType = input.GetType();
                 if (input is IEnumerable && !CheckIsSimpleType(inputType))//只处理xxList类型。不处理像int[]等。
                 {
-                    // Each item is wrapped in an element with the same name. The cast to
-                    // IEnumerable<object> yields null for collections of value types, such as
-                    // List<int>.
-                    return (input as IEnumerable<object>).Select(m => m.ToXml(element)).ToArray();
+                    // Each item is wrapped in an element with the same name. Items of value-type
+                    // collections, such as List<int>, are boxed by Cast<object>, and simple items
+                    // are written as their values.
+                    return ((IEnumerable)input).Cast<object>().Select(m => m != null && CheckIsSimpleType(m.GetType()) ? new XElement(element, m) : m.ToXml(element)).ToArray();
                 }
 
                 var properties = inputType.GetProperties();
@@ -161,14 +161,14 @@ namespace Allevik.FrameWorkCore.Utility
         }
 
         /// <summary>
-        /// Only these exact types count as simple alongside primitives. Nullable forms other than
+        /// Only these exact types count as simple alongside primitives and enums. Nullable forms other than
         /// decimal? and int?, such as DateTime?, are treated as complex and recursed into.
         /// </summary>
         private readonly static Type[] WriteTypes = new[]{
 typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Guid),typeof(int?)};
         public static bool CheckIsSimpleType(this Type type)
         {
-            return type.IsPrimitive || WriteTypes.Contains(type);
+            return type.IsPrimitive || type.IsEnum || WriteTypes.Contains(type);
         }
 
         /// <summary>
@@ -334,11 +334,10 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
                     else
                     {
                         var list = pi.GetValue(obj);
-                        if (list != null)
+                        if (list != null && depth > 0)
                         {
-                            // Nested non-simple objects recurse without lowering depth. Only
-                            // collections consume it.
-                            ConvertValue(pi.GetValue(obj), isRead, depth);
+                            // Nested non-simple objects lower depth as well, like collections.
+                            ConvertValue(pi.GetValue(obj), isRead, depth - 1);
                         }
                         continue;
                     }
@@ -357,12 +356,12 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
             string str = content;
             string p = @"(?'comment'<!--.*?--[ /n/r]*>)";
             string script = @"(///*.*?/*//|////.*?[/n/r])";
-            string p2 = string.Format(@"(?'script'<[ /n/r]*script[^>]*>(.*?{0}?)*<[ /n/r]*/script[^>]*>)", script);
+            string p2 = string.Format(@"(?'script'<[ /n/r]*script[^>]*>(.*?{0}?)<[ /n/r]*/script[^>]*>)", script);
             string p_a = string.Format(@"(?s)({0}|{1})", p, p2);
             content = System.Text.RegularExpressions.Regex.Replace(content, p_a, string.Empty, RegexOptions.IgnoreCase);
-            p_a = @" href[ ^=]*= *[/s/S]*script *:";
+            p_a = @" href[ ^=]*= *[\s\S]*script *:";
            content = System.Text.RegularExpressions.Regex.Replace(content, p_a, string.Empty, RegexOptions.IgnoreCase);
-            p_a = @" src *= *['""]?[^/.]+/.(js|vbs|asp|aspx|php|jsp)['""]";
+            p_a = @" src *= *['""]?[^\.]+\.(js|vbs|asp|aspx|php|jsp)['""]";
             content = System.Text.RegularExpressions.Regex.Replace(content, p_a, string.Empty, RegexOptions.IgnoreCase);
             return (str == content);
         }
@@ -382,7 +381,7 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
             List<ValidatorFieldMessage> vList = new List<ValidatorFieldMessage>();
             Type seqType = obj.GetType();
             #region 是IEnumerable的情况
-            // Only collections consume depth here. A depth of 0 stops descent into elements.
+            // Collections and nested objects consume depth here. A depth of 0 stops descent.
             if (FindIEnumerable(seqType) != null)
             {
                 var objs = obj as IEnumerable<object>;
@@ -421,7 +420,7 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
                             vList = vList.Union(Validate(list, isRead, log, depth)).ToList();
                         }
                     }
-                    else if (IsSimpleType(pType))
+                    else if (IsSimpleType(Nullable.GetUnderlyingType(pType) ?? pType))
                     {
                         // For nullable properties this reduces to the underlying type.
                         // Non-nullable types pass through unchanged.
@@ -584,9 +583,9 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
                     {
                         string log = logName + p.Name;
                         var o = p.GetValue(obj);
-                        if (o != null)
+                        if (o != null && depth > 0)
                         {
-                            vList = vList.Union(Validate(o, isRead, log, depth)).ToList();
+                            vList = vList.Union(Validate(o, isRead, log, depth - 1)).ToList();
                         }
                         continue;
                     }
