@@ -78,10 +78,9 @@ namespace Allevik.FrameWorkCore.Utility
                     }
                     break;
                 case CharacterType.Email:
-                    // This pattern has no end anchor, so anything after a valid address still
-                    // matches, unlike the client pattern, which a browser applies to the whole
-                    // value.
-                    if (!Regex.IsMatch(cellValue, @"^([\w-]+(?:\.[\w-]+)*)@((?:[\w-]+\.)*\w[\w-]{0,66})\.([a-zA-Z]{2,6}(?:\.[a-zA-Z]{2})?)"))
+                    // This pattern is anchored at both ends, like the client pattern, which a
+                    // browser applies to the whole value.
+                    if (!Regex.IsMatch(cellValue, @"^([\w-]+(?:\.[\w-]+)*)@((?:[\w-]+\.)*\w[\w-]{0,66})\.([a-zA-Z]{2,6}(?:\.[a-zA-Z]{2})?)$"))
                     {
                         validateMsg = "邮箱格式错误";
                     }
@@ -93,10 +92,9 @@ namespace Allevik.FrameWorkCore.Utility
                     }
                     break;
                 case CharacterType.Period:
-                    // Only the first alternative carries the start anchor and none has an end
-                    // anchor, so any text that contains one "h:mm-h:mm" range passes, for example
-                    // "9:00-18:00".
-                    if (!Regex.IsMatch(cellValue, @"^\d{1,2}:\d{2}-\d{1,2}:\d{2}|\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2}|\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2}"))
+                    // Every alternative is anchored at both ends, so the whole value must be one
+                    // to three comma-separated "h:mm-h:mm" ranges, for example "9:00-18:00".
+                    if (!Regex.IsMatch(cellValue, @"^(?:\d{1,2}:\d{2}-\d{1,2}:\d{2}|\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2}|\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2},\d{1,2}:\d{2}-\d{1,2}:\d{2})$"))
                     {
                         validateMsg = "时间段格式错误";
                     }
