@@ -133,8 +133,7 @@ namespace Allevik.FrameWorkCore.Utility
             try
             {
                 // If this times out, the catch logs and the task never starts, yet the guid is
-                // still returned; the finally release then also throws because the lock is not
-                // held.
+                // still returned; the finally releases the lock only when it is held.
                 readerWriter.AcquireWriterLock(80);
                 taskQueue.Add(guid, taskEx);
                 // Tot uses userTotNum when given, so progress can count underlying rows rather
@@ -151,7 +150,10 @@ namespace Allevik.FrameWorkCore.Utility
             }
             finally
             {
-                readerWriter.ReleaseWriterLock();
+                if (readerWriter.IsWriterLockHeld)
+                {
+                    readerWriter.ReleaseWriterLock();
+                }
             }
 
             return guid;
@@ -205,10 +207,11 @@ namespace Allevik.FrameWorkCore.Utility
                         lock (this.lockObj)
                         {
                             this._rst.Add(rst);
-                            // An item counts as TotNum rows when set, otherwise as 1. Example:
+                            // An item counts as TotNum rows when set and userTotNum is given,
+                            // otherwise as 1. Example:
                             // three items with TotNum 4, 4 and 2 against userTotNum 10 finish on
                             // the third.
-                            var totNum = rst.TotNum > 0 ? rst.TotNum : 1;
+                            var totNum = this._user_tot_num > 0 && rst.TotNum > 0 ? rst.TotNum : 1;
                             var total = this._user_tot_num > 0 ? this._user_tot_num : this._tables.Length;
                             // Completion is checked before current is advanced, so this fires on
                             // the item that reaches the total. If items count fewer rows than the
@@ -310,14 +313,14 @@ namespace Allevik.FrameWorkCore.Utility
                 {
                     if (!rs.IsSuccess)
                     {
-                        if (rs.ObjCxt.GetType() == typeof(Dictionary<object, string>))
+                        if (rs.ObjCxt != null && rs.ObjCxt.GetType() == typeof(Dictionary<object, string>))
                         {
                             var dic = rs.ObjCxt as Dictionary<object, string>;
                             foreach (var obj in dic)
                             {
                                 if (obj.Key.GetType().IsGenericType)
                                 {
-                                    var keyCxt = obj.Key as System.Collections.Generic.IEnumerable<object>;
+                                    var keyCxt = obj.Key as System.Collections.IEnumerable;
                                     foreach (var cxt in keyCxt)
                                     {
                                         result.Add(new List<object> { cxt, obj.Value });
@@ -329,17 +332,17 @@ namespace Allevik.FrameWorkCore.Utility
                                 }
                             }
                         }
-                        else if (rs.ObjCxt.GetType().IsGenericType)
+                        else if (rs.ObjCxt != null && rs.ObjCxt.GetType().IsGenericType)
                         {
-                            var cxt = rs.ObjCxt as System.Collections.Generic.IEnumerable<object>;
+                            var cxt = rs.ObjCxt as System.Collections.IEnumerable;
                             foreach (var c in cxt)
                             {
-                                result.Add(new List<object> { c, rs.Ex.Message });
+                                result.Add(new List<object> { c, rs.Ex != null ? rs.Ex.Message : "" });
                             }
                         }
                         else
                         {
-                            result.Add(new List<object> { rs.ObjCxt, rs.Ex.Message });
+                            result.Add(new List<object> { rs.ObjCxt, rs.Ex != null ? rs.Ex.Message : "" });
                         }
                     }
                 }
