@@ -19,9 +19,9 @@ namespace Allevik.FrameWorkCore.Utility
         {
             get
             {
-                // IsValid is true when at least one error message has been added, so an empty list
-                // reads as false.
-                return this.Validators.Any();
+                // IsValid is true when no error message has been added, so an empty list
+                // reads as true.
+                return !this.Validators.Any();
             }
         }
     }
