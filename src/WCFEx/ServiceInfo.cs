@@ -31,14 +31,17 @@ namespace Allevik.FrameWorkCore.WCFEx
 
         public void Dispose()
         {
-            // Disposing closes the factory outright and does not return it for reuse.
-            _channerFactory.Close();
+            // Disposing closes (or, if faulted, aborts) the factory outright and does not return it for reuse.
+            if (_channerFactory.State == CommunicationState.Faulted)
+                _channerFactory.Abort();
+            else
+                _channerFactory.Close();
         }
 
         public void Close()
         {
             // Only a factory still in the Opened state is worth handing back; a faulted or closed
-            // one is closed instead.
+            // one is disposed instead.
             if (_channerFactory.State == CommunicationState.Opened)
                 FindService.Release(this, wcfUrl);
             else
