@@ -121,10 +121,9 @@ namespace Allevik.FrameWorkCore.WebDataHub
             }
             string resut = ExpressionParser.GetExpValue(actionExpr, CurrentRequest, Requests, ref copy);            
             VarDic = copy;
-            // Every variable key is then replaced textually by its value, so a key that is a
-            // prefix of another (such as "@i.a" and "@i.ab") can clash depending on dictionary
-            // order.
-            foreach (KeyValuePair<string, object> s in VarDic)
+            // Every variable key is then replaced textually by its value, longest key first, so a
+            // key that is a prefix of another (such as "@i.a" and "@i.ab") does not clash.
+            foreach (KeyValuePair<string, object> s in VarDic.OrderByDescending(k => k.Key.Length))
                 resut = resut.Replace(s.Key, s.Value.ToString());
             LogEx.LogInfo(string.Format("本次foreach替换结果：{0}", resut));
             return resut;
