@@ -13,7 +13,7 @@ namespace Allevik.FrameWorkCore.WebDataHub
             // so "md5base64(x)" gives "x".
             int cstr = "md5base64(".Length;
             if (!encrypt)
-                cstr = "md5base64(".Length;
+                cstr = this.OrgExperession.IndexOf('(') + 1;
             OptExperession = this.OrgExperession.Substring(cstr, OrgExperession.Length - cstr - ")".Length);
         }
 
