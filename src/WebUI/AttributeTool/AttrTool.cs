@@ -19,7 +19,7 @@ namespace Allevik.FrameWorkCore.WebUI.AttributeTool
         private static Dictionary<string, int> cacheMaxLength = new Dictionary<string, int>();
 
         /// <summary>
-        /// The lock guards adds to cacheMaxLength.
+        /// The lock guards reads and adds to cacheMaxLength.
         /// </summary>
         private static object lockObj = new object();
 
@@ -69,9 +69,12 @@ namespace Allevik.FrameWorkCore.WebUI.AttributeTool
             // The names are joined with no separator, for example "App.Order" and "Name" give
             // "App.OrderName".
             string key = entType.FullName + propertyName;
-            if (cacheMaxLength.ContainsKey(key))
+            lock (lockObj)
             {
-                return cacheMaxLength[key];
+                if (cacheMaxLength.ContainsKey(key))
+                {
+                    return cacheMaxLength[key];
+                }
             }
             // The length is computed outside the lock, so two threads may both compute it. The
             // first add is kept.
