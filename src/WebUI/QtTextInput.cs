@@ -997,7 +997,7 @@ namespace Allevik.FrameWorkCore.WebUI
             //进行替换
             string autoHtml =
                 AutoCompalteTeamplate.Replace("$name$", advancedParams.Id).Replace("$htmlAttribute$", attr)
-                .Replace("$defaultText$", WebUtility.HtmlEncode(advancedParams.DefaultText)).Replace("$required$", inputRequired).Replace("$option$", advancedParamsJson);
+                .Replace("$defaultText$", WebUtility.HtmlEncode(advancedParams.DefaultText)).Replace("$required$", inputRequired).Replace("$option$", WebUtility.HtmlEncode(advancedParamsJson));
             return new HtmlString(autoHtml);
         }
 
@@ -1064,7 +1064,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 htmlAttributes.Add("class", "labelShort");
                 originalRelatedValue = Base.GetModelDataByPropertyName(htmlHelper, attr.RelatedProperty)?.ToString() ?? "";
 
-                relatedValue = ReflectionTool.GetCustomAttributeEx<ConvertValueAttribute>(ReflectionTool.GetPropertyInfoFromCache(t, attr.RelatedProperty), "ConvertValueAttribute").GetName(originalRelatedValue);
+                relatedValue = ReflectionTool.GetCustomAttributeEx<ConvertValueAttribute>(ReflectionTool.GetPropertyInfoFromCache(t, attr.RelatedProperty), "ConvertValueAttribute")?.GetName(originalRelatedValue);
             }
             else
             {
@@ -1143,7 +1143,7 @@ namespace Allevik.FrameWorkCore.WebUI
             {
                 htmlAttributes.Add("class", "labelShort");
                 originalRelatedValue = Base.GetModelDataByPropertyName(htmlHelper, attr.RelatedProperty)?.ToString() ?? "";
-                relatedValue = ReflectionTool.GetCustomAttributeEx<ConvertValueAttribute>(ReflectionTool.GetPropertyInfoFromCache(t, attr.RelatedProperty), "ConvertValueAttribute").GetName(originalRelatedValue);
+                relatedValue = ReflectionTool.GetCustomAttributeEx<ConvertValueAttribute>(ReflectionTool.GetPropertyInfoFromCache(t, attr.RelatedProperty), "ConvertValueAttribute")?.GetName(originalRelatedValue);
             }
             else
             {
