@@ -249,8 +249,10 @@ namespace Allevik.FrameWorkCore.EFEx
         public virtual void Update(T entity)
         {
             // With auto detect on, tracked changes are picked up at save time, so nothing is done
-            // here. With it off, the entity is attached and marked wholly modified.
-            if (!Context.ChangeTracker.AutoDetectChangesEnabled)
+            // here. With it off, or for a detached entity, the entity is attached and marked
+            // wholly modified.
+            if (!Context.ChangeTracker.AutoDetectChangesEnabled
+                || Context.Entry(entity).State == EntityState.Detached)
             {
                 Context.Set<T>().Attach(entity);
                 Context.Entry(entity).State = EntityState.Modified;
