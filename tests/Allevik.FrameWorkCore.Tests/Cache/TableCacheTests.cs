@@ -41,6 +41,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
         public static List<CacheItem> All() => GetAllDatasFromCache(Param);
         public static CacheItem One(int id) => GetDataFromCache(Param, id.ToString());
         public static List<CacheItem> Group(string grp) => GetGroupDatasFromCache(Param, grp);
+        public static void Refresh(params string[] ids) => InitCacheData(Param, ids.Select(id => new[] { id }).ToList());
     }
 
     /// <summary>
@@ -62,6 +63,16 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             Assert.Equal(3, CacheItemCache.All().Count);
             Assert.Equal("four", CacheItemCache.One(4).NAME);
             Assert.Equal("four", CacheManager.GetCache().Get<CacheItem>(prefix + "4").NAME);
+
+            // A refresh of some keys stores each row under its own key and drops the entry of a deleted row.
+            CacheTestTool.Db("update CACHE_ITEM set NAME = concat(NAME, '!') where ID in (1,2)");
+            CacheTestTool.Db("delete from CACHE_ITEM where ID = 3");
+            CacheItemCache.Refresh("1", "2", "3");
+            Assert.Equal("one!", CacheManager.GetCache().Get<CacheItem>(prefix + "1").NAME);
+            Assert.Equal("two!", CacheManager.GetCache().Get<CacheItem>(prefix + "2").NAME);
+            Assert.Null(CacheManager.GetCache().Get<CacheItem>(prefix + "3"));
+            // A group with no rows gives an empty list from its first read on.
+            Assert.Empty(CacheItemCache.Group("Z"));
         }
 
         [Fact]
@@ -78,6 +89,11 @@ namespace Allevik.FrameWorkCore.Tests.Cache
             Assert.Equal(4, current.Success);
             Assert.EndsWith("_Error.xls", TaskEx<int>.GetAllResult(id));
             Assert.Equal(-1, TaskEx<int>.GetCurrent("task-none").Current);
+
+            // Failures that carry no exception, no input or a list of values still give the workbook.
+            id = TaskEx<int>.Run(new[] { 1, 2, 3 }, i => new Result { IsSuccess = i == 1, DataType = typeof(int), ObjCxt = i == 2 ? null : new List<int> { i, i * 10 } }, 2);
+            Assert.True(CacheTestTool.WaitFor(() => TaskEx<int>.GetAllResult(id) != null));
+            Assert.EndsWith("_Error.xls", TaskEx<int>.GetAllResult(id));
         }
     }
 }

@@ -69,6 +69,20 @@ namespace Allevik.FrameWorkCore.Tests.Data
                 Assert.Equal(3, new CrudRepositoryBase(factory).GetAll<DATA_ITEM>().Count);
             }
             Assert.Equal(new[] { "1|C1|N1|11", "2|C2|changed|12", "4|C4|N4|4" }, DataTestTool.Rows(DataTestTool.Primary, "SELECT * FROM DATA_ITEM ORDER BY ID"));
+
+            // Rows read without tracking are written back by Update on either repository.
+            using (var factory = new DbContextFactory<ItemDb>())
+            {
+                var repo = new CrudRepository<DATA_ITEM>(factory);
+                var first = repo.GetByQuery(x => x.ID == 1, true, true).Single();
+                first.NAME = "detached";
+                repo.Update(first);
+                var last = repo.GetByQuery(x => x.ID == 4, true, true).Single();
+                last.NAME = "detached";
+                new CrudRepositoryBase(factory).Update(last);
+                new UnitOfWork<ItemDb>(factory).Commit();
+            }
+            Assert.Equal(new[] { "1|C1|detached|11", "4|C4|detached|4" }, DataTestTool.Rows(DataTestTool.Primary, "SELECT * FROM DATA_ITEM WHERE NAME = 'detached' ORDER BY ID"));
         }
 
         /// <summary>

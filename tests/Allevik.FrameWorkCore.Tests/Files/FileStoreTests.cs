@@ -87,6 +87,25 @@ namespace Allevik.FrameWorkCore.Tests.Files
         }
 
         /// <summary>
+        /// An OSS listing of the root holds its keys, and one past a thousand keys holds them all.
+        /// </summary>
+        [Fact]
+        public void OssListsTheRootAndPastAThousandKeys()
+        {
+            var info = new ClientInfo { Ip = "oss-list.aliyuncs.com", UserName = "key", PassWord = "secret", RootFoler = "bucket" };
+            string bucket = Path.Combine(Oss, info.Ip, info.RootFoler);
+            if (Directory.Exists(bucket)) Directory.Delete(bucket, true);
+            Directory.CreateDirectory(Path.Combine(bucket, "many"));
+            File.WriteAllText(Path.Combine(bucket, "top.txt"), "x");
+            for (int i = 0; i < 1001; i++) File.WriteAllText(Path.Combine(bucket, "many", "f" + i + ".txt"), "x");
+            using (var ftp = new AllevikFtp(info))
+            {
+                Assert.Contains(ftp.GetFiles(""), f => f.Name == "top.txt");
+                Assert.Equal(1001, ftp.GetFiles("many").Length);
+            }
+        }
+
+        /// <summary>
         /// A pooled client goes back under the key it is taken by, also for Ip "host:port": the second store gets the
         /// first one's open connection, so its TLS setting, which a new connection to port 2121 fails on, is never tried.
         /// </summary>

@@ -39,6 +39,8 @@ namespace Allevik.FrameWorkCore.Tests.Files
             using (var f = File.OpenRead(from)) Assert.Equal(new Size(30, 20), SizeOf(OperImage.CompressToSpecifySize(f, 30, 20)));
             // A portrait image fits the 140x100 box by its height; widths are cut, not rounded.
             Assert.Equal(new Size(33, 100), SizeOf(OperImage.CreateThumbnail("x.png", new MemoryStream(FileStoreTests.Png(100, 300)))));
+            // A landscape image that overflows the box more by its height fits by its height too.
+            Assert.Equal(new Size(116, 100), SizeOf(OperImage.CreateThumbnail("x.png", new MemoryStream(FileStoreTests.Png(700, 600)))));
             using (var noise = new Bitmap(120, 80))
             {
                 var rnd = new Random(5);

@@ -59,6 +59,11 @@ namespace Allevik.FrameWorkCore.Tests.Files
             var mail = new MailEntity { MailFrom = "sender@example.com", MailSmtp = "127.0.0.1", MailSmtpPort = 2525, MailTo = $"to{id}@example.com", MailTitle = "title", MailContent = "x" };
             Assert.True(new SendEmailEx().SendMail(mail));
             Assert.Matches("(?m)^From: .*sender@example.com", Received("to" + id));
+            // A list that ends with its separator leaves an empty entry, which is skipped.
+            mail.MailTo = $"last{id}@example.com;";
+            mail.MailCC = $"cc{id}@example.com;";
+            Assert.True(new SendEmailEx().SendMail(mail));
+            Assert.Matches($"(?m)^Cc: .*cc{id}@example.com", Received("last" + id));
             // A failure is logged and answered with false.
             mail.MailSmtpPort = 1;
             Assert.False(new SendEmailEx().SendMail(mail, 2000));

@@ -77,5 +77,21 @@ namespace Allevik.FrameWorkCore.Tests.Log
             appender.DoAppend(new log4net.Core.LoggingEvent(typeof(LogTests), null, "Default", log4net.Core.Level.Info, new LogEntity { Content = m }, null));
             Assert.True(CacheTestTool.WaitFor(() => LogText("Localfile").Contains(m)));
         }
+
+        [Fact]
+        public void EventsOfTwoLoggersQueuedTogetherReachTheirOwnTables()
+        {
+            CacheTestTool.Db(File.ReadAllText(CacheTestTool.RepoFile(Path.Combine("src", "Log", "LogTables.mysql.sql"))));
+            var m = "mixed-" + Guid.NewGuid().ToString("N");
+            var appender = new AllevikLog4NetAppender
+            {
+                Name = "LogMixed", ConnectionType = "MySql.Data.MySqlClient.MySqlConnection, MySql.Data", BufferSize = 2,
+                ConnectionString = "Server=127.0.0.1;Port=3306;Database=allevik;Uid=allevik;Pwd=allevik"
+            };
+            appender.DoAppend(new log4net.Core.LoggingEvent(typeof(LogTests), null, "Request", log4net.Core.Level.Info, new LogRequest { Content = m, ReqPath = "/mixed" }, null));
+            appender.DoAppend(new log4net.Core.LoggingEvent(typeof(LogTests), null, "Default", log4net.Core.Level.Info, new LogEntity { Content = m }, null));
+            Assert.True(CacheTestTool.WaitFor(() => CacheTestTool.DbScalar<int>("select (select count(*) from LOG_REQUEST where CONTENT = @m and REQ_PATH = '/mixed')"
+                + " + (select count(*) from LOG_INFO where CONTENT = @m)", new { m }) == 2));
+        }
     }
 }

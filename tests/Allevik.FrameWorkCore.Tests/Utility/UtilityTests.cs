@@ -38,6 +38,22 @@ namespace Allevik.FrameWorkCore.Tests.Utility
             public List<Line> Lines { get; set; }
         }
 
+        public class Pack
+        {
+            public List<int> Sizes { get; set; }
+            public DayOfWeek Day { get; set; }
+        }
+
+        /// <summary>
+        /// A node that may point at itself, with a required value that may be left null.
+        /// </summary>
+        public class Node
+        {
+            [Required]
+            public int? Count { get; set; }
+            public Node Next { get; set; }
+        }
+
         private static Order NewOrder() => new Order
         {
             No = "A1", Note = "n", Qty = 2, Day = new DateTime(2024, 5, 6, 7, 8, 9, 123),
@@ -56,6 +72,10 @@ namespace Allevik.FrameWorkCore.Tests.Utility
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9, 123), copy.Day);
             Assert.Equal("X", copy.Lines[1].Color);
             Assert.Null(((Order)null).QtCopy());
+            // Lists of values and enums are written as their values.
+            xml = System.Xml.Linq.XElement.Parse(new Pack { Sizes = new List<int> { 1, 2 }, Day = DayOfWeek.Monday }.ToXML());
+            Assert.Equal(new[] { "1", "2" }, xml.Elements("Sizes").Select(e => e.Value));
+            Assert.Equal("Monday", (string)xml.Element("Day"));
         }
 
         [Fact]
@@ -73,6 +93,14 @@ namespace Allevik.FrameWorkCore.Tests.Utility
             Assert.Equal("Red", read.Lines[0].Color);
             Assert.DoesNotContain(read.ToValidate(false).Validators, m => m.Field == "Lines[0].Color");
             Assert.Equal("R", read.ToConvertValue<Order>(false).Lines[0].Color);
+            Assert.False(order.ToValidate().IsValid);
+
+            // A graph that points back at itself stops at the depth; a null required nullable is named.
+            var node = new Node { Count = 1 };
+            node.Next = node;
+            Assert.True(node.ToValidate().IsValid);
+            Assert.Same(node, node.ToConvertValue<Node>());
+            Assert.Equal("不能为空", new Node().ToValidate().Validators.Single(m => m.Field == "Count").ErrorMessage);
         }
 
         [Theory]
@@ -89,6 +117,8 @@ namespace Allevik.FrameWorkCore.Tests.Utility
         [Theory]
         [InlineData(CharacterType.Simple, "ab12", "a-b")]
         [InlineData(CharacterType.Email, "a.b@c.com", "a@b")]
+        [InlineData(CharacterType.Email, "a.b@c.com", "a.b@c.com x")]
+        [InlineData(CharacterType.Period, "9:00-12:00,13:00-18:00", "9:00-18:00 x")]
         [InlineData(CharacterType.Number, "123", "12a")]
         [InlineData(CharacterType.PostCode, "200000", "2000")]
         [InlineData(CharacterType.Code39, "A-1.5 %", "A#1")]
@@ -146,6 +176,15 @@ namespace Allevik.FrameWorkCore.Tests.Utility
             Assert.Equal("GET", r.Method);
             Assert.Equal("http://127.0.0.1/b", r.Url);
             Assert.Null(r.Body);
+            // Continuations that end in LF alone, and a body right after the URL.
+            r = AllevikCurlParser.Parser("curl 'http://127.0.0.1/c' \\\n  -H 'Accept: */*' \\\n  --data 'x=1'");
+            Assert.Equal("http://127.0.0.1/c", r.Url);
+            Assert.Equal("*/*", r.Headers["Accept"]);
+            Assert.Equal("x=1", r.Body);
+            r = AllevikCurlParser.Parser("curl 'http://127.0.0.1/d' --data-raw 'y=2'");
+            Assert.Equal("http://127.0.0.1/d", r.Url);
+            Assert.Equal("post", r.Method);
+            Assert.Equal("y=2", r.Body);
         }
 
         [Fact]

@@ -132,9 +132,10 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("@exp(d_aes(k,CBC,PKCS7,0123456789abcdef,aes(k,CBC,PKCS7,0123456789abcdef,response[0].s)))", "abc")]
         [InlineData("@exp(response[0].s+-+response[0].list[1].k)|@exp(now(0))", "abc-2|{today}")]
         [InlineData("@foreach(i in response[0].list)@{[@i.k:@exp(base64(utf-8,@i.k))]@}", "[1:MQ==][2:Mg==]")]
+        [InlineData("@foreach(i in response[0].list)@{@i.kk-@i.k;@}", "7-1;8-2;")]
         public void GetArgsComputesTheExpressionFunctions(string template, string expected)
         {
-            var requests = Replies("{\"s\":\"abc\",\"t\":\"a b&c\",\"list\":[{\"k\":1},{\"k\":2}]}", out var current);
+            var requests = Replies("{\"s\":\"abc\",\"t\":\"a b&c\",\"list\":[{\"k\":1,\"kk\":7},{\"k\":2,\"kk\":8}]}", out var current);
             var vars = new Dictionary<string, object> { { "@v", "abc" } };
             string today = DateTime.Now.ToString("yyyy-MM-dd");
             var run = Task.Run(() => ExpressionParser.GetArgs(template, current, requests, ref vars));

@@ -141,6 +141,11 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Contains("<input name=\"files\" id=\"filesimp\" type=\"file\" />", import);
             Assert.Contains("Allevik.InitImport('imp','/Home/Import','Allevik.Example.Models.DemoItemDto,Allevik.Example');", import);
 
+            // The default text goes into the page as text, in the value and in the options alike.
+            var auto = h.QtAutoComplate(new QtTextInput.AutoComplateParams { Id = "firm", DefaultText = "R&D <Ltd>" }).ToString();
+            Assert.Contains("value=\"R&amp;D &lt;Ltd&gt;\"", auto);
+            Assert.DoesNotContain("<Ltd>", auto);
+
             var bar = h.QtStatusBar("ST", "D", new List<QtBar.StatusBarPara> { new QtBar.StatusBarPara { status = "新建", date = "2024-01-02 10:00", showdate = "2024-01-02 10:00" }, new QtBar.StatusBarPara { status = "完成", date = "2024-01-01" } }).ToString();
             Assert.StartsWith("<div title=\"\" class=\"img_bar_line_light\"><i></i><p>新建<br />2024-01-02<br />10:00:00</p></div><div class=\"img_bar_line\"><i></i><p>完成</p></div><input type=\"hidden\" name=\"ST\" id=\"ST\" value=\"D\" />", bar);
             Assert.Contains("kendoProgressBar({", h.QtProgressBar("pb", "percent", 40).ToString());
