@@ -20,9 +20,9 @@ namespace Allevik.FrameWorkCore.WebUI
         public static HtmlString QtButtonSingle(this IHtmlHelper htmlHelper, QtButton.ButtonParamters para)
         {
             string viewName = string.Empty, sysID = string.Empty, controllerName = string.Empty;
-            Base.GetViewControllerSysInfo(htmlHelper, ref viewName, ref controllerName, ref sysID);
+            Base.GetViewControllerSysInfo(htmlHelper, ref controllerName, ref viewName, ref sysID);
             StringBuilder sbAppenderButtonDiv = new StringBuilder();
-            sbAppenderButtonDiv.Append(GetButtonHtml(new List<QtButton.ButtonParamters> { para }, sysID, viewName, controllerName));
+            sbAppenderButtonDiv.Append(GetButtonHtml(new List<QtButton.ButtonParamters> { para }, sysID, controllerName, viewName));
             sbAppenderButtonDiv.Append(GetJsTemplate(false));
 
             return new HtmlString(sbAppenderButtonDiv.ToString());
@@ -50,13 +50,13 @@ namespace Allevik.FrameWorkCore.WebUI
         public static HtmlString QtButtonGroup(this IHtmlHelper htmlHelper, List<QtButton.ButtonParamters> listPara, bool isFixPosition = true, string sysId="")
         {
             string viewName = string.Empty, controllerName = string.Empty;
-            Base.GetViewControllerSysInfo(htmlHelper, ref viewName, ref controllerName, ref sysId);
+            Base.GetViewControllerSysInfo(htmlHelper, ref controllerName, ref viewName, ref sysId);
 
             StringBuilder sbAppenderButtonDiv = new StringBuilder();
             sbAppenderButtonDiv.Append("<div id='buttonGroupDiv' style='position:absolute;text-align: right;z-index: 2;right:0px'>");
             if (listPara != null && listPara.Count > 0)
             {
-                sbAppenderButtonDiv.Append(GetButtonHtml(listPara, sysId, viewName, controllerName));
+                sbAppenderButtonDiv.Append(GetButtonHtml(listPara, sysId, controllerName, viewName));
             }
             AppendUdfButton(htmlHelper, sysId, sbAppenderButtonDiv);
 
