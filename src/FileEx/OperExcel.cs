@@ -433,13 +433,13 @@ namespace Allevik.FrameWorkCore.FileEx
                     string asmName = temp[i].SYS_MODULE_VALUE;
                     // SYS_MODULE_VALUE must be an assembly-qualified type name; an unresolved type
                     // or missing property throws further down.
-                    Type typessss = Type.GetType(asmName);
-                    PropertyInfo[] propertyInfoss = ReflectionTool.GetPropertyInfosFromCache(typessss);
+                    Type modelType = Type.GetType(asmName);
+                    PropertyInfo[] propertyInfoss = ReflectionTool.GetPropertyInfosFromCache(modelType);
                     var propertyInfo = propertyInfoss.SingleOrDefault(s => s.Name == temp[i].FIELD_NAME);
 
 
                     var propertyType = propertyInfo.PropertyType.ToString(); //类型
-                    string coltype = GetColumnTypeName(propertyInfo, typessss); //填写规范
+                    string coltype = GetColumnTypeName(propertyInfo, modelType); //填写规范
 
                     var noteCom = workbook.Worksheets[temItem].Comments;
                     int indexNote = noteCom.Add(0, ij);
@@ -1916,7 +1916,6 @@ namespace Allevik.FrameWorkCore.FileEx
                     {
                         List<object> item1 = item as List<object>;
                         object obj = GetObjectPropertyValue(type, propertyInfo.Name, item1 == null ? item : item1[0]);
-                        Type propertyType1 = propertyInfo.PropertyType;
 
                         ConvertValueAttribute convertValueArribute = ReflectionTool.GetCustomAttributeEx<ConvertValueAttribute>(propertyInfo, "ConvertValueAttribute");
                         if (convertValueArribute != null)
@@ -1950,7 +1949,7 @@ namespace Allevik.FrameWorkCore.FileEx
                         }
                         else
                         {
-                            if (propertyType1 == typeof(DateTime?) || propertyType1 == typeof(DateTime))
+                            if (propertyType == typeof(DateTime?) || propertyType == typeof(DateTime))
                             {
                                 // A default DateTime prints as "0001/1/1 0:00:00" only under a
                                 // culture with that pattern, so this check depends on the server

@@ -227,7 +227,7 @@ namespace Allevik.FrameWorkCore.FileEx
             var partName = "";
             var fileExt = "";
             // Both out values are thrown away, so only the boolean matters here.
-            return IsImage(fileName, out partName, out fileExt);
+            return IsImage(fileName, out fileExt, out partName);
         }
         public static bool IsImage(string fileName, out string fileExt, out string partName)
         {
@@ -321,7 +321,7 @@ namespace Allevik.FrameWorkCore.FileEx
                 switch (_watermarkPosition)
                 {
                     case WatermarkPosition.TOP_LEFT:
-                        xpos = (float)iWidth * (float).01 + (float)crSize.Width / (float)2;
+                        xpos = (float)iWidth * (float).01 + crSize.Width / (float)2;
                         ypos = (float)iHeight * (float).01;
                         break;
                     case WatermarkPosition.TOP_RIGHT:
@@ -333,8 +333,8 @@ namespace Allevik.FrameWorkCore.FileEx
                         ypos = (float)iHeight * (float).99 - crSize.Height;
                         break;
                     case WatermarkPosition.BOTTOM_LEFT:
-                        xpos = (float)iWidth * (float).01 + (float)crSize.Width / (float)2;
-                        ypos = (float)iHeight * (float).99 - (float)crSize.Height;
+                        xpos = (float)iWidth * (float).01 + crSize.Width / (float)2;
+                        ypos = (float)iHeight * (float).99 - crSize.Height;
                         break;
                     default:
                         throw new ArgumentOutOfRangeException("_watermarkPosition");

@@ -366,8 +366,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
             int index = fileName.LastIndexOf(".");
             if (index >= 0)
             {
-                string ex = fileName.Substring(index + 1, fileName.Length - (index + 1));
-                if (!_fileFilter.Contains(ex.ToLower())) throw new Exception("不允许上传格式为." + ex + "的文件");
+                string extension = fileName.Substring(index + 1, fileName.Length - (index + 1));
+                if (!_fileFilter.Contains(extension.ToLower())) throw new Exception("不允许上传格式为." + extension + "的文件");
             }
             else
             {

@@ -11,11 +11,11 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
         {
             // Null or empty gives Ftp.
             if (string.IsNullOrEmpty(s)) return FileClientType.Ftp;
-            var f了cliType = FileClientType.Ftp;
+            var clientType = FileClientType.Ftp;
             // A value that does not parse still gives Ftp, because a failed TryParse sets its out
             // value to default, which is Ftp only if Ftp is the enum's zero member.
-            Enum.TryParse<FileClientType>(s, out f了cliType);
-            return f了cliType;
+            Enum.TryParse<FileClientType>(s, out clientType);
+            return clientType;
         }
     }
 }
