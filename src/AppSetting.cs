@@ -15,12 +15,12 @@ namespace Allevik.FrameWorkCore
         internal AppSetting(Allevik.FrameWorkCore.BaseClass.ConfigurationExtension configEx)
         {
             keyValuePairs = new Dictionary<string, string>();
-            var ddd = configEx.GetConfigSession<Dictionary<string, string>>("AppSetting");
-            if( ddd != null&&ddd.Count>0)
+            var settings = configEx.GetConfigSession<Dictionary<string, string>>("AppSetting");
+            if( settings != null&&settings.Count>0)
             {
-                foreach(var key in ddd.Keys)
+                foreach(var key in settings.Keys)
                 {
-                    keyValuePairs[key.ToLower()] = ddd[key];
+                    keyValuePairs[key.ToLower()] = settings[key];
                 }
             }
         }

@@ -12,29 +12,29 @@ namespace Allevik.FrameWorkCore.Audit
         {
             if (_dict.TryGetValue(key, out var value))
             {
-                var cc = (CacheClass<T>)value;
-                if (cc.IsExpire())
+                var local = (CacheClass<T>)value;
+                if (local.IsExpire())
                 {
                     _dict.TryRemove(key, out value);
                 }
                 else
                 {
-                    return cc.Value;
+                    return local.Value;
                 }
             }
 
             var cache = CacheManager.GetCache();
-            var cC = cache?.Get<CacheClass<T>>(key);
-            if (cC != null)
+            var shared = cache?.Get<CacheClass<T>>(key);
+            if (shared != null)
             {
-                _dict.AddOrUpdate(key, cC, (k, v) => cC);
+                _dict.AddOrUpdate(key, shared, (k, v) => shared);
             }
             else
             {
                 _dict.TryRemove(key, out value);
             }
 
-            return cC?.Value;
+            return shared?.Value;
         }
 
         public static void Set<T>(string key, T obj, DateTime? expireDate = null) where T : class

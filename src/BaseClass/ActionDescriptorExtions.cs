@@ -75,12 +75,12 @@ namespace Allevik.FrameWorkCore.BaseClass
         {
             // Only the action method's attributes; with inherit set, attributes on overridden base
             // methods count too. A null descriptor gives an empty list.
-            IEnumerable<T> clsAttributeArr = actionDesc.AsControllerAction()?.MethodInfo?.GetCustomAttributes<T>(inherit);
-            if (clsAttributeArr == null)
+            IEnumerable<T> methodAttributes = actionDesc.AsControllerAction()?.MethodInfo?.GetCustomAttributes<T>(inherit);
+            if (methodAttributes == null)
             {
-                clsAttributeArr = new List<T>();
+                methodAttributes = new List<T>();
             }
-            return clsAttributeArr;
+            return methodAttributes;
         }
 
         /// <summary>
@@ -113,12 +113,12 @@ namespace Allevik.FrameWorkCore.BaseClass
         {
             // The method is checked first and returns as soon as it matches. The class is
             // consulted only when the method has none, so T on either level counts.
-            IEnumerable<T> clsAttributeArr = actionDesc.AsControllerAction()?.MethodInfo?.GetCustomAttributes<T>(inherit);
-            if (clsAttributeArr == null)
+            IEnumerable<T> methodAttributes = actionDesc.AsControllerAction()?.MethodInfo?.GetCustomAttributes<T>(inherit);
+            if (methodAttributes == null)
             {
-                clsAttributeArr = new List<T>();
+                methodAttributes = new List<T>();
             }
-            if (clsAttributeArr.Any())
+            if (methodAttributes.Any())
                 return true;
 
             IEnumerable<T> classAttributes = actionDesc.AsControllerAction()?.ControllerTypeInfo?.GetCustomAttributes<T>(inherit);

@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore.BaseClass
                 }
                 else
                 {
-                    return this.flag ? 0 : 99;
+                    return this.flag ? (int)ResultCode.Success : (int)ResultCode.Fail;
                 }
             }
             set

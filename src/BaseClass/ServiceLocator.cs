@@ -20,12 +20,12 @@ namespace Allevik.FrameWorkCore.BaseClass
 
         }
 
-        internal static void InitServiceProvider(IApplicationBuilder sp)
+        internal static void InitServiceProvider(IApplicationBuilder app)
         {
             // The first builder is kept and later calls are ignored.
             if (instance == null)
             {
-                instance = sp;
+                instance = app;
             }
         }
 

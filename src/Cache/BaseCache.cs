@@ -78,9 +78,8 @@ namespace Allevik.FrameWorkCore.Cache
 
         public static List<T> GetFromDB<T>(string tableName, DbContext dbContext)
         {
-            var tableNameReal = tableName;
             // A null context passes a null connection through.
-            return GetFromDB<T>(tableNameReal, dbContext?.Database?.GetDbConnection());
+            return GetFromDB<T>(tableName, dbContext?.Database?.GetDbConnection());
         }
 
         protected void ListenersSqlChange(object sender,

@@ -102,8 +102,8 @@ namespace Allevik.FrameWorkCore.Cache
         {
             List<T> getResult = null;
 
-            var connectionName = dbContext.Database.GetDbConnection().ConnectionString;
-            var newTableName = connectionName + "_" + tableName;
+            var connectionString = dbContext.Database.GetDbConnection().ConnectionString;
+            var newTableName = connectionString + "_" + tableName;
             newTableName = Md5Encrypt.Md5EncryptString(newTableName);
 
             //在当前线程内使用静态量，不发送网络连接到Redis

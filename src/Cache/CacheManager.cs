@@ -58,13 +58,10 @@ namespace Allevik.FrameWorkCore.Cache
             {
                 if (AllevikFrameWorkCoreConfig.ConfigFileIsExist())
                 {
-                    var typeName = string.Empty;
-
                     var configXmlNodes = AllevikFrameWorkCoreConfig.GetConfigXml().SelectNodes("//CacheConfiguration");
                     // Only the first CacheConfiguration node is read, and it must carry this
                     // attribute.
-                    typeName = configXmlNodes[0].Attributes["DefaultCacheManager"].Value;
-                    _defaultCache = typeName;
+                    _defaultCache = configXmlNodes[0].Attributes["DefaultCacheManager"].Value;
                     return _defaultCache;
                 }
                 else

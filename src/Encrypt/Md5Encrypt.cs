@@ -35,7 +35,7 @@ namespace Allevik.FrameWorkCore.Encrypt
             byte[] inputBytes = System.Text.Encoding.UTF8.GetBytes(str);
             byte[] hash = md5.ComputeHash(inputBytes);
 
-            // step 2, convert byte array to hex string
+            // convert the hash bytes to a hex string
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             for (int i = 0; i < hash.Length; i++)
             {

@@ -17,7 +17,7 @@ namespace Allevik.FrameWorkCore.WCFEx
         {
         }
 
-        internal string this[string distractName]
+        internal string this[string contractName]
         {
             get
             {
@@ -27,11 +27,11 @@ namespace Allevik.FrameWorkCore.WCFEx
                 }
                 // An unknown name throws rather than returning null, so callers should check
                 // IsExists first when the key may be absent.
-                if (!_wcfPathList!.ContainsKey(distractName))
+                if (!_wcfPathList!.ContainsKey(contractName))
                 {
-                    throw new Exception(distractName + "在数据字典中不存在");
+                    throw new Exception(contractName + "在数据字典中不存在");
                 }
-                return _wcfPathList[distractName];
+                return _wcfPathList[contractName];
             }
         }
         /// <summary>
@@ -52,7 +52,7 @@ namespace Allevik.FrameWorkCore.WCFEx
         /// </summary>
         internal static Dictionary<string, string> GetWCFPathListDictionary()
         {
-            var _wcfPathList = new Dictionary<string, string>();
+            var pathList = new Dictionary<string, string>();
 
             // Reading the optional Timeout attribute also sets FindService.timeout as a side
             // effect of building the list.
@@ -62,7 +62,7 @@ namespace Allevik.FrameWorkCore.WCFEx
                 // Expects hours:minutes:seconds, for example "00:01:00" gives a one-minute
                 // TimeSpan; fewer than three parts throws IndexOutOfRange instead of the business
                 // error.
-                var Timeout = xn.Attributes["Timeout"]!.Value.ToString().Split(':');
+                var Timeout = xn.Attributes["Timeout"]!.Value.Split(':');
                 int hours = 0;
                 int minutes = 0;
                 int seconds = 0;
@@ -83,11 +83,11 @@ namespace Allevik.FrameWorkCore.WCFEx
                 {
                     // The first entry for a data contract wins; later duplicates are skipped
                     // silently.
-                    if (xn1.Attributes != null && !_wcfPathList.ContainsKey(xn1.Attributes["Datacontract"]!.Value))
-                        _wcfPathList.Add(xn1.Attributes["Datacontract"]!.Value, xn1.Attributes["Address"]!.Value);
+                    if (xn1.Attributes != null && !pathList.ContainsKey(xn1.Attributes["Datacontract"]!.Value))
+                        pathList.Add(xn1.Attributes["Datacontract"]!.Value, xn1.Attributes["Address"]!.Value);
                 }
 
-            return _wcfPathList;
+            return pathList;
         }
 
         internal static void GeneratWCFPathList()

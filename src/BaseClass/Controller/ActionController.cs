@@ -163,7 +163,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
         {
             searchTemplate.Guid = Guid.NewGuid().ToString("N");
             var cacheQueryTemplates = _cache.Get<string>("JqGridQueryTemplate");
-            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates.ToString());
+            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates);
             queryTemplates.Add(searchTemplate);
             _cache.Set("JqGridQueryTemplate", JsonConvert.JsonSerializer(queryTemplates), DateTime.Now.AddYears(10));
         }
@@ -175,7 +175,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
         public virtual void RemoveSerachTemplate(string guid)
         {
             var cacheQueryTemplates = _cache.Get<string>("JqGridQueryTemplate");
-            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates.ToString());
+            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates);
             var results = queryTemplates.Where(a => a.Guid == guid).ToArray();
             queryTemplates.Remove(results[0]);
             _cache.Set("JqGridQueryTemplate", JsonConvert.JsonSerializer(queryTemplates), DateTime.Now.AddYears(10));
@@ -188,7 +188,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
         public virtual QtGridUdfSearchTemplate GetSearchTemplateByGuid(string guid)
         {
             var cacheQueryTemplates = _cache.Get<string>("JqGridQueryTemplate");
-            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates.ToString());
+            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates);
             var results = queryTemplates.Where(a => a.Guid == guid).ToArray();
             return results[0];
         }
@@ -200,7 +200,7 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
         public virtual QtGridUdfSearchTemplate[] GetSearchTemplates(string gridId)
         {
             var cacheQueryTemplates = _cache.Get<string>("JqGridQueryTemplate");
-            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates.ToString());
+            var queryTemplates = cacheQueryTemplates == null ? new List<QtGridUdfSearchTemplate>() : JsonConvert.DeserializeObject<List<QtGridUdfSearchTemplate>>(cacheQueryTemplates);
             var results = queryTemplates.Where(a => a.GridId == gridId).ToArray();
             return results;
         }

@@ -28,7 +28,7 @@ namespace Allevik.FrameWorkCore.Tests.Cache
 
         /// <summary>
         /// The table watched through &lt;MemcacheConfig&gt; must exist before the first LocalCacheEx of the process
-        /// prepares its trigger, so it is made when the test assembly loads (a database that is down only fails job 6).
+        /// prepares its trigger, so it is made when the test assembly loads (a database that is down then fails only the SQL-dependency cache test).
         /// </summary>
         [ModuleInitializer]
         internal static void CreateWatchedTable()
