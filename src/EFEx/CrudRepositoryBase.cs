@@ -269,10 +269,10 @@ namespace Allevik.FrameWorkCore.EFEx
         {
             // Only Unchanged entries are refreshed, one query each, so Added, Modified and Deleted
             // entries keep their pending state.
-            List<EntityEntry> modifiedEntities = Context.ChangeTracker.Entries()
+            List<EntityEntry> unchangedEntries = Context.ChangeTracker.Entries()
                     .Where(e => e.State == EntityState.Unchanged)
                     .ToList();
-            foreach (EntityEntry item in modifiedEntities)
+            foreach (EntityEntry item in unchangedEntries)
             {
                 item.Reload();
             }

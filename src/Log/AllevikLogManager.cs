@@ -89,18 +89,18 @@ namespace Allevik.FrameWorkCore.Log
                 XElement xml = Configs.AllevikFrameWorkCoreConfig.GetConfigXElement();
                 if (xml != null && xml.Element("logConfiguration") != null)
                 {
-                    XElement LogConfig = xml.Element("logConfiguration");
-                    if (LogConfig?.Attribute("Level") != null)
+                    XElement logConfigElement = xml.Element("logConfiguration");
+                    if (logConfigElement?.Attribute("Level") != null)
                     {
                         // The configured Level applies only to the Default and WCF loggers.
                         // Business and Request always use INFO.
-                        Level = LogConfig.Attribute("Level")?.Value.ToUpper();
+                        Level = logConfigElement.Attribute("Level")?.Value.ToUpper();
                     }
-                    if (LogConfig.Attribute("FilePath") != null && !string.IsNullOrEmpty(LogConfig.Attribute("FilePath").Value)) filepath = LogConfig.Attribute("FilePath").Value;
+                    if (logConfigElement.Attribute("FilePath") != null && !string.IsNullOrEmpty(logConfigElement.Attribute("FilePath").Value)) filepath = logConfigElement.Attribute("FilePath").Value;
                     // Unlike WriteDatabase, this match is case-sensitive: "True" leaves
                     // DoubleWrite false.
-                    if (LogConfig.Attribute("DoubleWrite") != null && !string.IsNullOrEmpty(LogConfig.Attribute("DoubleWrite").Value)) DoubleWrite = LogConfig.Attribute("DoubleWrite").Value == "true";
-                    if (LogConfig.Attribute("WriteDatabase") != null && LogConfig.Attribute("WriteDatabase").Value.ToLower() == "true")
+                    if (logConfigElement.Attribute("DoubleWrite") != null && !string.IsNullOrEmpty(logConfigElement.Attribute("DoubleWrite").Value)) DoubleWrite = logConfigElement.Attribute("DoubleWrite").Value == "true";
+                    if (logConfigElement.Attribute("WriteDatabase") != null && logConfigElement.Attribute("WriteDatabase").Value.ToLower() == "true")
                     {
                         // Writing to the database switches the default appender type, but an
                         // AppenderType attribute still overrides it. Without WriteDatabase="true",
@@ -109,19 +109,19 @@ namespace Allevik.FrameWorkCore.Log
                         writeDB = true;
                         // DBType and ConnStr are required when WriteDatabase is true. A missing
                         // one throws and lands in the catch below.
-                        DBType = LogConfig.Attribute("DBType").Value.ToLower();
-                        ConnectionString = LogConfig.Attribute("ConnStr").Value;
-                        if (LogConfig.Attribute("MaxBufferSize") != null)
-                            MaxBufferSize = LogConfig.Attribute("MaxBufferSize").Value;
-                        if (LogConfig.Attribute("MaxThread") != null)
-                            MaxThread = LogConfig.Attribute("MaxThread").Value;
-                        if (LogConfig.Attribute("AppenderType") != null)
-                            AppenderType = LogConfig.Attribute("AppenderType").Value;
-                        if (LogConfig.Attribute("Match") != null)
-                            Match = LogConfig.Attribute("Match").Value;
-                        if (LogConfig.Attribute("BufferSize") != null)
+                        DBType = logConfigElement.Attribute("DBType").Value.ToLower();
+                        ConnectionString = logConfigElement.Attribute("ConnStr").Value;
+                        if (logConfigElement.Attribute("MaxBufferSize") != null)
+                            MaxBufferSize = logConfigElement.Attribute("MaxBufferSize").Value;
+                        if (logConfigElement.Attribute("MaxThread") != null)
+                            MaxThread = logConfigElement.Attribute("MaxThread").Value;
+                        if (logConfigElement.Attribute("AppenderType") != null)
+                            AppenderType = logConfigElement.Attribute("AppenderType").Value;
+                        if (logConfigElement.Attribute("Match") != null)
+                            Match = logConfigElement.Attribute("Match").Value;
+                        if (logConfigElement.Attribute("BufferSize") != null)
                         {
-                            BufferSize = LogConfig.Attribute("BufferSize").Value;
+                            BufferSize = logConfigElement.Attribute("BufferSize").Value;
                         }
                     }
                 }

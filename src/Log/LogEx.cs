@@ -637,7 +637,6 @@ namespace Allevik.FrameWorkCore.Log
             var rep = LogManager.GetRepository("GrantRepository");
             foreach (var p in rep.GetAppenders())
             {
-                AllevikLog4NetAppender q = p as AllevikLog4NetAppender;
                 log4net.Appender.BufferingAppenderSkeleton buffer = p as log4net.Appender.BufferingAppenderSkeleton;
                 if (buffer != null)
                 {

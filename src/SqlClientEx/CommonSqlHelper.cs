@@ -69,7 +69,6 @@ namespace Allevik.FrameWorkCore.SqlClientEx
         /// </summary> 
         private static DataSet GetDataSetByConn(string processName, List<ProcessParameter> parameters, DbConnection wmsconn)
         {
-            DataSet returnDs = new DataSet();
             DataSet ds = new DataSet();
 
             #region 根据数据库类型来生产对应得DataSet
@@ -191,7 +190,6 @@ namespace Allevik.FrameWorkCore.SqlClientEx
             try
             {
                 DataSet returnDs = new DataSet();
-                List<string> beginsql = new List<string>();
                 string[] s_list = sql.Split(';');
 
                 // For "select 1;select 2;" the split gives three parts; j runs 1..2 and makes
@@ -222,12 +220,10 @@ namespace Allevik.FrameWorkCore.SqlClientEx
         /// </summary>
         private static DataSet MySqlStoredProcedure(List<ProcessParameter> paramStr, string procName, string connectionString)
         {
-            // The variable is named connStr but holds the procedure name.
-            string connStr = procName;
             using (MySqlConnection conn = new MySqlConnection(connectionString))
             {
                 conn.Open();
-                MySqlCommand cmd = new MySqlCommand(connStr, conn);
+                MySqlCommand cmd = new MySqlCommand(procName, conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 foreach (var item in paramStr)
                 {
@@ -259,11 +255,10 @@ namespace Allevik.FrameWorkCore.SqlClientEx
         /// </summary>
         private static DataSet SqlStoredProcedure(List<ProcessParameter> paramStr, string procName, string connectionString)
         {
-            string connStr = procName;
             using (SqlConnection conn = new SqlConnection(connectionString))
             {
                 conn.Open();
-                SqlCommand cmd = new SqlCommand(connStr, conn);
+                SqlCommand cmd = new SqlCommand(procName, conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 foreach (var item in paramStr)
                 {
@@ -291,11 +286,10 @@ namespace Allevik.FrameWorkCore.SqlClientEx
         /// </summary>
         private static DataSet OracleStoredProcedure(List<ProcessParameter> paramStr, string procName, string connectionString)
         {
-            string connStr = procName;
             using (OracleConnection conn = new OracleConnection(connectionString))
             {
                 conn.Open();
-                OracleCommand cmd = new OracleCommand(connStr, conn);
+                OracleCommand cmd = new OracleCommand(procName, conn);
                 cmd.CommandType = CommandType.StoredProcedure;
                 foreach (var item in paramStr)
                 {
