@@ -227,7 +227,7 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
         public static T QtCopy<T>(this T obj)
         {
             if (obj == null) return default(T);
-            return (T)JsonConvert.DeserializeObject<T>(obj.ToJson());
+            return JsonConvert.DeserializeObject<T>(obj.ToJson());
         }
 
         /// <summary>
@@ -602,7 +602,7 @@ typeof(string),typeof(DateTime),typeof(System.Enum), typeof(decimal?),typeof(Gui
         /// </summary>
         public static string ToConvertDate(this string str)
         {
-            return str = Regex.Replace(str, @"\d+[\-]+\d+[\-]\d+T\d+[\:]\d+[\:]\d+[\.]\d+\+\d+[\:]\d+", (match) =>
+            return Regex.Replace(str, @"\d+[\-]+\d+[\-]\d+T\d+[\:]\d+[\:]\d+[\.]\d+\+\d+[\:]\d+", (match) =>
             {
                 return Convert.ToDateTime(match.Value).ToString("yyyy-MM-dd HH:mm:ss");
             });

@@ -699,14 +699,14 @@ namespace Allevik.FrameWorkCore.WebDataHub
         {
             if (VarDic!=null && VarDic.Count>0)
             {
-                foreach (var varDic in VarDic) {
+                foreach (var pair in VarDic) {
                     // Placeholders in the value and parameters are swapped for their computed
                     // values; a null value throws.
-                    varPram.v2 = varPram.v2.Replace(varDic.Key, varDic.Value.ToString());
+                    varPram.v2 = varPram.v2.Replace(pair.Key, pair.Value.ToString());
                     if (varPram.v1 != null && varPram.v1.Length>0)
                     {
                         for (int i = 0; i < varPram.v1.Length; i++)
-                            varPram.v1[i] = varPram.v1[i].Replace(varDic.Key, varDic.Value.ToString());
+                            varPram.v1[i] = varPram.v1[i].Replace(pair.Key, pair.Value.ToString());
                     }
                 }
             }

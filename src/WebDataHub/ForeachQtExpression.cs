@@ -63,11 +63,11 @@ namespace Allevik.FrameWorkCore.WebDataHub
             // position 2, so "item in @Req.list" yields "item" and "@Req.list"; fewer than three
             // words throws.
             string[] defs = before.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            string currIndex = defs[0];
+            string itemName = defs[0];
             string currVarName = defs[2];
             string expStr = null;
             var response = EncryptQtExpression.GetResponsebyExpr(currVarName, requests, out expStr);
-            ComboxClass<string, string, XPathNodeIterator, JToken> v = new ComboxClass<string, string, XPathNodeIterator, JToken>() { v1 = currIndex, v2 = action };
+            ComboxClass<string, string, XPathNodeIterator, JToken> v = new ComboxClass<string, string, XPathNodeIterator, JToken>() { v1 = itemName, v2 = action };
             if (response != null)
             {
                 switch (response.ResultType)

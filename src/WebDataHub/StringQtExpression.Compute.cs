@@ -12,8 +12,8 @@ namespace Allevik.FrameWorkCore.WebDataHub
             string result = OrgExperession;
             if (VarDic != null && VarDic.Count > 0)
             {
-                foreach (KeyValuePair<string, object> varDic in VarDic)
-                    result = result.Replace(varDic.Key, varDic.Value.ToString());
+                foreach (KeyValuePair<string, object> pair in VarDic)
+                    result = result.Replace(pair.Key, pair.Value.ToString());
             }
             return result;
         }
