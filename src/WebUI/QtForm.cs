@@ -221,8 +221,8 @@ namespace Allevik.FrameWorkCore.WebUI
                 // rewriting; other values leave the control as rendered.
                 if (orModelAttr != null && wmsFields != null && wmsFields.Any(a => a.TypeName == typeName && (a.IsRequired == 2 || a.IsReadonly == 1)))
                 {
-                    var dicWmsHiddenFields = wmsFields.Where(a => a.IsRequired == 2 || a.IsReadonly == 1).ToList();
-                    foreach (var fields in dicWmsHiddenFields)
+                    var requiredOrReadonlyFields = wmsFields.Where(a => a.IsRequired == 2 || a.IsReadonly == 1).ToList();
+                    foreach (var fields in requiredOrReadonlyFields)
                     {
                         var currentControlInput = GetDicValue(dicAllControl, fields.PropName);
 
@@ -562,10 +562,10 @@ namespace Allevik.FrameWorkCore.WebUI
                 if (wmsFields.Any())
                 {
                     //按显示配置表顺序，生成显示配置表的内容
-                    var dicWmsHiddenFields = wmsFields.Where(a => a.IsHidden != 1 && (a.GroupName == groupName || string.IsNullOrEmpty(a.GroupName))).OrderBy(a => a.SortID).ToList();
+                    var visibleFields = wmsFields.Where(a => a.IsHidden != 1 && (a.GroupName == groupName || string.IsNullOrEmpty(a.GroupName))).OrderBy(a => a.SortID).ToList();
 
                     //在页面上显示Udf
-                    foreach (var fields in dicWmsHiddenFields)
+                    foreach (var fields in visibleFields)
                     {
                         groupHtml.Append(GetDicValue(allControl, fields.PropName));
                     }//for udf2

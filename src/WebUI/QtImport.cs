@@ -186,8 +186,8 @@ namespace Allevik.FrameWorkCore.WebUI
         {
             Flag = true;
             Details = new List<AuditWidgetData>();
-            var userSession = Allevik.FrameWorkCore.CommonModels.QtFormatSetting.GetQtFormatSettingByCache();
-            var dateFormat = userSession.DateFormatString;
+            var formatSetting = Allevik.FrameWorkCore.CommonModels.QtFormatSetting.GetQtFormatSettingByCache();
+            var dateFormat = formatSetting.DateFormatString;
 
             // An empty log list leaves Details empty with Flag still true, so the client clears
             // the panel and shows nothing.

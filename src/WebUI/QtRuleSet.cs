@@ -674,7 +674,7 @@ namespace Allevik.FrameWorkCore.WebUI
 
 
                 var properties = pinfos.Where(propertyInfo =>
-                    //DTORuleAttrib2 要求参数
+                    //DTORuleAttribute 要求参数
                     propertyInfo.GetCustomAttribute<DTORuleAttribute>() != null
                     ||
                    //DTOQueryAttribute  , 没有 DTOQueryAttribute 与 DTOEditAttribute 特性的情况

@@ -1184,24 +1184,24 @@ namespace Allevik.FrameWorkCore.WebUI
             string id = htmlAttributes.ContainsKey("id") ? htmlAttributes["id"] : "";
             id = string.IsNullOrEmpty(id) ? name : id;
 
-            string keyName = "";
+            string decimalPlaces = "";
             string maxStr = "";
 
 
             //数据限制length (避免修改浏览器允许足够长的输入框)
-            FormatSetting(name, ref keyName, ref maxStr);
+            FormatSetting(name, ref decimalPlaces, ref maxStr);
 
             if (!string.IsNullOrEmpty(decimals))
             {
-                keyName = decimals;
+                decimalPlaces = decimals;
             }
 
-            if (keyName != "")
+            if (decimalPlaces != "")
             {
                 if (decimal.TryParse(value, out decimal result) && name != "LINE_ID" && name != "OM_LINE_ID")
                 {
                     value = result.ToString("##.000000");
-                    value = Math.Round(Convert.ToDecimal(value), int.Parse(keyName), MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture);
+                    value = Math.Round(Convert.ToDecimal(value), int.Parse(decimalPlaces), MidpointRounding.AwayFromZero).ToString(CultureInfo.InvariantCulture);
                 }
             }
 
@@ -1733,7 +1733,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 rule.MaxLength = maxLength;
             }
             string autoHtml = QtStringText(name, value, rule, isCreateLaber, htmlAttribute, "text", laberName).Value;
-            string value1 = isDegits ? "0" : "2";
+            string decimalPlaces = isDegits ? "0" : "2";
 
             string maxStr = "";
             string min = ",min:0";
@@ -1746,18 +1746,18 @@ namespace Allevik.FrameWorkCore.WebUI
                 min = ",min:" + minValue;
             }
             //数据限制length (避免修改浏览器允许足够长的输入框)
-            FormatSetting(name, ref value1, ref maxStr);
+            FormatSetting(name, ref decimalPlaces, ref maxStr);
 
             maxStr = maxLength > 0 ? "" : maxStr;
 
             if (!string.IsNullOrEmpty(decimals))
             {
-                value1 = decimals;
+                decimalPlaces = decimals;
             }
 
             var max = string.IsNullOrEmpty(maxValue) ? maxStr : ",max:" + maxValue;
 
-            autoHtml += "<script>$('#" + name + "').kendoNumericTextBox({format: 'n" + value1 + "',decimals:" + value1 + min + max + "});</script>";
+            autoHtml += "<script>$('#" + name + "').kendoNumericTextBox({format: 'n" + decimalPlaces + "',decimals:" + decimalPlaces + min + max + "});</script>";
 
             return autoHtml;
         }
