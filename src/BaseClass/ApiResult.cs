@@ -22,7 +22,7 @@ namespace Allevik.FrameWorkCore.BaseClass
                 }
                 else
                 {
-                    return this.flag ? 0 : 99;
+                    return this.flag ? (int)ResultCode.Success : (int)ResultCode.Fail;
                 }
             }
             set
@@ -59,7 +59,7 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult() : base()
         {
-            this.resultCode = 99;            
+            this.resultCode = -1;            
             this.transactionId = LogEx.GetTransactionId();
             var token = UserContext.GetToken();
             if (string.IsNullOrEmpty(token))
@@ -78,7 +78,7 @@ namespace Allevik.FrameWorkCore.BaseClass
     {
         public ApiResult() : base()
         {
-            this.resultCode = 99;
+            this.resultCode = -1;
             var token = UserContext.GetToken();
             if (string.IsNullOrEmpty(token))
             {
