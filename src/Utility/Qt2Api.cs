@@ -337,8 +337,8 @@ namespace Allevik.FrameWorkCore.Utility
             var response = new HttpHelper().GetHtml(item);
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                // The message includes the token and the raw response body.
-                throw new BusinessException("url"+this._baseUrl +"/"+ relatedUrl + ",token:" + this._token + ",状态码:" + response.StatusCode.ToString() + ";说明:" + response.StatusDescription + ";html:"+response.Html);
+                // The message includes the raw response body, but not the token.
+                throw new BusinessException("url"+this._baseUrl +"/"+ relatedUrl + ",状态码:" + response.StatusCode.ToString() + ";说明:" + response.StatusDescription + ";html:"+response.Html);
             }
             RessultArgs<TR> ret = null;
             try
@@ -406,7 +406,7 @@ namespace Allevik.FrameWorkCore.Utility
             var response = new HttpHelper().GetHtml(item);
             if (response.StatusCode != HttpStatusCode.OK)
             {
-                throw new BusinessException("url" + this._baseUrl + "token:" + this._token + "状态码:" + response.StatusCode.ToString() + ";说明:" + response.StatusDescription);
+                throw new BusinessException("url" + this._baseUrl + "状态码:" + response.StatusCode.ToString() + ";说明:" + response.StatusDescription);
             }
             RessultArgs<T> ret = null;
             try

@@ -197,12 +197,14 @@ namespace Allevik.FrameWorkCore.WebDataHub
                                 case ">":
                                 case "<":
                                     // For > and <, the column type comes from the parse: DateTime
-                                    // if both sides are dates, int if both are ints; otherwise no
-                                    // column is added.
+                                    // if both sides are dates, int if both are ints; otherwise the
+                                    // column holds no value, so the sub-condition is false.
                                     if (DateTime.TryParse(value, out ntime) && DateTime.TryParse(cons[1], out nctime))
                                         cols.Add(new ComboxClass<string, DataColumn>() { v1 = value, v2 = new DataColumn(repName, typeof(DateTime)) });
                                     else if (int.TryParse(value, out nt) && int.TryParse(cons[1], out nc))
                                         cols.Add(new ComboxClass<string, DataColumn>() { v1 = value, v2 = new DataColumn(repName, typeof(int)) });
+                                    else
+                                        cols.Add(new ComboxClass<string, DataColumn>() { v1 = null, v2 = new DataColumn(repName, typeof(string)) });
                                     break;
                                 default:
                                     break;
@@ -216,10 +218,10 @@ namespace Allevik.FrameWorkCore.WebDataHub
             }
             if (cols.Any())
             {
-                // One row holds all values, and the rewritten expression is run as a
-                // DataTable.Select filter; a match means the whole condition is true.
+                // One row holds all values, one column per path, and the rewritten expression is
+                // run as a DataTable.Select filter; a match means the whole condition is true.
                 DataTable ds = new DataTable();
-                ds.Columns.AddRange(cols.Select(x => x.v2).ToArray());
+                ds.Columns.AddRange(cols.GroupBy(x => x.v2.ColumnName).Select(x => x.First().v2).ToArray());
                 DataRow dr = ds.NewRow();
                 foreach (ComboxClass<string, DataColumn> c in cols)
                 {

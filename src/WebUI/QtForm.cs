@@ -752,7 +752,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 var wmsfields = UdfDisplayForEditSet.GetUdfEditInCache(typeName, fromGuid);
 
                 //非编辑状态下不解析udf信息【临时方案】
-                if (orModelAttr != null && wmsfields != null)
+                if (orModelAttr != null && wmsfields.Any())
                 {
                     var listGroup = wmsfields.OrderBy(a => a.SortID).GroupBy(a => a.GroupName).Select(a => a.Key).ToList();
 
@@ -771,6 +771,10 @@ namespace Allevik.FrameWorkCore.WebUI
                                 listGroup.Add(rightProp.GroupName);
                         }//foreach
                     }
+                    //设置中的分组按设置顺序显示，Udf字段仍在"自定义"组
+                    if (Base.GetUdfRecordSetLine(t).Count > 0 && !listGroup.Contains("自定义"))
+                        listGroup.Add("自定义");
+                    return listGroup;
                 }
             }
 

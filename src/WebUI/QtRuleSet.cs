@@ -201,7 +201,7 @@ namespace Allevik.FrameWorkCore.WebUI
             //构建条件
             StringBuilder sb = BuildSqlWhereByRule(ruleSetValues, type);
 
-            string sqlWhere = sb.Replace(@"""", @"'").Replace("==NULL", " is null ").Replace("!=NULL", " is not null ").Replace("==", "=").Replace("!=", "<>").ToString();
+            string sqlWhere = sb.Replace("'", "''").Replace(@"""", @"'").Replace("==NULL", " is null ").Replace("!=NULL", " is not null ").Replace("==", "=").Replace("!=", "<>").ToString();
 
             sqlWhere = Regex.Replace(sqlWhere, @"(?<item>[\w|!]*?).Contains\((?<value>.*?')\)",
                 (Match match) =>
@@ -227,7 +227,7 @@ namespace Allevik.FrameWorkCore.WebUI
             //构建条件
             StringBuilder sb = BuildSqlWhereByRule(ruleSetValues, type);
 
-            string sqlWhere = sb.Replace(@"""", @"'")
+            string sqlWhere = sb.Replace("'", "''").Replace(@"""", @"'")
                 .Replace("==NULL", " is null ")
                 .Replace("==null", " is null ")
                 .Replace("!=NULL", " is not null ")
@@ -355,6 +355,10 @@ namespace Allevik.FrameWorkCore.WebUI
                     {
                         Val = "\"\"";
                     }
+                }
+                else if (!decimal.TryParse(Val, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
+                {
+                    throw new Exception("rule val '" + Val + "' set error");
                 }
 
 
@@ -629,7 +633,7 @@ namespace Allevik.FrameWorkCore.WebUI
                 {
                     tempSb.Append("<tr data='data'>");
 
-                    tempSb.Append(QtRuleSet.RowTemplateHtml.Replace("$RuleTableID$", paras.ID).Replace("$defaultGroupValue$", "value='" + rule.Group + "'")
+                    tempSb.Append(QtRuleSet.RowTemplateHtml.Replace("$RuleTableID$", paras.ID).Replace("$defaultGroupValue$", "value='" + System.Net.WebUtility.HtmlEncode(rule.Group) + "'")
                 .Replace("$添加$", C.R("添加"))
                 .Replace("$删除$", C.R("删除"))
                 .Replace("$ddlLogic$", QtTextInput.QtDropDownList(htmlHelper, Guid.NewGuid().ToString("N"), ddlLogic, false, false, rule.Logic, false, false, false, dicEvent)

@@ -306,6 +306,11 @@ namespace Allevik.FrameWorkCore.BaseClass.Controller
                     procName = procName.Replace("@user@", "{" + parameters.Count + "}");
                     parameters.Add(strUser);
                 }
+                //只允许过程名加参数（占位、数字或不含引号、反斜杠的字符串），其余文本不拼入SQL
+                if (!System.Text.RegularExpressions.Regex.IsMatch(procName, @"^\s*[\w.]+\s*(\(\s*((\{\d+\}|'[^'\\]*'|-?\d+(\.\d+)?)\s*(,\s*(\{\d+\}|'[^'\\]*'|-?\d+(\.\d+)?)\s*)*)?\))?\s*$"))
+                {
+                    return Json(new SimpleJsonData() { Flag = false, Msg = $"存储过程:{procName}，格式不正确" });
+                }
                 dbContext.Database.ExecuteSqlRaw(" CALL " + procName, parameters.ToArray());
                 return Json(new SimpleJsonData() { Flag = true, Msg = "" });
             }

@@ -133,9 +133,8 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
                 string tem = CombineFtpPath(this.ClientInfo.RootFoler, dir);
                 if (!ftpClient.DirectoryExists(tem)) { throw new Exception(string.Format("路径:{0}不存在",dir)); }
 
-                // NameList asks for names only; the type comes from the listing, other details from
-                // the facts parsed out of each Name.
-                var items = ftpClient.GetListing(tem, FluentFTP.FtpListOption.NameList);
+                // The full listing gives each entry's type and modify time along with its name.
+                var items = ftpClient.GetListing(tem);
                 // An empty or missing listing gives null rather than an empty array; links and
                 // other entry types are dropped.
                 return items == null || items.Length < 1 ? null : items.Where(a => a.Type == FluentFTP.FtpFileSystemObjectType.Directory || a.Type == FluentFTP.FtpFileSystemObjectType.File).Select(x => getFileStruct(x)).ToArray();
@@ -152,11 +151,13 @@ namespace Allevik.FrameWorkCore.FileEx.AllevikFile
 
         private FileStruct getFileStruct(FluentFTP.FtpListItem item)
         {
-            // Expects MLSD-style facts joined by ';', e.g. "type=file;modify=20230115083000;
-            // a.txt".
-            string[] facts = item.Name.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+            // A Name holding MLSD-style facts joined by ';', e.g. "type=file;modify=20230115083000;
+            // a.txt", is parsed; a plain name, which may hold ';', is kept whole.
+            string[] facts = item.Name.IndexOf('=') < 0 ? new string[0] : item.Name.Split(";".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
             var fileStruct = new FileStruct()
             {
+                Name = item.Name,
+                CreateTime = item.Modified,
                 IsDirectory = item.Type == FluentFTP.FtpFileSystemObjectType.Directory,
                 Group = item.RawGroup,
                 Owner = item.RawOwner

@@ -167,9 +167,9 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                     //按默认角色获取UDF配置缓存
                     if (!string.IsNullOrEmpty(user.Default_RoleID))
                     {
-                        // ROLE_IDS is matched by substring, so role "1" also matches a list that
-                        // contains "12".
-                        func = (a => a.ROLE_IDS != null && a.ROLE_IDS.Contains(user.Default_RoleID));
+                        // ROLE_IDS is a comma-separated list matched by whole id, so role "1" does not
+                        // match a list that contains "12".
+                        func = (a => a.ROLE_IDS != null && a.ROLE_IDS.Split(',').Contains(user.Default_RoleID));
                         if (FindQuerySetByExpress(listUdfEditSet, func, cache, out result))
                             return result;
                     }

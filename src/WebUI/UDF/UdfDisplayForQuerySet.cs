@@ -154,7 +154,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                     if (!string.IsNullOrEmpty(user.Default_RoleID))
                     {
                         // 第二步：获取默认角色的		
-                        func = a => a.USE_TYPE == 2 && a.ROLE_IDS != null && a.ROLE_IDS.Contains(user.Default_RoleID);
+                        func = a => a.USE_TYPE == 2 && a.ROLE_IDS != null && a.ROLE_IDS.Split(',').Contains(user.Default_RoleID);
                         FindQuerySetByExpress(listUdfQuerySet, func, cache, out listResultFromDefaultRole);
                     }
                     // 第三步：获取系统的
@@ -173,6 +173,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
 
                         if (listForceHidden != null && listForceHidden.Any())
                         {
+                            listResultFromUser.RemoveAll(a => listForceHidden.Any(b => b.PropName == a.PropName));
                             listResultFromUser.AddRange(listForceHidden);
                         }
                         if (listProtect != null && listProtect.Any())
@@ -200,6 +201,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                         listForceHidden = listResultFromSystem != null ? listResultFromSystem.Where(a => a.IsHidden == 1).ToList() : null;
                         if (listForceHidden != null && listForceHidden.Any())
                         {
+                            listResultFromUser.RemoveAll(a => listForceHidden.Any(b => b.PropName == a.PropName));
                             listResultFromUser.AddRange(listForceHidden);
                         }
                         AutoSaveToSession(typeName, cache, user, listResultFromUser);
@@ -210,6 +212,7 @@ namespace Allevik.FrameWorkCore.WebUI.UDF
                         List<UdfDisplayForQuery> listForceHidden = listResultFromSystem != null ? listResultFromSystem.Where(a => a.IsHidden == 1).ToList() : null;
                         if (listForceHidden != null && listForceHidden.Any())
                         {
+                            listResultFromDefaultRole.RemoveAll(a => listForceHidden.Any(b => b.PropName == a.PropName));
                             listResultFromDefaultRole.AddRange(listForceHidden);
                         }
                         AutoSaveToSession(typeName, cache, user, listResultFromDefaultRole);

@@ -72,6 +72,12 @@ namespace Allevik.FrameWorkCore.Tests.Files
                 // OSS keeps no folders
                 Assert.Equal(new[] { "p.png", "p_t.png", "sub/" }.Take(kind == "oss" ? 2 : 3),
                     ftp.GetFiles(folder).Select(f => f.Name + (f.IsDirectory ? "/" : "")).OrderBy(n => n, StringComparer.Ordinal));
+                // A name with ';' is listed whole, with its time
+                Assert.True(ftp.UpLoad(new MemoryStream(data), "n;1.txt", folder + "/sub"));
+                FileStruct named = ftp.GetFiles(folder + "/sub").Single(f => !f.IsDirectory);
+                Assert.Equal("n;1.txt", named.Name);
+                Assert.NotEqual(DateTime.MinValue, named.CreateTime);
+                Assert.True(ftp.Delete(folder + "/sub", "n;1.txt"));
                 Assert.True(ftp.Delete(folder, "p_t.png"));
                 Assert.False(ftp.FileExists(folder + "/p_t.png"));
             }

@@ -130,6 +130,7 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("@exp(md5(32,utf-8,response[0].x))", "")]
         [InlineData("@exp(d_base64(utf-8,YWJj=))", "@exp(d_base64(utf-8,YWJj=))")]
         [InlineData("@exp(d_aes(k,CBC,PKCS7,0123456789abcdef,aes(k,CBC,PKCS7,0123456789abcdef,response[0].s)))", "abc")]
+        [InlineData("@exp(d_aes(k,CBC,PKCS7,aes(k,CBC,PKCS7,response[0].s)))", "abc")]
         [InlineData("@exp(response[0].s+-+response[0].list[1].k)|@exp(now(0))", "abc-2|{today}")]
         [InlineData("@foreach(i in response[0].list)@{[@i.k:@exp(base64(utf-8,@i.k))]@}", "[1:MQ==][2:Mg==]")]
         [InlineData("@foreach(i in response[0].list)@{@i.kk-@i.k;@}", "7-1;8-2;")]
@@ -160,6 +161,8 @@ namespace Allevik.FrameWorkCore.Tests.WebDataHub
         [InlineData("response[0].d>2023-12-31", true)]
         [InlineData("response[0].s=='abc' && response[0].n>4", true)]
         [InlineData("response[0].s='abd' || response[0].n<4", false)]
+        [InlineData("response[0].s>4 || response[0].n>4", true)]
+        [InlineData("response[0].n>4&&response[0].n<9", true)]
         [InlineData("response[1].s==abc", false)]
         public void ConditionsDecideOnEarlierReplies(string condition, bool holds)
         {

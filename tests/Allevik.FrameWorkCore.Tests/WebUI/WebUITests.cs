@@ -134,6 +134,9 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Contains("var defaultUrl = '/Home/Form';", frame);
             Assert.Contains("var defaultTitle = '备注';", frame);
 
+            var saved = h.QtRuleSetting(new RuleSetParams { T = typeof(DemoItemDto), ID = "saved", DefaultValues = new List<RuleSetValue> { new RuleSetValue { Group = "a'b", FiledValue = "NAME", Op = "==", Val = "x" } } }).ToString();
+            Assert.Contains("value='a&#39;b'", saved);
+
             var tree = h.QtTreeview("menuTree", "[{id:'1',text:'Root'}]").ToString();
             Assert.StartsWith("<div id='menuTree'></div><script>$(function () {$(\"#menuTree\").kendoTreeView({checkboxes: {checkChildren: true},dataSource: [{id:'1',text:'Root'}]});});function findCheck", tree);
 
@@ -192,9 +195,17 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
         [InlineData("[{'SortId':1,'FiledValue':'QTY','Op':'in','Val':'1,5'},{'SortId':2,'Logic':'and','FiledValue':'STATUS','Op':'==','Val':'完成'}]", "3")]
         [InlineData("[{'FiledValue':'NAME','Op':'⊄','Val':'b'}]", "3,4")]
         [InlineData("[{'FiledValue':'NAME','Op':'⊂','Val':'y'},{'Logic':'Or','FiledValue':'STATUS','Op':'ni','Val':'完成'}]", "1,3,4")]
+        [InlineData("[{'FiledValue':'NAME','Op':'==','Val':'x\\'y'}]", "")]
+        [InlineData("[{'FiledValue':'QTY','Op':'==','Val':'2 or 3'}]", null)]
         public void RuleSetSelectsTheSameRowsAsLinqDataTableAndSql(string rules, string ids)
         {
             Func<List<RuleSetValue>> read = () => JsonConvert.DeserializeObject<List<RuleSetValue>>(rules);
+            if (ids == null)
+            {
+                // A number field takes a number alone.
+                Assert.Equal("rule val '2 or 3' set error", Assert.Throws<Exception>(() => QtRuleSet.BuildSqlWhereByRuleForDB(read(), typeof(DemoItemDto))).Message);
+                return;
+            }
             var linq = QtRuleSet.BuildSqlWhereByRule(read(), typeof(DemoItemDto)).ToString();
             Assert.Equal(ids, string.Join(",", RuleRows.AsQueryable().Where(linq).Select(r => r.ID)));
 
@@ -239,7 +250,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             var c = Login("udfuser");
             UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { new UdfDisplayForEditSet { TTID = "1", TYPENAME = DemoItemType, ROLE_IDS = "*", ListUdfEdit = new List<UdfDisplayForEdit> {
                 new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "EMAIL", IsHidden = 1 }, new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "QTY", IsReadonly = 1, GroupName = "基本信息" },
-                new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "PRICE", IsRequired = 2, GroupName = "价格" } } } });
+                new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "PRICE", IsRequired = 2, GroupName = "价格" }, new UdfDisplayForEdit { TypeName = DemoItemType, PropName = "STATUS", GroupName = "其他" } } } });
             UdfSysFormatSet.SetUdfSysFormatInCache("1", new Sys_FormatModel { SYS_ID = "demo", FORMAT_COLUMN_NAME = "QTY", COL_FORMAT = "2" });
             CacheManager.GetCache().Set("1_UdfSet", new List<UdfRecordSet> { new UdfRecordSet { TTID = "1", TypeName = DemoItemType, ListLine = new List<UdfRecordSetLine> {
                 new UdfRecordSetLine { TTID = "1", TypeName = DemoItemType, Name = "COLOR", DisplayName = "颜色", DataType = 0 } } } }, DateTime.Now.AddHours(1));
@@ -259,18 +270,23 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
             Assert.Contains("format: 'n2',decimals:2", html);
             Assert.Contains("<span id='lbl_PRICE'  class='requird-laber' >PRICE:</span><input type=\"text\" id=\"PRICE\" name=\"PRICE\"  required='required' ManualRequired='true' ", html);
             Assert.Contains("srcGroupName=\"自定义\"", html);
+            Assert.Contains("srcGroupName=\"其他\"", html);
             Assert.Contains("<li propName=\"COLOR\" class=\"\" cnName=\"颜色\" style=\"\">", html);
             Assert.Contains("name=\"ListUdfRecords[0].RecordValue\"", html);
             Assert.Contains("format: 'n0',decimals:0", Get(c, "/Home/Form?id=3"));
 
             UdfDisplayForQuerySet.SetUdfQueryInCache(new List<UdfDisplayForQuerySet>
             {
-                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "p", USE_TYPE = 1, USER_ID = "queryuser", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "NAME" } } },
+                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "p", USE_TYPE = 1, USER_ID = "queryuser", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "NAME" }, new UdfDisplayForQuery { PropName = "QTY" } } },
+                new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "r", USE_TYPE = 2, ROLE_IDS = "12,3", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "NAME" }, new UdfDisplayForQuery { PropName = "QTY" } } },
                 new UdfDisplayForQuerySet { TTID = "1", TYPENAME = "DemoQuery", GUID = "s", USE_TYPE = 2, ROLE_IDS = "*", ListUdfQuery = new List<UdfDisplayForQuery> { new UdfDisplayForQuery { PropName = "QTY", IsHidden = 1 }, new UdfDisplayForQuery { PropName = "PRICE" } } }
             });
-            Func<string, string> columns = u => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = u }, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("DemoQuery").Select(q => q.PropName)));
-            Assert.Equal(new[] { "NAME,QTY", "NAME,QTY" }, new[] { columns("queryuser"), columns("queryuser") });
-            Assert.Equal("QTY,PRICE", columns("otheruser"));
+            // A column the system hides is hidden once, over the personal or the role's layout; a role id matches only a whole id of the list.
+            Func<string, string, string> columns = (u, role) => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = u, Default_RoleID = role }, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("DemoQuery").Select(q => q.PropName + q.IsHidden)));
+            Assert.Equal(new[] { "NAME0,QTY1", "NAME0,QTY1" }, new[] { columns("queryuser", null), columns("queryuser", null) });
+            Assert.Equal(new[] { "QTY1,PRICE0", "NAME0,QTY1", "QTY1,PRICE0" }, new[] { columns("otheruser", null), columns("otheruser", "3"), columns("otheruser", "1") });
+            UdfDisplayForEditSet.SetUdfEditInCache(new List<UdfDisplayForEditSet> { new UdfDisplayForEditSet { TTID = "1", TYPENAME = "RoleQuery", GUID = "r", ROLE_IDS = "12,3" }, new UdfDisplayForEditSet { TTID = "1", TYPENAME = "RoleQuery", GUID = "s", ROLE_IDS = "*" } });
+            Assert.Equal(new[] { "r", "s" }, new[] { "3", "1" }.Select(role => As(new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "otheruser", Default_RoleID = role }, "zh-cn", () => UdfDisplayForEditSet.GetUdfEditSetInCache("RoleQuery").GUID)));
             Assert.Equal("", As(null, "zh-cn", () => string.Join(",", UdfDisplayForQuerySet.GetUdfQueryInCache("DemoQuery"))));
 
             var user = new DTO_LOGIN_USER_INFO { TTID = "1", UserID = "menuuser" };
@@ -318,6 +334,7 @@ namespace Allevik.FrameWorkCore.Tests.WebUI
                 db.Database.ExecuteSqlRaw("CREATE OR REPLACE PROCEDURE SET_ITEM_NAME(p_id VARCHAR(50), p_user VARCHAR(50)) REPLACE INTO DEMO_ITEM (ID, NAME, QTY) VALUES (p_id, p_user, 0)");
             }
             Assert.True((bool)Post(c, "/DemoUdf/CallProc", new Dictionary<string, string> { { "id", "7001" }, { "procName", "SET_ITEM_NAME(@pkid@,@user@)" } })["Flag"]);
+            Assert.False((bool)Post(c, "/DemoUdf/CallProc", new Dictionary<string, string> { { "id", "7001" }, { "procName", "SET_ITEM_NAME(@pkid@,@user@); SET_ITEM_NAME(7001,'x')" } })["Flag"]);
             using (var db = new DemoDb())
                 Assert.Equal("udfcaller", db.DemoItems.AsNoTracking().Single(i => i.ID == 7001).NAME);
         }
